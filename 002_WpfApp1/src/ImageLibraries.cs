@@ -1,0 +1,456 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using WpfApp1.tools;
+
+namespace WpfApp1
+{
+    /*
+     * 图片库
+     */
+    class ImageLibraries
+    {
+        /// <summary>
+        /// Loaded libraries are cached by libName alone. A later get with the same name returns the
+        /// cached library whatever libPath is. Failed loads are not stored, so they are tried again
+        /// on each call.
+        /// </summary>
+        private static Dictionary<String, ImageLibrary> libraries =
+                   new Dictionary<string, ImageLibrary>();
+
+        /// <summary>
+        /// An existing file is opened by its extension, case-insensitive; any extension other than
+        /// .wil or .wzl gives null. A missing path is tried first as .wil and then as .wzl.
+        /// </summary>
+        public static ImageLibrary get(String libName, String libPath)
+        {
+            if (libraries.ContainsKey(libName))
+            {
+                return libraries[libName];
+            }
+            //首先判断缺省路径是否存在
+            if (System.IO.File.Exists(libPath))
+            {
+                //先根据扩展名判断文件类型
+                string extion = Path.GetExtension(libPath);
+                if (extion.ToLower().Equals(".wil"))
+                {
+                    Wil wil = new Wil(libPath);
+                    if (wil.isLoaded())
+                    {
+                        libraries.Add(libName, wil);
+                        return wil;
+                    }
+                }
+                else if (extion.ToLower().Equals(".wzl"))
+                {
+                    WpfApp1.tools.Wzl wzl = new WpfApp1.tools.Wzl(libPath);
+                    if (wzl.isLoaded())
+                    {
+                        libraries.Add(libName, wzl);
+                        return wzl;
+                    }
+                }
+            }
+            else
+            {
+                //wil和wzl都试试
+                Wil wil = new Wil(Path.ChangeExtension(libPath, "wil"));
+                if (wil.isLoaded())
+                {
+                    libraries.Add(libName, wil);
+                    return wil;
+                }
+                else
+                {
+                    WpfApp1.tools.Wzl wzl = new WpfApp1.tools.Wzl(Path.ChangeExtension(libPath, "wzl"));
+                    if (wzl.isLoaded())
+                    {
+                        libraries.Add(libName, wzl);
+                        return wzl;
+                    }
+                }
+            }
+            return null;
+        }
+
+        /**
+         * 将一个图片库从缓存中去掉
+         */
+        public static void remove(String libName)
+        {
+            // Only the cache entry is dropped; the next get loads the file again.
+            if (libraries.ContainsKey(libName))
+            {
+                libraries.Remove(libName);
+            }
+        }
+
+        /**
+         * 导出wil
+         */
+        public static void exportWil(String dir, String ilName, ImageLibrary il)
+        {
+            if (il == null)
+                return;
+
+            String libPath = dir + "\\" + ilName;
+            //图片库目录不存在，创建一个
+            if (!Directory.Exists(libPath))
+            {
+                Directory.CreateDirectory(libPath);
+            }
+
+            String placementPath = libPath + "\\" + "Placements";
+            //图片库placement目录不存在，创建一个
+            if (!Directory.Exists(placementPath))
+            {
+                Directory.CreateDirectory(placementPath);
+            }
+
+            // Every index gets a file, so the output numbering has no gaps. An empty texture
+            // becomes a 1×1 bitmap with placement 0,0.
+            for (int i = 0; i < il.getImageCount(); i++)
+            {
+                Texture tex = il.getTex(i);
+                String imageFileName = Util.formatImageName(i);
+                if (tex == null)
+                {
+                    //空图片
+                    Bitmap bitmap = new Bitmap(1, 1,PixelFormat.Format32bppRgb);
+                    //写图片
+                    String outFName = libPath + "\\" + imageFileName + ".bmp";
+                    bitmap.Save(outFName);
+                    bitmap.Dispose();
+                    //写坐标
+                    StreamWriter reader = File.CreateText(placementPath + "\\" + imageFileName + ".txt");
+                    reader.WriteLine(0);
+                    reader.WriteLine(0);
+                    reader.Close();
+                }
+                else
+                {
+                    ImageInfo ii = il.getImageInfo(i);
+                    int width = ii.getWidth();
+                    int height = ii.getHeight();
+
+                    byte[] rgbs = tex.getRGBs();
+
+                    Bitmap texBitmap = new Bitmap(width, height, PixelFormat.Format32bppRgb);
+                    System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, texBitmap.Width, texBitmap.Height);
+                    System.Drawing.Imaging.BitmapData bmpData = texBitmap.LockBits(rect,
+                    System.Drawing.Imaging.ImageLockMode.ReadWrite, texBitmap.PixelFormat);
+                    IntPtr ptr = bmpData.Scan0;
+                    // rgbs is copied as one block starting at the first row. The copy is capped at
+                    // the locked buffer size; a shorter array leaves the remaining pixels
+                    // untouched. At 32 bits per pixel the stride is width × 4.
+                    int copyLength = Math.Min(rgbs.Length, Math.Abs(bmpData.Stride) * bmpData.Height);
+                    Marshal.Copy(rgbs, 0, ptr, copyLength);
+                    texBitmap.UnlockBits(bmpData);
+
+                    //写图片
+                    string outFName = libPath + "\\" + imageFileName + ".bmp";
+                    texBitmap.Save(outFName);
+
+                    texBitmap.Dispose();
+
+                    //写坐标
+                    StreamWriter writer = File.CreateText(placementPath + "\\" + imageFileName + ".txt");
+                    // Placement files hold X on the first line and Y on the second, the layout
+                    // splitImage.handle_offset reads.
+                    writer.WriteLine(ii.getOffsetX());
+                    writer.WriteLine(ii.getOffsetY());
+                    writer.Close();
+                }
+            }
+        }
+        /**
+         * 预处理图片文件
+         */
+        public static void WipeBlackImage(String intPath, String outPath, String name)
+        {
+            System.IO.FileStream file;
+            // Writes outPath\name.png with every pure black pixel made fully transparent. The
+            // stream stays open until after the save.
+            file = System.IO.File.Open(intPath, System.IO.FileMode.Open);
+            System.Drawing.Bitmap src1 = GeneralConvert(new System.Drawing.Bitmap(
+               System.Drawing.Image.FromStream(file).Clone() as System.Drawing.Image), Color.Black);
+
+        
+            src1.Save(outPath + "\\" + name + ".png");
+            src1.Dispose();
+            file.Close();
+        }
+
+        public static void deleteTemp(string dir, string ilName)
+        {
+            // Removes only the tempImage folder that exportOneImage fills. Errors are shown in a
+            // message box, not thrown.
+            string libPath = dir + "\\" + ilName + @"\tempImage";
+
+            try
+            {
+
+                if (Directory.Exists(libPath))
+                {
+                    Directory.Delete(libPath, true);
+                }
+                
+            }
+            catch (Exception e)
+            {
+                System.Windows.MessageBox.Show("e==="+e.Message);
+            }
+
+        }
+
+        /**
+        * 导出单个图片
+        */
+        public static void exportOneImage(String dir, String ilName, ImageLibrary il, int i, bool? isImageMis,bool? isDelEmpty)
+        {
+            if (il == null)
+                return;
+            if (i < 0 || i > il.getImageCount())
+                return;
+
+            // The texture goes first to a BMP in tempImage and is read back from there. deleteTemp
+            // removes that folder.
+            String libPath = dir + "\\" + ilName;
+            //图片库目录不存在，创建一个
+            if (!Directory.Exists(libPath))
+            {
+                Directory.CreateDirectory(libPath);
+            }
+
+            String placementPath = libPath + "\\" + "Placements";
+            //图片库placement目录不存在，创建一个
+            if (!Directory.Exists(placementPath))
+            {
+                Directory.CreateDirectory(placementPath);
+            }
+
+            string tempPath = libPath + @"\tempImage";
+            if (!Directory.Exists(tempPath))
+            {
+                Directory.CreateDirectory(tempPath);
+            }
+
+            Texture tex = il.getTex(i);
+
+            String imageFileName = Util.formatImageName(i);
+          
+            if (tex == null)
+            {
+                // With isDelEmpty, an empty slot gets neither a PNG nor a placement file, which
+                // leaves a gap in the numbering.
+                if(isDelEmpty==true)
+                {
+                    return;
+                }
+                //空图片
+               Bitmap bitmap = new Bitmap(1, 1, PixelFormat.Format24bppRgb);
+                //写图片
+                string tempFile = tempPath + "\\" + imageFileName + ".bmp";
+                bitmap.Save(tempFile);
+                bitmap.Dispose();
+
+                System.IO.FileStream file;
+                file = System.IO.File.Open(tempFile, System.IO.FileMode.Open);
+                System.Drawing.Bitmap src1 = GeneralConvert(new System.Drawing.Bitmap(
+                    System.Drawing.Image.FromStream(file).Clone() as System.Drawing.Image), Color.Black);
+
+                src1.Save(libPath + "\\" + imageFileName + ".png");
+                src1.Dispose();
+
+                file.Close();
+
+                //写坐标
+                StreamWriter reader = File.CreateText(placementPath + "\\" + imageFileName + ".txt");
+                reader.WriteLine(0);
+                reader.WriteLine(0);
+                reader.Close();
+            }
+            else
+            {
+
+                ImageInfo ii = il.getImageInfo(i);
+                int width = ii.getWidth();
+                int height = ii.getHeight();
+
+                byte[] rgbs = tex.getRGBs();
+
+                // Small textures whose bytes are all zero are skipped, again with no PNG and no
+                // placement file.
+                if(rgbs.Length<20)
+                {
+                    //如果整张图都是透明
+                    if (!rgbs.Any(x => x != (byte)0))
+                    {
+                        return;
+                    }
+                }
+                
+
+                Bitmap texBitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+                System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, texBitmap.Width, texBitmap.Height);
+                System.Drawing.Imaging.BitmapData bmpData = texBitmap.LockBits(rect,
+                System.Drawing.Imaging.ImageLockMode.ReadWrite, texBitmap.PixelFormat);
+                IntPtr ptr = bmpData.Scan0;
+                // At 24 bits per pixel each row is padded to a multiple of 4 bytes: width 3 gives
+                // 9 pixel bytes and a stride of 12. rgbs is copied as one block, so its rows line
+                // up only if they use that padded layout.
+                int copyLength = Math.Min(rgbs.Length, Math.Abs(bmpData.Stride) * bmpData.Height);
+                Marshal.Copy(rgbs, 0, ptr, copyLength);
+                texBitmap.UnlockBits(bmpData);
+
+                //写图片
+                string tempFile = tempPath + "\\" + imageFileName + ".bmp";
+                texBitmap.Save(tempFile);
+
+                texBitmap.Dispose();
+
+                System.IO.FileStream file;
+                file = System.IO.File.Open(tempFile, System.IO.FileMode.Open);
+                // Clone gives an image that does not depend on the stream. file is closed only
+                // after the PNG is saved.
+                System.Drawing.Bitmap src = new System.Drawing.Bitmap(
+                    System.Drawing.Image.FromStream(file).Clone() as System.Drawing.Image);
+
+                src = GeneralConvert(src, Color.Black);
+
+                if(isImageMis==true)
+                {
+                    // MagicConvert recomputes every alpha from lightness, so GeneralConvert's
+                    // keying does not carry over. Pure black still ends at alpha 0.
+                    System.Drawing.Bitmap src1 = MagicConvert(src);
+
+
+                    src1.Save(libPath + "\\" + imageFileName + ".png");
+                    src1.Dispose();
+                }
+                else
+                {
+                    src.Save(libPath + "\\" + imageFileName + ".png");
+                    src.Dispose();
+                }
+                
+
+                file.Close();
+
+                //写坐标
+                StreamWriter writer = File.CreateText(placementPath + "\\" + imageFileName + ".txt");
+                writer.WriteLine(ii.getOffsetX());
+                writer.WriteLine(ii.getOffsetY());
+                writer.Close();
+            }
+        }
+
+        //处理通用颜色去黑
+        public unsafe static Bitmap GeneralConvert(Bitmap mybm, Color keycolor)
+        {
+            // Returns a new ARGB bitmap in which pixels whose RGB exactly equals keycolor get
+            // alpha 0. Near-black pixels stay, and keycolor's alpha is ignored. mybm keeps its
+            // pixels and stays with the caller.
+            System.Drawing.Size size = mybm.Size;
+            System.Drawing.Imaging.BitmapData bitmapData = mybm.LockBits(new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), size)
+                , System.Drawing.Imaging.ImageLockMode.ReadWrite
+                , System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            // In Format32bppArgb the stride is width × 4, so this array matches the locked buffer
+            // byte for byte. Bytes come in B, G, R, A order.
+            byte[] array = new byte[mybm.Width * mybm.Height * 4];
+            System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, array, 0, array.Length);
+            fixed (byte* ptr = &array[0])
+            {
+                for (int i = 0; i < array.Length; i += 4)
+                {
+                    byte b = ptr[i];
+                    byte b2 = ptr[i + 1];
+                    byte b3 = ptr[i + 2];
+                    byte b4 = ptr[i + 3];
+                    ptr[i + 3] = ((keycolor.R == b3 && keycolor.G == b2 && keycolor.B == b) ? (byte)0 : ptr[i + 3]);
+                }
+            }
+            mybm.UnlockBits(bitmapData);
+            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(mybm.Width, mybm.Height);
+
+            size = mybm.Size;
+
+            bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), size)
+                , System.Drawing.Imaging.ImageLockMode.ReadWrite
+                , System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            System.Runtime.InteropServices.Marshal.Copy(array, 0, bitmapData.Scan0, array.Length);
+            bitmap.UnlockBits(bitmapData);
+            return bitmap;
+        }
+
+
+
+
+        /// <summary>
+        /// Sets alpha from HSL lightness, (max + min) / 2 of R, G and B, times thresholdvalue,
+        /// capped at 255. The color bytes are unchanged. Example: pure red has lightness 127.5, cut
+        /// to 127 and doubled to 254. With the default 2.0, any lightness of 128 or more becomes
+        /// fully opaque.
+        /// </summary>
+        public unsafe static Bitmap MagicConvert(Bitmap mybm, double thresholdvalue = 2.0)
+        {
+            System.Drawing.Size size = mybm.Size;
+         
+            System.Drawing.Imaging.BitmapData bitmapData = mybm.LockBits(new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), size)
+                , System.Drawing.Imaging.ImageLockMode.ReadWrite
+                , System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            byte[] array = new byte[mybm.Width * mybm.Height * 4];
+            System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, array, 0, array.Length);
+
+            fixed (byte* ptr = &array[0])
+            {
+                for (int i = 0; i < array.Length; i += 4)
+                {
+                    byte b = ptr[i];
+                    byte b2 = ptr[i + 1];
+                    byte b3 = ptr[i + 2];
+                    byte b4 = ptr[i + 3];
+                    float num = (float)(int)b3 / 255f;
+                    float num2 = (float)(int)b2 / 255f;
+                    float num3 = (float)(int)b / 255f;
+                    float num4 = num;
+                    float num5 = num;
+                    if (num2 > num4)
+                    {
+                        num4 = num2;
+                    }
+                    if (num3 > num4)
+                    {
+                        num4 = num3;
+                    }
+                    if (num2 < num5)
+                    {
+                        num5 = num2;
+                    }
+                    if (num3 < num5)
+                    {
+                        num5 = num3;
+                    }
+                    double num6 = (double)((int)((num4 + num5) / 2f * 255f)) * thresholdvalue;
+                    ptr[i + 3] = (byte)((num6 > 255.0) ? 255.0 : num6);
+                }
+            }
+            mybm.UnlockBits(bitmapData);
+            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(mybm.Width, mybm.Height);
+            bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), size)
+                , System.Drawing.Imaging.ImageLockMode.ReadWrite
+                , System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            System.Runtime.InteropServices.Marshal.Copy(array, 0, bitmapData.Scan0, array.Length);
+            bitmap.UnlockBits(bitmapData);
+            return bitmap;
+        }
+}
+
+}

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using WpfApp1.Ui;
+using MessageBox = System.Windows.Forms.MessageBox;
+
+namespace WpfApp1
+{
+	public partial class MainWindow : Window
+	{
+		/// <summary>
+		/// Restores the last saved folder. If there is none, it falls back to the first MirServer
+		/// folder found on drives C to G.
+		/// </summary>
+		public MainWindow()
+		{
+			this.InitializeComponent();
+			this.textBox1.Text = Util.GetFolderPath(this.FolderName, "input");
+			if (this.textBox1.Text.Length == 0)
+			{
+				this.textBox1.Text = this.GetMirTxt();
+			}
+		}
+
+		/// <summary>
+		/// Ends the process outright, so no other thread keeps it alive after the window closes.
+		/// </summary>
+		private void Window_Closing(object sender, CancelEventArgs e)
+		{
+			Environment.Exit(0);
+		}
+
+		private void BtnOpenFileClicked(object sender, RoutedEventArgs e)
+		{
+			System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog
+			{
+				Description = "请选择文件夹",
+				ShowNewFolderButton = true
+			};
+			if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+			{
+				this.textBox1.Text = folderBrowserDialog.SelectedPath;
+			}
+		}
+
+		/// <summary>
+		/// Runs on every edit: it recomputes both working paths and saves the text as the
+		/// remembered folder.
+		/// </summary>
+		private void TextChange(object sender, TextChangedEventArgs e)
+		{
+			this._mirPath = Path.Combine(this.textBox1.Text, "Mir200");
+			this._txtPath = Path.Combine(this.textBox1.Text, "Mir200\\Envir");
+			Util.SaveFolderPath(this.FolderName, "input", this.textBox1.Text);
+		}
+
+		private string GetMirTxt()
+		{
+			List<string> list = new List<string> { "C:\\", "D:\\", "E:\\", "F:\\", "G:\\" };
+			foreach (string path in list)
+			{
+				string text = Path.Combine(path, "MirServer");
+				if (Directory.Exists(text))
+				{
+					return text;
+				}
+			}
+			return string.Empty;
+		}
+
+		private void EnterShopClick(object sender, RoutedEventArgs e)
+		{
+			string text = new SetShop().executeXml(this._txtPath);
+			MessageBox.Show(text, "结果");
+		}
+
+		private void EnterSafePosClick(object sender, RoutedEventArgs e)
+		{
+			string text = new SetSafePos().executeXml(this._txtPath);
+			MessageBox.Show(text, "结果");
+		}
+
+		private void EnterRemarkClicked(object sender, RoutedEventArgs e)
+		{
+			string text = new SetRemark().executeXml(this._txtPath);
+			MessageBox.Show(text, "结果");
+		}
+
+		private void EnterSuitClicked(object sender, RoutedEventArgs e)
+		{
+			string text = new SetSuit().executeXml(this._txtPath);
+			MessageBox.Show(text, "结果");
+		}
+
+		private void EnterNpcClicked(object sender, RoutedEventArgs e)
+		{
+			string text = new SetNpc().executeXml(this._txtPath);
+			MessageBox.Show(text, "结果");
+		}
+
+		private void EnterGoodsClicked(object sender, RoutedEventArgs e)
+		{
+			string text = new SetGoods().executeXml(this._txtPath);
+			MessageBox.Show(text, "结果");
+		}
+
+		private void EnterLevelClicked(object sender, RoutedEventArgs e)
+		{
+			string text = new SetLevel().executeXml(this._mirPath);
+			MessageBox.Show(text, "结果");
+		}
+
+		private void EnterConcealClicked(object sender, RoutedEventArgs e)
+		{
+			// SetConceal is given the Mir200 folder because it appends Envir itself.
+			string text = new SetConceal().executeXml(this._mirPath);
+			MessageBox.Show(text, "结果");
+		}
+
+		/// <summary>
+		/// Runs every step in a fixed order and shows one combined report. If any step throws, the
+		/// later steps do not run and no report appears; the dispatcher handler logs the exception
+		/// instead.
+		/// </summary>
+		private void EnterRunAllClicked(object sender, RoutedEventArgs e)
+		{
+			string text = string.Empty;
+			string text2 = text + "商城      " + new SetShop().executeXml(this._txtPath) + "\n";
+			string str = text2 + "安全区    " + new SetSafePos().executeXml(this._txtPath) + "\n";
+			string str2 = str + "添加备注  " + new SetRemark().executeXml(this._txtPath) + "\n";
+			string str3 = str2 + "套装属性  " + new SetSuit().executeXml(this._txtPath) + "\n";
+			string str4 = str3 + "NPC       " + new SetNpc().executeXml(this._txtPath) + "\n";
+			string str5 = str4 + "物品规则  " + new SetGoods().executeXml(this._txtPath) + "\n";
+			string str6 = str5 + "等级说明  " + new SetLevel().executeXml(this._mirPath) + "\n";
+			string str7 = str6 + "隐藏脚本  " + new SetConceal().executeXml(this._mirPath) + "\n";
+			MessageBox.Show(str7, "结果");
+		}
+
+		private void EnterMapToLowerClicked(object sender, RoutedEventArgs e)
+		{
+			// The Map folder is built from the text box directly rather than from a stored path.
+			string text = Path.Combine(this.textBox1.Text, "Mir200\\Map");
+			SetMapToLower setMapToLower = new SetMapToLower();
+			string text2 = setMapToLower.executeXml(this._txtPath, text);
+			MessageBox.Show(text2, "结果");
+		}
+
+		private string _txtPath;
+
+		private string _mirPath;
+
+		private readonly string FolderName = "MainWindow";
+	}
+}
