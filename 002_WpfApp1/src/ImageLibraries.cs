@@ -142,14 +142,14 @@ namespace WpfApp1
 
                     byte[] rgbs = tex.getRGBs();
 
-                    Bitmap texBitmap = new Bitmap(width, height, PixelFormat.Format32bppRgb);
+                    Bitmap texBitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
                     System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, texBitmap.Width, texBitmap.Height);
                     System.Drawing.Imaging.BitmapData bmpData = texBitmap.LockBits(rect,
                     System.Drawing.Imaging.ImageLockMode.ReadWrite, texBitmap.PixelFormat);
                     IntPtr ptr = bmpData.Scan0;
                     // rgbs is copied as one block starting at the first row. The copy is capped at
                     // the locked buffer size; a shorter array leaves the remaining pixels
-                    // untouched. At 32 bits per pixel the stride is width × 4.
+                    // untouched. At 24 bits per pixel each row is padded to a multiple of 4 bytes.
                     int copyLength = Math.Min(rgbs.Length, Math.Abs(bmpData.Stride) * bmpData.Height);
                     Marshal.Copy(rgbs, 0, ptr, copyLength);
                     texBitmap.UnlockBits(bmpData);

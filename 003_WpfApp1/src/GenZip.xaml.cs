@@ -12,6 +12,9 @@ using System.Text.RegularExpressions;
 using WpfApp1;
 
 namespace WpfApp1 {
+    public delegate void DelReadStdOutputGen(string result);
+    public delegate void DelReadErrOutputGen(string result);
+
     public partial class GenZip : Window {
         /// <summary>
         /// Set to false only by the Exited handler. Exited runs on a thread-pool thread, so the UI

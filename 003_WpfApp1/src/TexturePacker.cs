@@ -14,6 +14,9 @@ using Timer = System.Windows.Forms.Timer;
 
 namespace WpfApp1;
 
+public delegate void DelStdTexturePacker(string result);
+public delegate void DelErrTexturePacker(string result);
+
 public partial class TexturePacker
 {
     /// <summary>

@@ -30,6 +30,8 @@ using WpfApp1;
 
 namespace WpfApp1
 {
+    public delegate void DelStdmapTools(string result);
+
     /// <summary>
     /// mapTools.xaml 的交互逻辑
     /// </summary>

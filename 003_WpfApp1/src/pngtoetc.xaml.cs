@@ -10,6 +10,9 @@ using System.ComponentModel;
 
 namespace WpfApp1
 {
+    public delegate void DelReadStdOutput(string result);
+    public delegate void DelReadErrOutput(string result);
+
     /// <summary>
     /// pngtoetc.xaml 的交互逻辑
     /// </summary>

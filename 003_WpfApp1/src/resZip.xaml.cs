@@ -13,6 +13,9 @@ using Application = System.Windows.Forms.Application;
 using WindowsTimer = System.Windows.Forms.Timer;
 
 namespace WpfApp1 {
+    public delegate void DelReadStdOutputRes(string result);
+    public delegate void DelReadErrOutputRes(string result);
+
     public partial class resZip : Window {
 
         public event DelReadStdOutputRes ReadStdOutput; // 当需要的时候，调用委托

@@ -278,7 +278,7 @@ namespace WpfApp1
 
             splitImage split = new splitImage();
       
-            string str = split.RunSplit(textBox1.Text, textBox2.Text, out string _input_path);
+            string str = split.RunSplit(textBox1.Text, textBox2.Text, out string _input_path, out string _);
 
             // The split's output becomes the packing input. The packing output is saved from the
             // current outPutCount, and Addpacklist in JumpMakeResouce overwrites it again.

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using NPOI.SS.Formula.Functions;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -17,8 +17,10 @@ namespace WpfApp1
     using System.Windows.Media;
     using WpfApp1.tools;
     using System.Dynamic;
+    using HorizontalAlignment = System.Windows.HorizontalAlignment;
+    using VerticalAlignment = System.Windows.VerticalAlignment;
 
-    public partial class MainWindow : Window
+    public partial class DataBase : Window
     {
         string _xlsPath;
         /// <summary>
@@ -26,7 +28,7 @@ namespace WpfApp1
         /// </summary>
         readonly string FolderName = "MainWindow";
 
-        public MainWindow()
+        public DataBase()
         {
             InitializeComponent();
             // The dictionaries must exist before textBox1.Text is set, because the TextChanged
