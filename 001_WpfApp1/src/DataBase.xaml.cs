@@ -327,7 +327,7 @@ namespace WpfApp1
             checkDic2.Add("男衣", "10");
             checkDic2.Add("女衣", "11");
             checkDic2.Add("武器", "5|6");
-            checkDic2.Add("勋章", "30 |29");
+            checkDic2.Add("勋章", "30|29");
             checkDic2.Add("项链", "19|20|21");
             checkDic2.Add("头盔", "15");
             checkDic2.Add("手镯", "24|26");
@@ -336,7 +336,7 @@ namespace WpfApp1
             checkDic2.Add("腰带", "54|64");
             checkDic2.Add("鞋子", "52|62");
             checkDic2.Add("宝石", "53|63|7");
-            checkDic2.Add("斗笠", "16|50 ");
+            checkDic2.Add("斗笠", "16|50");
             checkDic2.Add("军鼓", "65");
             checkDic2.Add("马牌", "28");
             checkDic2.Add("盾牌", "48|12");
@@ -1090,8 +1090,8 @@ namespace WpfApp1
             return dic;
         }
         /// <summary>
-        /// Maps itemAddAttribute names to values by matching the middle field of "x#id#value"
-        /// against the id in Value[1].
+        /// Maps the open table's names (itemAddAttribute, itemMonsterDic or itemSuitDic) to values by
+        /// matching the middle field of "x#id#value" against the id in Value[1].
         /// </summary>
         Dictionary<string, string> GetAttributeDic2(string attribute)
         {
@@ -1104,7 +1104,7 @@ namespace WpfApp1
                 {
                     // If a cell has two entries with the same listed id, Add throws. The exception
                     // reaches SetXlsItem's outer catch, and that table does not load.
-                    foreach (var obj in itemAddAttribute)
+                    foreach (var obj in selXlsName == "cfg_monster.xls" ? itemMonsterDic : selXlsName == "cfg_suit.xls" ? itemSuitDic : itemAddAttribute)
                     {
                         if (obj.Value[1] == kk[1])
                         {
@@ -1128,7 +1128,7 @@ namespace WpfApp1
                 string[] kk = str.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
                 if (kk.Length >= 2)
                 {
-                    foreach (var obj in itemAddAttribute)
+                    foreach (var obj in selXlsName == "cfg_monster.xls" ? itemMonsterDic : selXlsName == "cfg_suit.xls" ? itemSuitDic : itemAddAttribute)
                     {
                         if (obj.Value[1] == kk[0])
                         {
@@ -1482,6 +1482,7 @@ namespace WpfApp1
                             if (kk1.ToString() == jj[i])
                             {
                                 aaa.Add(item);
+                                break;
                             }
                         }
                         else
@@ -1489,6 +1490,7 @@ namespace WpfApp1
                             if (kk1.ToString().Contains(jj[i]))
                             {
                                 aaa.Add(item);
+                                break;
                             }
                         }
 
