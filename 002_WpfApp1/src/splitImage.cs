@@ -160,7 +160,7 @@ namespace WpfApp1
                 // Each missing path is followed by "\n", so the text ends with a newline.
                 noTxtStr = NoTxtList.Aggregate("", (current, txtStr) => current + txtStr + "\n");
             }
-            result = "执行成功";
+            result = result ?? "执行成功";
             return result;
         }
 

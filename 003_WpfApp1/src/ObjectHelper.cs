@@ -109,6 +109,7 @@ namespace WpfApp1.ObjectHelper
 
         public NoActEnum no_act_name;
 
+        [Newtonsoft.Json.JsonProperty("ignore_offset")]
         public IgnoreOffsetEnum ignor_offset;
     }
 
@@ -170,6 +171,7 @@ namespace WpfApp1.ObjectHelper
 
             public string no_act_name;
 
+            [Newtonsoft.Json.JsonProperty("ignore_offset")]
             public string ignor_offset;
         }
     }

@@ -544,7 +544,7 @@ namespace WpfApp1
 
             }
 
-            // The label texts "male" and "female" serve as the INI keys.
+            // The label texts "男" and "女" serve as the INI keys, the folder names splitImage makes.
             PCini.WriteValue("sex", this.label_male.Content.ToString(), male_id.Text);
             PCini.WriteValue("sex", this.label_female.Content.ToString(), female_id.Text);
 
@@ -1362,7 +1362,7 @@ namespace WpfApp1
                 this.label_id.Content = "对应动作编号";
                 this._listType = "action_list";
                 selectIndex = this.action_list.SelectedIndex;
-                if (action_list.SelectedItems[0] != null)
+                if (action_list.SelectedItem != null)
                 {
                     ActionListInfo actionInfo = (ActionListInfo)action_list.SelectedItems[0];
                     this.textbox_action_name.Text = actionInfo.action_name;
@@ -1377,7 +1377,7 @@ namespace WpfApp1
                 this.label_id.Content = "对应文件编号";
                 this._listType = "fileinfo_list";
                 selectIndex = this.fileinfo_list.SelectedIndex;
-                if (fileinfo_list.SelectedItems[0] != null)
+                if (fileinfo_list.SelectedItem != null)
                 {
                     FileListInfo fileinfo = (FileListInfo)fileinfo_list.SelectedItems[0];
                     this.textbox_action_name.Text = fileinfo.file_name;
