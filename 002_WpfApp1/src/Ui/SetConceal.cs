@@ -24,7 +24,7 @@ namespace WpfApp1.Ui
 		{
 			this.usePath = inPath;
 			this.envirPath = Path.Combine(inPath, "Envir");
-			this.xmlPath = Path.Combine(inPath, "Envir\\Data");
+			this.xmlPath = Path.Combine(inPath, "Envir", "Data");
 			this.InitOrderName();
 			this.ChangeAllTxt();
 			this.WriteOrderTxt();

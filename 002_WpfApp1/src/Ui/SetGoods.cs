@@ -133,6 +133,10 @@ namespace WpfApp1.Ui
 
                 for (int index = 0; index <= sheet.LastRowNum; index++)
                 {
+                    if (sheet.GetRow(index).GetCell(1) == null)
+                    {
+                        continue;
+                    }
                     string name = sheet.GetRow(index).GetCell(1).ToString();
                     if (suitDictionary.TryGetValue(name, out string[] strs))
                     {

@@ -22,7 +22,7 @@ namespace WpfApp1.Ui
         public string executeXml(string inPath)
         {
             this.usePath = inPath;
-            this.xmlPath = Path.Combine(inPath, "Envir\\Data");
+            this.xmlPath = Path.Combine(inPath, "Envir", "Data");
             this.InitWeight();
             string msg1 = this.ReadTxtMes1();
             if (msg1 != string.Empty)

@@ -264,6 +264,8 @@ namespace WpfApp1.Ui
             {
                 ChangeTxt(mapFile);
                 string mapName = Path.GetFileNameWithoutExtension(mapFile);
+                // Each match renames within fname; the file is moved once, at the end.
+                string fname = Path.GetFileName(mapFile);
                 // "A-B.txt" with A in txtChangeDic becomes "prcmapN-B.txt".
                 string[] mapStrs = mapName.Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
                 foreach (var str in mapStrs)
@@ -271,44 +273,28 @@ namespace WpfApp1.Ui
                     string keyStr;
                     if (this.txtChangeDic.TryGetValue(str,out keyStr))
                     {
-                        string fPath = Path.GetDirectoryName(mapFile);
-                        string fname = Path.GetFileName(mapFile);
                         fname = fname.Replace(str, keyStr);
-
-                        string newPath = Path.Combine(fPath, fname);
-                        File.Move(mapFile, newPath);
                     }
                     string keyStr2;
                     if (this.mapHeadChangeDic.TryGetValue(str, out keyStr2))
                     {
-                        string fPath = Path.GetDirectoryName(mapFile);
-                        string fname = Path.GetFileName(mapFile);
                         fname = fname.Replace(str, keyStr2);
-
-                        string newPath = Path.Combine(fPath, fname);
-                        File.Move(mapFile, newPath);
                     }
                 }
 
                 string keyStr3;
                 if (this.txtChangeDic.TryGetValue(mapName, out keyStr3))
                 {
-                    string fPath = Path.GetDirectoryName(mapFile);
-                    string fname = Path.GetFileName(mapFile);
                     fname = fname.Replace(mapName, keyStr3);
-
-                    string newPath = Path.Combine(fPath, fname);
-                    File.Move(mapFile, newPath);
                 }
                 string keyStr4;
                 if (this.mapHeadChangeDic.TryGetValue(mapName, out keyStr4))
                 {
-                    string fPath = Path.GetDirectoryName(mapFile);
-                    string fname = Path.GetFileName(mapFile);
                     fname = fname.Replace(mapName, keyStr4);
-
-                    string newPath = Path.Combine(fPath, fname);
-                    File.Move(mapFile, newPath);
+                }
+                if (fname != Path.GetFileName(mapFile))
+                {
+                    File.Move(mapFile, Path.Combine(Path.GetDirectoryName(mapFile), fname));
                 }
 
             }
@@ -325,8 +311,8 @@ namespace WpfApp1.Ui
                 Path.Combine(usePath, "MiniMap.txt"),
                 Path.Combine(usePath, "MerChant.txt"),
                 Path.Combine(usePath, "MapEvent.txt"),
-                Path.Combine(usePath, "Robot_def\\RobotManage.txt"),
-                Path.Combine(usePath, "MapQuest_def\\QManage.txt"),
+                Path.Combine(usePath, "Robot_def", "RobotManage.txt"),
+                Path.Combine(usePath, "MapQuest_def", "QManage.txt"),
             };
         }
 
