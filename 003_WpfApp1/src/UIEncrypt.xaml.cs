@@ -221,16 +221,16 @@ namespace WpfApp1
                 new ParallelOptions() {MaxDegreeOfParallelism = 10, CancellationToken = token},
                 (file, state) =>
                 {
-                    string[] stringSeparators = new string[] {outName};
-                    string[] result = file.Split(stringSeparators, StringSplitOptions.RemoveEmptyEntries);
+                    // The part after the input folder, beginning with a separator.
+                    string result = file.Substring(inPath.Length);
                     
                     //前面多处理图片可能会有问题
-                    if (result[1] == string.Empty)
+                    if (result == string.Empty)
                     {
                         return;
                     }
                     //输出结果路径不同
-                    string outPath1 = outPath + result[1];
+                    string outPath1 = outPath + result;
                     
                     if (worker.CancellationPending)
                     {

@@ -250,17 +250,16 @@ namespace WpfApp1
                 (file, state) =>
                 {
                     // PNG转ETC
-                    string[] stringSeparators = new string[] {outName};
-                    string[] relOutCachePath = file.Split(stringSeparators, StringSplitOptions.RemoveEmptyEntries);//获取相对路径。
+                    string relOutCachePath = file.Substring(inPath.Length);//获取相对路径。
                     
-                    if (relOutCachePath[1] == string.Empty)
+                    if (relOutCachePath == string.Empty)
                     {
                         return;
                     };
 
                     // Plain concatenation, because the relative part begins with a separator and
                     // Path.Combine would return it alone as a rooted path.
-                    string outFileFullName = outPath2 + relOutCachePath[1];//获取输出路径//
+                    string outFileFullName = outPath2 + relOutCachePath;//获取输出路径//
                     
                     if (worker.CancellationPending)
                     {

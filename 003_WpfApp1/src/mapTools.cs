@@ -617,7 +617,7 @@ namespace WpfApp1
                 // The config key is the digits in name, built as pack_name + map number + "_". For
                 // example, "tiles" with map number "12" gives "tiles12_", so the key is "12".
                 string nums = Regex.Replace(name, @"[^\d]*", "");
-                string fileName = System.IO.Path.Combine(output_path, "sceneAtlasSplitConfigs.txt");
+                string fileName = System.IO.Path.Combine(output_path2, "sceneAtlasSplitConfigs.txt");
                 
                 //读取
                 Dictionary<string, object> old_data = new Dictionary<string, object>();
