@@ -149,6 +149,133 @@ namespace WpfApp1
 			MessageBox.Show(text2, "结果");
 		}
 
+		private void OpenDataBaseClicked(object sender, RoutedEventArgs e)
+		{
+			new DataBase().Show();
+			this.Hide();
+		}
+
+		private void OpenWindow1Clicked(object sender, RoutedEventArgs e)
+		{
+			new Window1().Show();
+			this.Hide();
+		}
+
+		private void OpenmapToolsClicked(object sender, RoutedEventArgs e)
+		{
+			new mapTools().Show();
+			this.Hide();
+		}
+
+		private void OpenMapCutClicked(object sender, RoutedEventArgs e)
+		{
+			new MapCut().Show();
+			this.Hide();
+		}
+
+		private void OpenoffsetToolsClicked(object sender, RoutedEventArgs e)
+		{
+			new offsetTools().Show();
+			this.Hide();
+		}
+
+		private void OpenMapModifyClicked(object sender, RoutedEventArgs e)
+		{
+			new MapModify().Show();
+			this.Hide();
+		}
+
+		private void OpenEncryptToolsClicked(object sender, RoutedEventArgs e)
+		{
+			new EncryptTools().Show();
+			this.Hide();
+		}
+
+		private void OpenUIEncryptClicked(object sender, RoutedEventArgs e)
+		{
+			new UIEncrypt().Show();
+			this.Hide();
+		}
+
+		private void OpenUIPngTooEtcClicked(object sender, RoutedEventArgs e)
+		{
+			new UIPngTooEtc().Show();
+			this.Hide();
+		}
+
+		private void OpenPngToEtcClicked(object sender, RoutedEventArgs e)
+		{
+			new PngToEtc().Show();
+			this.Hide();
+		}
+
+		private void OpenWipeBlackClicked(object sender, RoutedEventArgs e)
+		{
+			new WipeBlack().Show();
+			this.Hide();
+		}
+
+		private void OpenTexturePackerClicked(object sender, RoutedEventArgs e)
+		{
+			new TexturePacker().Show();
+			this.Hide();
+		}
+
+		private void OpenGenZipClicked(object sender, RoutedEventArgs e)
+		{
+			new GenZip().Show();
+			this.Hide();
+		}
+
+		private void OpenresZipClicked(object sender, RoutedEventArgs e)
+		{
+			new resZip().Show();
+			this.Hide();
+		}
+
+		private void OpenOutJsonClicked(object sender, RoutedEventArgs e)
+		{
+			new OutJson().Show();
+			this.Hide();
+		}
+
+		private void OpenPlayerShowEditorClicked(object sender, RoutedEventArgs e)
+		{
+			new PlayerShowEditor().Show();
+			this.Hide();
+		}
+
+		private void Openplayershow_tempClicked(object sender, RoutedEventArgs e)
+		{
+			new playershow_temp().Show();
+			this.Hide();
+		}
+
+		/// <summary>
+		/// 导出wil: every image of a .wil or .wzl archive as NNNNNN.bmp with Placements\NNNNNN.txt,
+		/// in a folder named after the archive under the chosen folder.
+		/// </summary>
+		private void ExportWilClicked(object sender, RoutedEventArgs e)
+		{
+			System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog
+			{
+				Filter = "图片库 (*.wil;*.wzl)|*.wil;*.wzl"
+			};
+			System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog
+			{
+				Description = "请选择导出文件夹",
+				ShowNewFolderButton = true
+			};
+			if (openFileDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK || folderBrowserDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+			{
+				return;
+			}
+			string name = Path.GetFileNameWithoutExtension(openFileDialog.FileName);
+			tools.ImageLibrary library = ImageLibraries.get(name, openFileDialog.FileName);
+			ImageLibraries.exportWil(folderBrowserDialog.SelectedPath, name, library);
+			MessageBox.Show(library == null ? "无法读取" + openFileDialog.FileName : "导出完成", "结果");
+		}
+
 		private string _txtPath;
 
 		private string _mirPath;

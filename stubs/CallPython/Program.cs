@@ -1,7 +1,7 @@
 // Plain stand-in for the CallPython tool, not the real one: no texture packer, ETC encoder or
 // asset builder. It does plain file work so that the windows' jobs run end to end.
-// Argument: "function&&<op>&&<field>&&..."; "%20" in a field stands for a space. Success is no
-// output on stderr.
+// Argument: "function&&<op>&&<field>&&..." (a path with spaces comes quoted, the quotes dropped by
+// the command line). Success is no output on stderr.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -20,8 +20,7 @@ namespace CallPython
             try
             {
                 // Joining the pieces back keeps a field whole if a space reached the command line.
-                string[] f = string.Join(" ", args).Split(new[] { "&&" }, StringSplitOptions.None)
-                    .Select(s => s.Replace("%20", " ").Replace("\"", "")).ToArray();
+                string[] f = string.Join(" ", args).Split(new[] { "&&" }, StringSplitOptions.None);
                 if (f.Length < 4 || f[0] != "function")
                     throw new ArgumentException("expected function&&<op>&&<fields...>");
                 switch (f[1])
