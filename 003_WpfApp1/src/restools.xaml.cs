@@ -525,7 +525,7 @@ namespace WpfApp1
             {
                 if (actionlist[i].action_name.Trim().Length > 0)
                 {
-                    // Rows with a blank name are skipped. The key is written untrimmed.
+                    // Rows with a blank name are skipped. The key is passed untrimmed; IniFile trims it.
                     PCini.WriteValue("action", actionlist[i].action_name, actionlist[i].action_id);
                 }
 
