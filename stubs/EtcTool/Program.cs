@@ -1,7 +1,9 @@
-// Plain stand-in for EtcTool, not the real ETC encoder: it copies the source file unchanged to
-// the path after -output. Usage: EtcTool [options] -output <dst> <src>. Errors go to stderr.
+// Plain stand-in for EtcTool and pngquant (stubs/pngquant builds this same file), not the real ETC
+// encoder or quantizer: it copies the source file unchanged to the path after -output (EtcTool) or
+// --output (pngquant). Usage: <tool> [options] -output|--output <dst> <src>. Errors go to stderr.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace EtcTool
 {
@@ -9,19 +11,20 @@ namespace EtcTool
     {
         private static int Main(string[] args)
         {
+            string tool = AppDomain.CurrentDomain.FriendlyName;
             try
             {
-                int o = Array.IndexOf(args, "-output");
+                int o = Array.FindIndex(args, a => a == "-output" || a == "--output");
                 if (o < 0 || o + 2 >= args.Length)
-                    throw new ArgumentException("usage: EtcTool [options] -output <dst> <src>");
-                string dst = args[o + 1], src = args[args.Length - 1];
+                    throw new ArgumentException("usage: " + tool + " [options] -output|--output <dst> <src>");
+                string dst = args[o + 1], src = args.Last();
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dst)));
                 File.Copy(src, dst, true);
                 return 0;
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine("EtcTool stand-in: " + e.Message);
+                Console.Error.WriteLine(tool + " stand-in: " + e.Message);
                 return 1;
             }
         }
