@@ -259,7 +259,8 @@ namespace WpfApp1
 		{
 			System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog
 			{
-				Filter = "图片库 (*.wil;*.wzl)|*.wil;*.wzl"
+				Filter = "图片库 (*.wil;*.wzl)|*.wil;*.wzl",
+				RestoreDirectory = true
 			};
 			System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog
 			{

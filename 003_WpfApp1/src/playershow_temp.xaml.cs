@@ -364,8 +364,15 @@ namespace WpfApp1
             }
         }
 
+        /// <summary>
+        /// 显示模特 shows or hides both model Images. change_mode only switches their grids, so
+        /// the chosen sex's model shows while the box is ticked.
+        /// </summary>
         private void check_mode(object sender, RoutedEventArgs e)
         {
+            Visibility visibility = this.mode_check.IsChecked == true ? Visibility.Visible : Visibility.Hidden;
+            this.image_mode.Visibility = visibility;
+            this.image_mode_female.Visibility = visibility;
         }
     }
 }

@@ -112,7 +112,7 @@ namespace WpfApp1
         /// <summary>
         /// 保存源文件夹路径
         /// </summary>
-        /// <param name="pathType">input input2 output output2</param>
+        /// <param name="pathType">input1 input2 output1 output2</param>
         /// <param name="_path">文件夹路径</param>
         public void SaveFolderPath(string pathType, string _path)
         {
@@ -282,6 +282,7 @@ namespace WpfApp1
 
             // The split's output becomes the packing input. The packing output is saved from the
             // current outPutCount, and Addpacklist in JumpMakeResouce overwrites it again.
+            SaveFolderPath("output1", textBox2.Text);
             SaveFolderPath("input2", _input_path);
 
             string _output_path = Path.Combine(_input_path, _outPutDir + this.outPutCount.ToString());
