@@ -785,7 +785,8 @@ namespace WpfApp1
         Grid useGrild;
         Grid showGrild;
         string selXlsName;
-        List<IDictionary<string, object>> oldLise;
+        // Empty until a table loads, so a search typed before then finds no rows.
+        List<IDictionary<string, object>> oldLise = new List<IDictionary<string, object>>();
         private void BtnSelClicked(object sender, RoutedEventArgs e)
         {
             Button b = (Button)sender;
@@ -1583,12 +1584,28 @@ namespace WpfApp1
                 object item = this.split_action_list.SelectedCells[0].Item;
                 string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = clipTxt;
                 // Relies on SelectedEvent having stored the list index and key of this same cell.
-                // The value goes to the column found by key position, without the Attribute
-                // rebuild used for split columns.
+                // The value goes to the column found by key position. A split column has no sheet
+                // column of its own, so, as in CellEditEvent, the Attribute or percent cell it was
+                // read from is rebuilt and written instead.
                 oldLise[oldColumnIndex][oldRowIndex] = clipTxt;
                 IDictionary<string, object> colletion = (item) as IDictionary<string, object>;
                 int rowIndex = (int)colletion["myIndex"];
                 string key = split_action_list.SelectedCells[0].Column.SortMemberPath;
+                if ((selXlsName == "cfg_item.xls" || selXlsName == "cfg_equip.xls") && (itemAddAttribute.ContainsKey(key) || itemAddSpecial.ContainsKey(key)))
+                {
+                    clipTxt = SaveAttribute(colletion);
+                    key = "Attribute";
+                }
+                else if (selXlsName == "cfg_monster.xls" && itemMonsterDic.ContainsKey(key))
+                {
+                    clipTxt = SaveMonsterMes(colletion);
+                    key = "Attribute";
+                }
+                else if (selXlsName == "cfg_suit.xls" && itemSuitDic.ContainsKey(key))
+                {
+                    clipTxt = SaveSuitMes(colletion);
+                    key = "percent";
+                }
                 int columnIndex = 0;
                 int jj = 0;
                 foreach (var sss in colletion.Keys)

@@ -46,10 +46,10 @@ namespace WpfApp1
             System.Windows.Forms.OpenFileDialog fbd = new System.Windows.Forms.OpenFileDialog();
             string input_dir = Util.getRootPath();
             // Falls back to Util.getRootPath() unless the box already holds the path of an
-            // existing file.
+            // existing file, whose folder is then used.
             if (text_file.Text.Length > 0 && File.Exists(text_file.Text))
             {
-                input_dir = text_file.Text;
+                input_dir = System.IO.Path.GetDirectoryName(text_file.Text);
             }
             fbd.InitialDirectory = input_dir;
             fbd.Filter = "地图文件文件 (*.map)|*.map|All files (*.*)|*.*";
@@ -111,8 +111,12 @@ namespace WpfApp1
             {
                 byte[] outputBytes = new byte[23];
                 byte[] curVal = new byte[1];
-                // The cast keeps only the low 8 bits, so 300 is stored as 44.
-                curVal[0] = (byte)int.Parse(versionText.Text);
+                // The version is one byte, so only a number from 0 to 255 is accepted.
+                if (!byte.TryParse(versionText.Text, out curVal[0]))
+                {
+                    MessageBox.Show("版本号须为0到255的数字", "错误提示");
+                    return;
+                }
                 // Only the first byte carries the version. The other 22 reserved bytes are written
                 // as zero.
                 for (int i = 0; i < 23; i++)

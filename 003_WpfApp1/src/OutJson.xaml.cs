@@ -66,12 +66,12 @@ namespace WpfApp1
                     foreach (string path in Directory.GetFiles(searchPath, "*.*", SearchOption.AllDirectories).Where<string>((Func<string, bool>)(s =>
                            s.EndsWith(".map") || s.EndsWith(".MAP") || s.EndsWith(".png") || s.EndsWith(".PNG") || s.EndsWith(".plist") || s.EndsWith(".PLIST") || s.EndsWith(".mp3") || s.EndsWith(".MP3"))))
                     {
-                        // Removes the root folder and its backslash, then switches to forward
-                        // slashes. For example, root C:\res and file C:\res\scene\a\b.PNG give
-                        // "scene/a/b" and "PNG".
-                        string[] strArray = path.Split(new string[] { this.textBox1.Text + "\\" }, StringSplitOptions.RemoveEmptyEntries)[0].Replace("\\", "/").Split(new char[] { '.' });
+                        // Removes the root folder and its backslash, switches to forward slashes,
+                        // then splits at the last dot only. For example, root C:\res and file
+                        // C:\res\scene\a.1\b.c.PNG give "scene/a.1/b.c" and "PNG".
+                        string[] strArray = Regex.Split(path.Split(new string[] { this.textBox1.Text + "\\" }, StringSplitOptions.RemoveEmptyEntries)[0].Replace("\\", "/"), @"\.(?=[^.]*$)");
                         // The extension is lowercased, so the example above becomes
-                        // "scene/a/b.png".
+                        // "scene/a.1/b.c.png".
                         string str = strArray[0] + "." + strArray[1].ToLower();
                         // Paths containing these ideographs are left out of the pack.
                         bool china = this.IsChina(str);

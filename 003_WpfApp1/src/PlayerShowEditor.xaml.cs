@@ -45,6 +45,8 @@ namespace WpfApp1 {
             var image = new System.Windows.Media.Imaging.BitmapImage();
             using (var ms = new System.IO.MemoryStream()) {
                 bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                // Saving leaves the position at the end; decoding reads from the position.
+                ms.Position = 0;
                 image.BeginInit();
                 image.StreamSource = ms;
                 // OnLoad decodes the whole stream during EndInit, which is what lets the
@@ -109,8 +111,8 @@ namespace WpfApp1 {
             // Keys only act once a file has been dropped. Delete or Back clears file_path, so keys
             // are ignored again until the next drop.
             if (file_path != null && file_path.Length > 0) {
-                // The plain-arrow checks below ignore modifiers, so Ctrl+arrow runs both blocks:
-                // one press moves 10 + 1 = 11 pixels.
+                // Ctrl+arrow moves 10 pixels; the plain-arrow checks below skip it, so an arrow
+                // alone moves 1.
                 if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Left) {
                     image_pos.X = image_pos.X - 10;
                     tlt.X = (int)image_pos.X;
@@ -130,19 +132,19 @@ namespace WpfApp1 {
                 }
 
 
-                if (e.Key == Key.Left) {
+                if (!e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Left) {
                     image_pos.X = image_pos.X - 1;
                     tlt.X = (int)image_pos.X;
                 }
-                if (e.Key == Key.Right) {
+                if (!e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Right) {
                     image_pos.X = image_pos.X + 1;
                     tlt.X = (int)image_pos.X;
                 }
-                if (e.Key == Key.Down) {
+                if (!e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Down) {
                     image_pos.Y = image_pos.Y + 1;
                     tlt.Y = (int)image_pos.Y;
                 }
-                if (e.Key == Key.Up) {
+                if (!e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Up) {
                     image_pos.Y = image_pos.Y - 1;
                     tlt.Y = (int)image_pos.Y;
                 }
@@ -326,7 +328,7 @@ namespace WpfApp1 {
                     jsonData.Add(filename, models);
                 }
 
-                // The warning does not stop the write below; any failure there is reported by the
+                // The warning does not stop the write below; any failure there is passed on by the
                 // outer catch.
                 if (IsFileOpen(filePath) == 2) {
                     MessageBox.Show("equip_offest.txt文件被占用！");
@@ -348,7 +350,8 @@ namespace WpfApp1 {
 
 
             } catch (System.Exception e) {
-                MessageBox.Show("保存错误: " + e.Message);
+                // Passed on to create_file, which shows it instead of the success message.
+                throw new System.Exception("保存错误: " + e.Message);
             }
         }
 
@@ -361,7 +364,8 @@ namespace WpfApp1 {
         private void open_model(object sender, RoutedEventArgs e) {
             try {
                 应用程序.OpenFileDialog openDialog = new 应用程序.OpenFileDialog();
-                openDialog.InitialDirectory = text_model.Text;
+                // After a pick the box holds the model's file path, so its folder is used.
+                openDialog.InitialDirectory = File.Exists(text_model.Text) ? System.IO.Path.GetDirectoryName(text_model.Text) : text_model.Text;
                 openDialog.Filter = "裸模图像 (*.png;*.jpg)|*.png;*.jpg|All files (*.*)|*.*";
                 openDialog.FilterIndex = 1;
                 openDialog.RestoreDirectory = false;

@@ -48,6 +48,8 @@ namespace WpfApp1
             {
                 // Encoding as PNG keeps the alpha channel that MakeTransparent just added.
                 bitmap.Save((Stream)memoryStream, ImageFormat.Png);
+                // Saving leaves the position at the end; decoding reads from the position.
+                memoryStream.Position = 0;
                 bitmapImage.BeginInit();
                 bitmapImage.StreamSource = (Stream)memoryStream;
                 // OnLoad reads the whole stream during EndInit, so the BitmapImage still works
@@ -132,22 +134,22 @@ namespace WpfApp1
                 this.image_pos.Y -= 10.0;
                 this.tlt.Y = (double)(int)this.image_pos.Y;
             }
-            if (e.Key == Key.Left)
+            if (!e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Left)
             {
                 this.image_pos.X -= 1.0;
                 this.tlt.X = (double)(int)this.image_pos.X;
             }
-            if (e.Key == Key.Right)
+            if (!e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Right)
             {
                 this.image_pos.X += 1.0;
                 this.tlt.X = (double)(int)this.image_pos.X;
             }
-            if (e.Key == Key.Down)
+            if (!e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Down)
             {
                 this.image_pos.Y += 1.0;
                 this.tlt.Y = (double)(int)this.image_pos.Y;
             }
-            if (e.Key == Key.Up)
+            if (!e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Up)
             {
                 this.image_pos.Y -= 1.0;
                 this.tlt.Y = (double)(int)this.image_pos.Y;
@@ -335,7 +337,8 @@ namespace WpfApp1
             }
             catch (Exception ex)
             {
-                MessageBox.Show("保存错误: " + ex.Message);
+                // Passed on to create_file, which shows it instead of the success message.
+                throw new Exception("保存错误: " + ex.Message);
             }
         }
 
