@@ -56,6 +56,7 @@ namespace WpfApp1
         private bool _isRun = true;
         private BackgroundWorker bgWorker = new BackgroundWorker();
         private BackgroundWorker tjWorker = new BackgroundWorker();
+        private readonly List<Process> _packProcesses = new List<Process>();
 
         public event DelStdmapTools ReadStdOutput;
 
@@ -81,21 +82,30 @@ namespace WpfApp1
             }
 
             ///打包程序中
-            Process[] precesses = Process.GetProcesses();
-            // Processes are matched by name only. This list has Packer where the completion
-            // handler has CallPython.
-            for (int num = 1; num <= precesses.Length - 1; num++)
-            {
-                if (precesses[num].ProcessName == "TexturePacker" || precesses[num].ProcessName == "cmd" || precesses[num].ProcessName == "Packer")
-                {
-                    precesses[num].Kill();
-                }
-            }
+            KillPackProcesses();
             // A new MainWindow is created on each return, and this window is hidden rather than
             // closed.
             MainWindow main_wd = new MainWindow();
             main_wd.Show();
             this.Hide();
+        }
+
+        /*
+         * 结束本窗口启动且仍在运行的打包进程
+         */
+        private void KillPackProcesses()
+        {
+            lock (_packProcesses)
+            {
+                foreach (Process p in _packProcesses)
+                {
+                    if (!p.HasExited)
+                    {
+                        // The child may exit between the check and the kill.
+                        try { p.Kill(); } catch (InvalidOperationException) { }
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -375,8 +385,12 @@ namespace WpfApp1
                 btn_command.Visibility = Visibility.Hidden;
                 runProgress(this.pngcount);
             }
-            catch (Exception)
+            catch (Exception error)
             {
+                MessageBox.Show(error.Message, "执行失败");
+                label_desc.Visibility = Visibility.Hidden;
+                btn_command.Visibility = Visibility.Visible;
+                btn_command_enable = false;
             }
         }
 
@@ -479,8 +493,14 @@ namespace WpfApp1
                 exep.StartInfo.RedirectStandardError = true;    //重定向标准错误输出   
 
                 exep.Start();
+                lock (_packProcesses)
+                {
+                    _packProcesses.Add(exep);
+                }
 
                 //阻塞线程，读取输出和错误流，以防输出和错误流被填满，导致调用进程死锁   
+                // stderr is read alongside stdout so neither pipe fills while the other is read.
+                Task<string> errTask = exep.StandardError.ReadToEndAsync();
                 string resultString = exep.StandardOutput.ReadToEnd();
                 Console.WriteLine("resultString ==== " + resultString);
                 // Any group reporting pictureTooBig marks the whole run as failed. isSucceed is
@@ -490,7 +510,7 @@ namespace WpfApp1
                 {
                     isSucceed = false;
                 }
-                string errString = exep.StandardError.ReadToEnd();
+                string errString = errTask.Result;
                 errString = errString.Replace("'", "");
                 if (errString.Length > 0)
                 {
@@ -503,15 +523,21 @@ namespace WpfApp1
                         if (errString.Contains("more than one output image"))
                         {
                             MessageBox.Show("打包失败，图片数量太多！");
-                            // Cancelling makes later iterations stop at their start check.
+                            // The run is marked failed, also when this is the last group, and
+                            // cancelling makes later iterations stop at their start check.
                             // Returning here also skips deleting this group's folder and reporting
                             // its progress.
+                            isSucceed = false;
                             bgWorker.CancelAsync();
                             return;
                         }
                     }
                 }
                 exep.WaitForExit();
+                lock (_packProcesses)
+                {
+                    _packProcesses.Remove(exep);
+                }
                 exep.Close();
                 Console.WriteLine("exe Close");
 
@@ -522,9 +548,10 @@ namespace WpfApp1
                 }
 
                 // Progress is reported as a count of finished groups, not a percentage. The bar's
-                // Maximum is pngcount, so it fills when every group is done.
-                file_num++;
-                worker.ReportProgress(file_num);
+                // Maximum is pngcount, so it fills when every group is done. Groups finish
+                // concurrently, so the count is incremented atomically.
+                int doneNum = Interlocked.Increment(ref file_num);
+                worker.ReportProgress(doneNum);
             });
             stopWatch.Stop();
         }
@@ -540,6 +567,10 @@ namespace WpfApp1
             {
                 MessageBox.Show("后台任务已经被取消。", "消息");
             }
+            else if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.Message, "执行失败");
+            }
             else
             {
                 if (!isSucceed)
@@ -548,8 +579,8 @@ namespace WpfApp1
                 }
                 else
                 {
-                    // The config is written only for runs that were neither cancelled nor marked
-                    // failed.
+                    // The config is written only for runs that were neither cancelled, nor
+                    // stopped by an error, nor marked failed.
                     saveMapNum(this.input_path, textBox2.Text, this.textbox_var.Text, this.select_Name);
                     if (cbMes2.IsChecked==true)
                     {
@@ -574,15 +605,8 @@ namespace WpfApp1
 
 
             ///打包程序中
-            Process[] precesses = Process.GetProcesses();
-            // Processes are matched by name only, so any process with one of these names is ended,
-            // even if this tool did not start it.
-            for (int num = 1; num <= precesses.Length - 1; num++)
-            {
-                if (precesses[num].ProcessName == "TexturePacker" || precesses[num].ProcessName == "cmd" || precesses[num].ProcessName == "CallPython") {
-                    precesses[num].Kill();
-                }
-            }
+            // Only the packing processes this window started are ended.
+            KillPackProcesses();
 
         }
 
@@ -691,14 +715,7 @@ namespace WpfApp1
             }
 
             ///打包程序中
-            Process[] precesses = Process.GetProcesses();
-            for (int num = 1; num <= precesses.Length - 1; num++)
-            {
-                if (precesses[num].ProcessName == "TexturePacker" || precesses[num].ProcessName == "cmd" || precesses[num].ProcessName == "Packer")
-                {
-                    precesses[num].Kill();
-                }
-            }
+            KillPackProcesses();
             // Environment.Exit ends the whole application, not just this window.
             Environment.Exit(0);
         }
@@ -818,9 +835,10 @@ namespace WpfApp1
                     try
                     {
                         System.Drawing.Image img = System.Drawing.Image.FromStream(fs);
-                        fs.Close();
                         //通过Image.FromStream创建的GDI+图片，在保存图片时会出现-两个GDI+中出现一般性错误，解决办法为：
                         Bitmap newBitmap = new Bitmap(img);
+                        // The stream is closed only after the copy; GDI+ reads it lazily.
+                        fs.Close();
                         // Only images with width or height under 260 compete for the largest area.
                         // A 300 by 100 image counts because its height is under 260, while a 300
                         // by 300 image is ignored.

@@ -65,6 +65,7 @@ namespace WpfApp1
         private List<string> New_Path_list = new List<string>();
         private Dictionary<string, Dictionary<string, string>> offsets_map = new Dictionary<string, Dictionary<string, string>>();
         private List<string> Path_list = new List<string>();
+        private readonly List<Process> _packProcesses = new List<Process>();
         private ObservableCollection<SplitActionInfo> splitactionlist = new ObservableCollection<SplitActionInfo>();
 
         public Window1()
@@ -91,15 +92,7 @@ namespace WpfApp1
                 // folder.
                 bgWorker.CancelAsync();
             }
-            Process[] pProcess = Process.GetProcesses();//获取当前在运行的进程
-            for (int i = 1; i <= pProcess.Length - 1; i++)
-            {
-                if (pProcess[i].ProcessName == "TexturePacker" || pProcess[i].ProcessName == "cmd" || pProcess[i].ProcessName == "Packer")
-                {
-                    System.Console.WriteLine("pProcess[i].ProcessName ==== " + pProcess[i].ProcessName);
-                    pProcess[i].Kill();
-                }
-            }
+            KillPackProcesses();
             // This window is hidden, not closed, so its state and any running worker survive while
             // MainWindow is shown.
             MainWindow main = new MainWindow();
@@ -107,6 +100,24 @@ namespace WpfApp1
             this.Hide();
             
 
+        }
+
+        /// <summary>
+        /// 结束本窗口启动且仍在运行的打包进程
+        /// </summary>
+        private void KillPackProcesses()
+        {
+            lock (_packProcesses)
+            {
+                foreach (Process p in _packProcesses)
+                {
+                    if (!p.HasExited)
+                    {
+                        // The child may exit between the check and the kill.
+                        try { p.Kill(); } catch (InvalidOperationException) { }
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -442,7 +453,11 @@ namespace WpfApp1
 
 
             // 是否压缩图片质量  最终图片质量  qgCount为1质量不变 大于1动态变换质量值
-            this.qgCount = int.Parse(this.TypeQg.Text);
+            // An empty count (config.ini without one) packs as 1, the combo's default.
+            if (!int.TryParse(this.TypeQg.Text, out this.qgCount))
+            {
+                this.qgCount = 1;
+            }
 
 
             //alpha
@@ -965,13 +980,23 @@ namespace WpfApp1
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.RedirectStandardError = true;
                 p.Start();
+                lock (_packProcesses)
+                {
+                    _packProcesses.Add(p);
+                }
+                // stdout is read alongside stderr so neither pipe fills while the other is read.
+                Task<string> outTask = p.StandardOutput.ReadToEndAsync();
                 string errString = p.StandardError.ReadToEnd();
                 Console.WriteLine("errString"+ errString);
 
-                string strOuput = p.StandardOutput.ReadToEnd();
+                string strOuput = outTask.Result;
                 Console.WriteLine("strOuput:"+ strOuput);
 
                 p.WaitForExit();
+                lock (_packProcesses)
+                {
+                    _packProcesses.Remove(p);
+                }
                 p.Close();
 
                 // The packer signals an atlas overflow by printing "pictureTooBig:" followed by a
@@ -1004,14 +1029,7 @@ namespace WpfApp1
                 CheckOutPutDir();
 
                 this.Cleanup();
-                Process[] pProcess = System.Diagnostics.Process.GetProcesses();//获取当前在运行的进程
-                for (int i = 1; i <= pProcess.Length - 1; i++)
-                {
-                    if (pProcess[i].ProcessName == "TexturePacker" || pProcess[i].ProcessName == "cmd" || pProcess[i].ProcessName == "CallPython")
-                    {
-                        pProcess[i].Kill();
-                    }
-                }
+                KillPackProcesses();
             }
             this.btn_command2.Visibility = Visibility.Visible;
             if (this._progressBar != null)
@@ -1020,6 +1038,20 @@ namespace WpfApp1
             }
             
             this.LabelProgress.Visibility = Visibility.Hidden;
+
+            // A failed or cancelled pack is neither post-processed nor reported as done.
+            if (args.Error != null)
+            {
+                CleanProcess();
+                System.Windows.MessageBox.Show("执行失败:" + args.Error.Message, "消息");
+                return;
+            }
+            if (args.Cancelled)
+            {
+                CleanProcess();
+                System.Windows.MessageBox.Show("后台任务已经被取消。", "消息");
+                return;
+            }
 
             // The black background pass runs before the size error check, so it also runs on a
             // failed pack.
@@ -1284,14 +1316,7 @@ namespace WpfApp1
             {
                 bgWorker.CancelAsync();
             }
-            Process[] pProcess = Process.GetProcesses();//获取当前在运行的进程
-            for (int i = 1; i <= pProcess.Length - 1; i++)
-            {
-                if (pProcess[i].ProcessName == "TexturePacker" || pProcess[i].ProcessName == "cmd" || pProcess[i].ProcessName == "Packer")
-                {
-                    pProcess[i].Kill();
-                }
-            }
+            KillPackProcesses();
             // Ends the whole process, including any window hidden by back_event, instead of
             // closing only this window.
             System.Environment.Exit(0);
@@ -1623,7 +1648,9 @@ namespace WpfApp1
                     {
                         using (FileStream fs = new FileStream(fileInfo.FullName, FileMode.Open))
                         {
-                            System.Drawing.Image image = System.Drawing.Image.FromStream(fs);
+                            // The image is copied while the stream is still open; GDI+ reads
+                            // the stream lazily.
+                            System.Drawing.Image image = new Bitmap(System.Drawing.Image.FromStream(fs));
                             fs.Close();
                             // check_no_image clears this array but never allocates it, so it must
                             // exist before that call.
@@ -1646,12 +1673,16 @@ namespace WpfApp1
         {
             Bitmap bitmap = new Bitmap(img);
             Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
-            BitmapData data = bitmap.LockBits(rect, ImageLockMode.ReadWrite, bitmap.PixelFormat);
+            BitmapData data = bitmap.LockBits(rect, ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             IntPtr imgPtr = data.Scan0;
-            // Three bytes per pixel are read from Scan0 as one flat run.
+            // The image is locked as 24-bit RGB and three bytes per pixel are read row by row,
+            // skipping the stride padding.
             int len = bitmap.Width * bitmap.Height * 3;
             byte[] rgbValues = new byte[len];
-            Marshal.Copy(imgPtr, rgbValues, 0, len);
+            for (int y = 0; y < bitmap.Height; y++)
+            {
+                Marshal.Copy(imgPtr + y * data.Stride, rgbValues, y * bitmap.Width * 3, bitmap.Width * 3);
+            }
            
             byte temp = 0;
             this._maxPixel = 0;
@@ -2187,7 +2218,8 @@ namespace WpfApp1
                 int lastStart = int.Parse(lastAction.start);
                 int lastFalse = int.Parse(lastAction.frame);
                 int lastSkip = int.Parse(lastAction.skip);
-                int lastToward = int.Parse(lastAction.dir);
+                // An empty dir counts as 8 directions, as in the split.
+                int lastToward = string.IsNullOrEmpty(lastAction.dir) ? 8 : int.Parse(lastAction.dir);
                 // The new sfx action starts right after the last one. Worked example: start 0,
                 // frame 10, skip 0 and dir 1 give 10. With dir 8, frame 10 and skip 2 it gives 96.
                 start = (lastStart + (lastFalse + lastSkip) * lastToward).ToString();
