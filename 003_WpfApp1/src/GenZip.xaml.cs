@@ -22,6 +22,10 @@ namespace WpfApp1 {
         /// </summary>
         bool _isRun = true;
         WindowsTimer _timerGetTime;
+        /// <summary>
+        /// The helper started by the last run; closing the window kills it if it is still running.
+        /// </summary>
+        Process _process;
 
         public event DelReadStdOutputGen ReadStdOutput; // 当需要的时候，调用委托
 
@@ -121,15 +125,12 @@ namespace WpfApp1 {
 
         /// <summary>
         /// Environment.Exit ends the whole process. Back hides windows instead of closing them, so
-        /// hidden windows would otherwise keep the app alive. Every process named cmd or CallPython
-        /// is killed first.
+        /// hidden windows would otherwise keep the app alive. The helper this window started is
+        /// killed first if it is still running.
         /// </summary>
         private void windows_close(object sender, System.ComponentModel.CancelEventArgs e) {
-            Process[] myproc = Process.GetProcesses();
-            for(int i = 0; i <= myproc.Length - 1; i++) {
-                if(myproc[i].ProcessName == "cmd" || myproc[i].ProcessName == "CallPython") {
-                    myproc[i].Kill();
-                }
+            if(_process != null && !_process.HasExited) {
+                _process.Kill();
             }
             System.Environment.Exit(0);
         }
@@ -216,7 +217,15 @@ namespace WpfApp1 {
             // Without this, Exited is never raised.
             p.EnableRaisingEvents = true;
             p.Exited += CmdProcess_Exited;
-            p.Start();
+            try {
+                p.Start();
+            }
+            catch(System.ComponentModel.Win32Exception ex) {
+                MessageBox.Show("运行失败\n" + ex.Message, "结果");
+                SetProcedureState(false);
+                return;
+            }
+            _process = p;
             // Both streams are read asynchronously, and only after Start. This stops the helper
             // from blocking on a full pipe.
             p.BeginOutputReadLine();
@@ -255,6 +264,8 @@ namespace WpfApp1 {
         }
         string errorStr;
         private void CmdProcess_Exited(object sender, EventArgs e) {
+            // Waits until the asynchronous readers have delivered the last error lines.
+            ((Process)sender).WaitForExit();
             _isRun = false;
             if(string.IsNullOrEmpty(errorStr)) {
                 Console.WriteLine("运行成功");

@@ -33,6 +33,8 @@ namespace WpfApp1
         private string errorStr = "";
         BackgroundWorker bgWorker = new BackgroundWorker();
         private List<string> filelist = new List<string>();
+        // The pngquant processes this window started and has not yet closed; guarded by lock.
+        private readonly List<Process> _processes = new List<Process>();
 
         string inPath = "";
         string outName = "";
@@ -143,6 +145,11 @@ namespace WpfApp1
                 MessageBox.Show("请选择文件！");
                 return;
             }
+            if (!Directory.Exists(textBox1.Text))
+            {
+                MessageBox.Show("导入目录不存在");
+                return;
+            }
             SetProcedureState(true);
 
             this._isRun = true; //开启线程
@@ -151,7 +158,7 @@ namespace WpfApp1
             SaveVersions();
 
             inPath = textBox1.Text;
-            outName = Path.GetFileNameWithoutExtension(textBox1.Text);
+            outName = Path.GetFileName(textBox1.Text.TrimEnd('\\', '/'));
 
             // Results go to output\<input folder name>, keeping the input's subfolder layout.
             outPath = Path.Combine(textBox2.Text, outName);
@@ -221,8 +228,9 @@ namespace WpfApp1
                 new ParallelOptions() {MaxDegreeOfParallelism = 10, CancellationToken = token},
                 (file, state) =>
                 {
-                    // The part after the input folder, beginning with a separator.
-                    string result = file.Substring(inPath.Length);
+                    // The part after the input folder, beginning with a separator (also when the
+                    // input path ends with one, as a drive root does).
+                    string result = file.Substring(inPath.TrimEnd('\\', '/').Length);
                     
                     //前面多处理图片可能会有问题
                     if (result == string.Empty)
@@ -263,6 +271,12 @@ namespace WpfApp1
                     };
                     
                     calc.Start();
+                    lock (_processes)
+                    {
+                        _processes.Add(calc);
+                    }
+                    // Standard output is read asynchronously so that neither pipe fills.
+                    calc.BeginOutputReadLine();
                     // Any text on standard error counts as failure; only the latest message is
                     // kept and shown at the end.
                     String errString = calc.StandardError.ReadToEnd();
@@ -272,6 +286,10 @@ namespace WpfApp1
                     }
                     
                     calc.WaitForExit(); //等待转化完成
+                    lock (_processes)
+                    {
+                        _processes.Remove(calc);
+                    }
                     calc.Close(); //关闭
 
                     // Up to ten iterations can finish at once, so the counter is raised
@@ -288,21 +306,25 @@ namespace WpfApp1
         {
             SetProcedureState(false);
             bgWorker.CancelAsync(); //多线程终止操作。急刹车
-            //获取当前开始的所有进程
-            Process[] p = Process.GetProcesses();
-           
-            for (int i = 1; i <= p.Length - 1; i++)
+            // Only the pngquant processes this window started and that are still running are ended.
+            lock (_processes)
             {
-                // Processes are matched by name alone, so every running process called cmd or
-                // pngquant is ended.
-                if (( p[i].ProcessName == "cmd") || ( p[i].ProcessName == "pngquant"))
+                foreach (Process p in _processes)
                 {
-                    //结束进程
-                    p[i].Kill();
+                    if (!p.HasExited)
+                    {
+                        //结束进程
+                        p.Kill();
+                    }
                 }
+                _processes.Clear();
             }
 
-            if(string.IsNullOrEmpty(errorStr))
+            if (args.Error != null)
+            {
+                MessageBox.Show("运行失败\n" + args.Error.GetBaseException().Message, "消息");
+            }
+            else if(string.IsNullOrEmpty(errorStr))
             {
                 MessageBox.Show("运行成功", "消息");
             }

@@ -35,6 +35,11 @@ namespace WpfApp1
 
         BackgroundWorker bgWorker = new BackgroundWorker();
         private List<string> filelist = new List<string>();
+        // The EtcTool and CallPython processes this window started and has not yet closed;
+        // guarded by lock.
+        private readonly List<Process> _processes = new List<Process>();
+        // Guards errorPngName, which parallel iterations append to.
+        private readonly object _errorLock = new object();
 
         string inPath = "";
         string outName = "";
@@ -141,10 +146,16 @@ namespace WpfApp1
         private void BtnCommandClicked(object sender, RoutedEventArgs e)
         {
 
-            // Only checks that both boxes are filled; the paths themselves are not validated here.
+            // Checks that both boxes are filled and that the input folder exists; a missing output
+            // folder is created below.
             if (textBox2.Text.Length == 0 || textBox1.Text.Length == 0)
             {
                 MessageBox.Show("请选择文件！");
+                return;
+            }
+            if (!Directory.Exists(textBox1.Text))
+            {
+                MessageBox.Show("导入目录不存在");
                 return;
             }
             SetProcedureState(true);
@@ -156,9 +167,9 @@ namespace WpfApp1
             SaveVersions();
 
             inPath = textBox1.Text;
-            // The last segment of the input path, also used as the split marker for relative
-            // paths. Text after a dot is dropped, so a folder named ui.v2 gives ui.
-            outName = Path.GetFileNameWithoutExtension(textBox1.Text);
+            // The last segment of the input path, dots included, so a folder named ui.v2 gives
+            // ui.v2; the second pass splits cache paths on <name>\outCaChe.
+            outName = Path.GetFileName(textBox1.Text.TrimEnd('\\', '/'));
 
             outPath = Path.Combine(textBox2.Text, outName);
             // Intermediate EtcTool output goes under output\<name>\outCaChe and is removed when
@@ -250,15 +261,16 @@ namespace WpfApp1
                 (file, state) =>
                 {
                     // PNG转ETC
-                    string relOutCachePath = file.Substring(inPath.Length);//获取相对路径。
+                    string relOutCachePath = file.Substring(inPath.TrimEnd('\\', '/').Length);//获取相对路径。
                     
                     if (relOutCachePath == string.Empty)
                     {
                         return;
                     };
 
-                    // Plain concatenation, because the relative part begins with a separator and
-                    // Path.Combine would return it alone as a rooted path.
+                    // Plain concatenation, because the relative part begins with a separator (the
+                    // input's trailing separator is not counted) and Path.Combine would return it
+                    // alone as a rooted path.
                     string outFileFullName = outPath2 + relOutCachePath;//获取输出路径//
                     
                     if (worker.CancellationPending)
@@ -293,6 +305,12 @@ namespace WpfApp1
                     };
                     
                     calc.Start();
+                    lock (_processes)
+                    {
+                        _processes.Add(calc);
+                    }
+                    // Standard output is read asynchronously so that neither pipe fills.
+                    Task<string> outputTask = calc.StandardOutput.ReadToEndAsync();
                     // Any text on standard error marks the file as failed; errorStr keeps only the
                     // latest message, while errorPngName collects every failed file for the final
                     // message.
@@ -301,12 +319,19 @@ namespace WpfApp1
                     if (!string.IsNullOrEmpty(errString))
                     {
                         errorStr = errString;
-                        errorPngName += file + "\n";
+                        lock (_errorLock)
+                        {
+                            errorPngName += file + "\n";
+                        }
                     }
                     
-                    String strOuput = calc.StandardOutput.ReadToEnd();
+                    String strOuput = outputTask.Result;
                     Console.WriteLine("strOuput:" + strOuput);
                     calc.WaitForExit(); //等待转化完成
+                    lock (_processes)
+                    {
+                        _processes.Remove(calc);
+                    }
                     calc.Close(); //关闭
 
                     // Up to ten iterations can finish at once, so the counter is raised
@@ -358,6 +383,11 @@ namespace WpfApp1
                     };
                     
                     calc.Start();
+                    lock (_processes)
+                    {
+                        _processes.Add(calc);
+                    }
+                    Task<string> outputTask = calc.StandardOutput.ReadToEndAsync();
                     String errString = calc.StandardError.ReadToEnd();
                     Console.WriteLine("errString" + errString);
                     if (!string.IsNullOrEmpty(errString))
@@ -365,9 +395,13 @@ namespace WpfApp1
                         errorStr = errString;
                     }
                     
-                    String strOuput = calc.StandardOutput.ReadToEnd();
+                    String strOuput = outputTask.Result;
                     Console.WriteLine("strOuput:" + strOuput);
                     calc.WaitForExit(); //等待转化完成
+                    lock (_processes)
+                    {
+                        _processes.Remove(calc);
+                    }
                     calc.Close(); //关闭
 
                     worker.ReportProgress(Interlocked.Increment(ref file_num));
@@ -383,18 +417,18 @@ namespace WpfApp1
         {
             SetProcedureState(false);
             bgWorker.CancelAsync(); //多线程终止操作。急刹车
-            //获取当前开始的所有进程
-            Process[] p = Process.GetProcesses();
-           
-            for (int i = 1; i <= p.Length - 1; i++)
+            // Only the processes this window started and that are still running are ended.
+            lock (_processes)
             {
-                // Processes are matched by name alone, so every running process called cmd or
-                // pngquant is ended.
-                if (( p[i].ProcessName == "cmd") || ( p[i].ProcessName == "pngquant"))
+                foreach (Process p in _processes)
                 {
-                    //结束进程
-                    p[i].Kill();
+                    if (!p.HasExited)
+                    {
+                        //结束进程
+                        p.Kill();
+                    }
                 }
+                _processes.Clear();
             }
             
             
@@ -406,7 +440,11 @@ namespace WpfApp1
                 Directory.Delete(Path.Combine(outPath2), true);
             }
             
-            if(string.IsNullOrEmpty(errorStr))
+            if (args.Error != null)
+            {
+                MessageBox.Show("运行失败\n" + args.Error.GetBaseException().Message, "消息");
+            }
+            else if(string.IsNullOrEmpty(errorStr))
             {
                 MessageBox.Show("运行成功", "消息");
             }

@@ -32,6 +32,11 @@ namespace WpfApp1
         private bool _isRun = true;
         private string _errorStr;
         public string ReceiveMes;
+        /// <summary>
+        /// The converter started by the last run; closing the window kills it if it is still
+        /// running.
+        /// </summary>
+        private Process _process;
         public PngToEtc()
         {
             InitializeComponent();
@@ -126,18 +131,14 @@ namespace WpfApp1
         }
 
         /// <summary>
-        /// Kills every running process named cmd, CallPython or EtcTool so the converter does not
-        /// keep running after the window is gone.
+        /// Kills the converter this window started, if it is still running, so it does not keep
+        /// running after the window is gone.
         /// </summary>
         private void Windows_close(object sender, CancelEventArgs e)
         {
-            Process[] process = Process.GetProcesses();
-            for (int i = 1; i <= process.Length - 1; i++)
+            if (_process != null && !_process.HasExited)
             {
-                if (process[i].ProcessName == "cmd" || process[i].ProcessName == "CallPython" || process[i].ProcessName=="EtcTool")
-                {
-                    process[i].Kill();
-                }
+                _process.Kill();
             }
 
             // Ends the process, including any hidden windows.
@@ -199,7 +200,17 @@ namespace WpfApp1
             // Required, or Exited is never raised and the timer never stops.
             process.EnableRaisingEvents = true;// 将EnableRaisingEvents设置为true         
             process.Exited += CmdProcess_Exited; //执行完成
-            process.Start();
+            try
+            {
+                process.Start();
+            }
+            catch (Win32Exception ex)
+            {
+                System.Windows.MessageBox.Show("运行失败\n" + ex.Message, "结果");
+                SetProcedureState(false);
+                return;
+            }
+            _process = process;
             // Asynchronous reads can only begin after Start. Output lines then arrive on
             // background threads, so they update only counters and the timer draws the progress.
             process.BeginOutputReadLine();//开始异步读取  
@@ -281,11 +292,13 @@ namespace WpfApp1
         }
         private void CmdProcess_Exited(object sender, EventArgs e)
         {
+            // Waits until the asynchronous readers have delivered the last output and error lines.
+            ((Process)sender).WaitForExit();
             Console.WriteLine("end:"+ReceiveMes);
             // The next timer tick sees this, stops the timer and restores the buttons.
             _isRun = false;
-            // ReceiveMes stays null unless some conversion error line arrived, so null or empty
-            // means every image converted.
+            // ReceiveMes stays null unless some conversion error line arrived; null or empty with no
+            // error output means every image converted.
             if (ReceiveMes!=null && ReceiveMes != string.Empty)
             {
                 // Removing the marker and the "|" separators leaves the failed names; ".png" is
@@ -304,6 +317,11 @@ namespace WpfApp1
                 {
                     System.Windows.MessageBox.Show(MsgStr);
                 }
+            }
+            else if (!string.IsNullOrEmpty(_errorStr))
+            {
+                // The converter wrote only to its error stream, e.g. when it crashed.
+                System.Windows.MessageBox.Show("运行失败\n" + _errorStr, "结果");
             }
             else
             {

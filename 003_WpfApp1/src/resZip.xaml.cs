@@ -22,7 +22,8 @@ namespace WpfApp1 {
 
         public event DelReadErrOutputRes ReadErrOutput;
         /// <summary>
-        /// Kept in a field so the Exited handler can close it.
+        /// Kept in a field so the Exited handler can close it, and closing the window can kill it
+        /// while it is still running.
         /// </summary>
         Process exep;
         const string FolderName = "res_zip";
@@ -107,10 +108,14 @@ namespace WpfApp1 {
             Util.SaveFolderPath(FolderName, "output", textBox2.Text);
         }
         private void windows_close(object sender, System.ComponentModel.CancelEventArgs e) {
-            Process[] myproc = Process.GetProcesses();
-            for(int i = 0; i <= myproc.Length - 1; i++) {
-                if(myproc[i].ProcessName == "cmd" || myproc[i].ProcessName == "CallPython") {
-                    myproc[i].Kill();
+            if(exep != null) {
+                // After the Exited handler has closed it (or if it never started), exep no longer
+                // has a process and HasExited throws.
+                try {
+                    if(!exep.HasExited)
+                        exep.Kill();
+                }
+                catch(InvalidOperationException) {
                 }
             }
             Environment.Exit(0);
@@ -187,7 +192,14 @@ namespace WpfApp1 {
             // Needed for Exited to fire. Exited runs on a thread-pool thread.
             exep.EnableRaisingEvents = true;
             exep.Exited += CmdProcess_Exited;
-            exep.Start();
+            try {
+                exep.Start();
+            }
+            catch(System.ComponentModel.Win32Exception ex) {
+                MessageBox.Show("运行失败\n" + ex.Message, "结果");
+                setProcedureState(false);
+                return;
+            }
             exep.BeginOutputReadLine();
             exep.BeginErrorReadLine();
             // A 500 ms poll on the UI thread restores the buttons after isRun turns false.
@@ -227,6 +239,8 @@ namespace WpfApp1 {
 
         }
         private void CmdProcess_Exited(object sender, EventArgs e) {
+            // Waits until the asynchronous readers have delivered the last error lines.
+            exep.WaitForExit();
             // Releases the process handle. After this, exep's members can no longer be read.
             exep.Close();
             isRun = false;
