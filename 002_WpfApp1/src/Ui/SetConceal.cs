@@ -87,8 +87,14 @@ namespace WpfApp1.Ui
 						num = 1;
 					}
 					// Finds a command at the start of the line followed by a space. When both
-					// patterns match, this one decides which name is recorded.
+					// patterns match, this one decides which name is recorded. A two-word command such
+					// as "LOADVAR HUMAN" is taken when its two words are listed together.
 					string value2 = new Regex("^([\\w]+) ", RegexOptions.IgnoreCase).Match(text2).Groups[1].Value;
+					string value3 = new Regex("^([\\w]+ [\\w]+) ", RegexOptions.IgnoreCase).Match(text2).Groups[1].Value;
+					if (this.orderName.ContainsKey(value3))
+					{
+						value2 = value3;
+					}
 					bool flag2;
 					if (!string.IsNullOrEmpty(value2) && this.orderName.TryGetValue(value2, out flag2))
 					{

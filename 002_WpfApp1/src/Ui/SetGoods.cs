@@ -133,7 +133,7 @@ namespace WpfApp1.Ui
 
                 for (int index = 0; index <= sheet.LastRowNum; index++)
                 {
-                    if (sheet.GetRow(index).GetCell(1) == null)
+                    if (sheet.GetRow(index)?.GetCell(1) == null)
                     {
                         continue;
                     }
@@ -171,7 +171,7 @@ namespace WpfApp1.Ui
                 for (int index = 0; index <= sheet.LastRowNum; index++)
                 {
                     IRow row = sheet.GetRow(index);
-                    if (row.GetCell(1) == null)
+                    if (row?.GetCell(1) == null)
                     {
                         continue;
                     }

@@ -33,11 +33,20 @@ namespace WpfApp1.Ui
             // read from files 0 and 1 becomes text like "0#1#100|1#1#80".
             this.abilitysDic = new Dictionary<int, string>();
             string msg2 = this.ReadTxtMes2(0);
-            
+            if (msg2 != string.Empty)
+            {
+                return msg2;
+            }
             string msg3 = this.ReadTxtMes2(1);
-
+            if (msg3 != string.Empty)
+            {
+                return msg3;
+            }
             string msg4 = this.ReadTxtMes2(2);
-
+            if (msg4 != string.Empty)
+            {
+                return msg4;
+            }
             string msg5 = SetEquipXls();
             if (msg5 != string.Empty)
             {

@@ -69,11 +69,16 @@ namespace WpfApp1.Ui
                 if (Util.IsChina(mapName))
                 {
                     string fPath = Path.GetDirectoryName(mapFile);
-                    string newName = "prcmap" + maxIndex.ToString();
+                    // Keys are base names without folder, so one name in two folders gets the
+                    // same prcmapN in both. File.Move throws if the target prcmapN.map already
+                    // exists.
+                    if (this.txtChangeDic.TryGetValue(mapName, out string newName))
+                    {
+                        File.Move(mapFile, Path.Combine(fPath, newName + ".map"));
+                        continue;
+                    }
+                    newName = "prcmap" + maxIndex.ToString();
                     string newPath = Path.Combine(fPath, newName + ".map");
-                    // Keys are base names without folder, so one name in two folders makes Add
-                    // throw after the first move. File.Move also throws if the target prcmapN.map
-                    // already exists.
                     this.txtChangeDic.Add(mapName, newName);
                     File.Move(mapFile, newPath);
                     maxIndex++; ;
@@ -94,10 +99,10 @@ namespace WpfApp1.Ui
             string oldText = File.ReadAllText(outPath, Encoding.Default);
 
 
-            foreach (var txtCd in this.txtChangeDic)
+            foreach (var txtCd in this.txtChangeDic.OrderByDescending(t => t.Key.Length))
             {
-                // Plain substring replace over the whole text, comment lines included. A name
-                // contained in a longer name is changed too.
+                // Plain substring replace over the whole text, comment lines included. Longer
+                // names go first, so a name contained in a longer name does not break it.
                 oldText = oldText.Replace(txtCd.Key, txtCd.Value);
             }
 
@@ -185,6 +190,7 @@ namespace WpfApp1.Ui
                         string[] title4s = str.Split(new string[] { "->" }, System.StringSplitOptions.RemoveEmptyEntries);
                         if (title4s.Length < 2)
                         {
+                            writeText = writeText + tituleStr + "\r\n";
                             continue;
                         }
                         string mapHeadTit4 = new Regex(
@@ -266,9 +272,10 @@ namespace WpfApp1.Ui
                 string mapName = Path.GetFileNameWithoutExtension(mapFile);
                 // Each match renames within fname; the file is moved once, at the end.
                 string fname = Path.GetFileName(mapFile);
-                // "A-B.txt" with A in txtChangeDic becomes "prcmapN-B.txt".
+                // "A-B.txt" with A in txtChangeDic becomes "prcmapN-B.txt". Longer parts go
+                // first, so a part contained in a longer part does not break it.
                 string[] mapStrs = mapName.Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
-                foreach (var str in mapStrs)
+                foreach (var str in mapStrs.OrderByDescending(s => s.Length))
                 {
                     string keyStr;
                     if (this.txtChangeDic.TryGetValue(str,out keyStr))

@@ -27,15 +27,21 @@ namespace WpfApp1.Ui
             equipDictionary = new Dictionary<string, string> { };
 
             //通知cfg_item.xls remark ORGPRICE
-            ReadTxtDir("ItemDescList.txt", 0);
+            var errPath = ReadTxtDir("ItemDescList.txt", 0);
+            if (errPath != String.Empty)
+                return errPath;
             //通知cfg_equip.xls remark ORGPRICE
-            ReadTxtDir("ItemDescTopList.txt", 1);
+            errPath = ReadTxtDir("ItemDescTopList.txt", 1);
+            if (errPath != String.Empty)
+                return errPath;
             //通知cfg_equip.xls ez remark ORGPRICE
-            ReadTxtDir("DzitemDescList.txt", 1);
+            errPath = ReadTxtDir("DzitemDescList.txt", 1);
+            if (errPath != String.Empty)
+                return errPath;
 
             // Both sheets are matched against the same dictionary, so a name from any of the three
             // files lands in whichever sheet lists it.
-            var errPath = SetItemDescList();
+            errPath = SetItemDescList();
             if (errPath != String.Empty)
                 return errPath;
             errPath = SetCfgItem();
@@ -124,7 +130,7 @@ namespace WpfApp1.Ui
                 for (int i = 0; i <= sheetIn.LastRowNum; i++)
                 {
                     var rowIn = sheetIn.GetRow(i);
-                    if (rowIn.GetCell(1) != null)
+                    if (rowIn != null && rowIn.GetCell(1) != null)
                     {
                         // Matches on the cell's displayed text, which must equal a dictionary key
                         // exactly.
@@ -161,7 +167,7 @@ namespace WpfApp1.Ui
                 for (int i = 0; i <= sheetIn.LastRowNum; i++)
                 {
                     var rowIn = sheetIn.GetRow(i);
-                    if (rowIn.GetCell(1) != null)
+                    if (rowIn != null && rowIn.GetCell(1) != null)
                     {
                         string resName = rowIn.GetCell(1).ToString();
                         String tempOutStr;

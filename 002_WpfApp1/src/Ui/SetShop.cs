@@ -145,7 +145,7 @@ namespace WpfApp1.Ui
                 for (int i = 0; i <= sheetMyname.LastRowNum; i++)
                 {
                     var rowMyName = sheetMyname.GetRow(rowId);
-                    if (rowMyName.GetCell(0) != null && rowMyName.GetCell(1) != null)
+                    if (rowMyName != null && rowMyName.GetCell(0) != null && rowMyName.GetCell(1) != null)
                     {
                         string idStr = rowMyName.GetCell(0).ToString();
                         string nameStr = rowMyName.GetCell(1).ToString();
@@ -182,7 +182,7 @@ namespace WpfApp1.Ui
                 for (int i = 0; i <= sheetMyname.LastRowNum; i++)
                 {
                     var rowMyName = sheetMyname.GetRow(rowId);
-                    if (rowMyName.GetCell(0) != null && rowMyName.GetCell(1) != null)
+                    if (rowMyName != null && rowMyName.GetCell(0) != null && rowMyName.GetCell(1) != null)
                     {
                         string idStr = rowMyName.GetCell(0).ToString();
                         string nameStr = rowMyName.GetCell(1).ToString();

@@ -27,13 +27,17 @@ namespace WpfApp1.Ui
             SetGroupDictionary();
 
             //读取所有装备原始信息
-            ReadGroupItemList();
+            String errPath = ReadGroupItemList();
+            if (errPath != String.Empty)
+                return errPath;
 
             //读取所有套装信息,把套装提醒追加到suitDictionary
-            ReadTxtDir("TzItemDescList.txt");
+            errPath = ReadTxtDir("TzItemDescList.txt");
+            if (errPath != String.Empty)
+                return errPath;
 
             //把套装信息写入xls
-            String errPath = SetCfgSuitXls();
+            errPath = SetCfgSuitXls();
             if (errPath != String.Empty)
                 return errPath;
 
