@@ -116,6 +116,7 @@ namespace WpfApp1.Tests
             f.Text("Exps.ini", "[Setup]", "Level9=1", "[Exp]", "Level1=100", "Level2=250", "[Other]", "Level3=9");
             f.Text("LevelAbilitys0.ini", "[1]", "MaxHP=20", "DC=1-2", "[2]", "MaxHP=30");
             f.Text("LevelAbilitys1.ini", "[1]", "AC=3-4");
+            f.Text("LevelAbilitys2.ini");
 
             Assert.Equal("导出成功！", new SetLevel().executeXml(f.Mir200));
 
@@ -185,6 +186,64 @@ namespace WpfApp1.Tests
             Assert.Equal("缺少cfg_item.xls", new SetShop().executeXml(f.Envir));
             f.Text("Envir/ItemRuleList.txt", "屠龙 1 0 0 1 0 0 0");
             Assert.Equal("缺少" + Path.Combine(f.Envir, "GameLogItemNameList.txt"), new SetGoods().executeXml(f.Envir));
+
+            f.Text("Envir/ItemDescList.txt", "屠龙=250/攻击+10");
+            Assert.Equal("缺少" + Path.Combine(f.Envir, "ItemDescTopList.txt"), new SetRemark().executeXml(f.Envir));
+            Assert.Equal("缺少" + Path.Combine(f.Envir, "GroupItemList.txt"), new SetSuit().executeXml(f.Envir));
+            f.Text("Envir/GroupItemList.txt", "1 2 圣战套 圣战头盔|圣战项链 1|0|3 10|0|5 0|7 套装已激活");
+            Assert.Equal("缺少" + Path.Combine(f.Envir, "TzItemDescList.txt"), new SetSuit().executeXml(f.Envir));
+            Assert.False(File.Exists(Path.Combine(f.Envir, "Data", "cfg_suit.xls")));
+            f.Text("Exps.ini", "[Exp]", "Level1=100");
+            Assert.Equal("缺少" + Path.Combine(f.Mir200, "LevelAbilitys0.ini"), new SetLevel().executeXml(f.Mir200));
+        }
+
+        [Fact]
+        public void SheetJobsSkipBlankRows()
+        {
+            ServerFolder f = new ServerFolder();
+            f.Text("Envir/ShopItemList.txt", "3\t屠龙\t0\t1000|0", "0\t金创药\t0\t50|3");
+            f.Text("Envir/ItemRuleList.txt", "屠龙 1 0 0 1 0 0 0", "金创药 0 0 1 0 0 0 0");
+            f.Text("Envir/GameLogItemNameList.txt", "屠龙");
+            f.Text("Envir/ItemDescList.txt", "屠龙=250/攻击+10");
+            f.Text("Envir/ItemDescTopList.txt", "金创药={恢复/FCOLOR=249}");
+            f.Text("Envir/DzitemDescList.txt");
+            f.Sheet("Envir/Data/cfg_equip.xls", new object[] { "//ver" }, null, new object[] { 101, "屠龙" });
+            f.Sheet("Envir/Data/cfg_item.xls", new object[] { "//ver" }, null, new object[] { 201, "金创药" });
+
+            Assert.Equal("导出成功！", new SetShop().executeXml(f.Envir));
+            Assert.Equal("导出成功！", new SetGoods().executeXml(f.Envir));
+            Assert.Equal("导出成功！", new SetRemark().executeXml(f.Envir));
+
+            ISheet store = f.ReadSheet("Envir/Data/cfg_store.xls");
+            AssertRow(store, 5, 1, 101, "屠龙");
+            AssertRow(store, 6, 2, 201, "金创药");
+            ISheet equip = f.ReadSheet("Envir/Data/cfg_equip.xls");
+            Assert.Equal("1|4", Cell(equip, 2, 17));
+            Assert.Equal("1", Cell(equip, 2, 27));
+            Assert.Equal("<攻击+10/FCOLOR=250#0>\\", Cell(equip, 2, 20));
+            ISheet item = f.ReadSheet("Envir/Data/cfg_item.xls");
+            Assert.Equal("3", Cell(item, 2, 17));
+            Assert.Equal("<恢复/FCOLOR=249#1>\\", Cell(item, 2, 20));
+        }
+
+        [Fact]
+        public void MapToLowerKeepsOneNamePerMapAndLongerNamesWhole()
+        {
+            ServerFolder f = new ServerFolder();
+            f.Text("Map/比奇.map");
+            f.Text("Map/a/比奇.map");
+            f.Text("Map/b/比奇城.map");
+            f.Text("Envir/MapInfo.txt", "[比奇 新手村]", "[比奇城 王城]");
+            f.Text("Envir/Market_Def/比奇-比奇城.txt");
+
+            Assert.Equal("修改成功！", new SetMapToLower().executeXml(f.Envir, Path.Combine(f.Mir200, "Map")));
+
+            Dictionary<string, string> names = JsonConvert.DeserializeObject<Dictionary<string, string>>(f.ReadText("Envir/Data/地图小写.txt"));
+            Assert.Equal(new[] { names["比奇"] + ".map" }, f.Names("Map/a"));
+            Assert.Contains(names["比奇"] + ".map", f.Names("Map"));
+            Assert.Equal(new[] { names["比奇城"] + ".map" }, f.Names("Map/b"));
+            Assert.Equal("[" + names["比奇"] + " 新手村]\r\n[" + names["比奇城"] + " 王城]", f.ReadText("Envir/MapInfo.txt"));
+            Assert.Equal(new[] { names["比奇"] + "-" + names["比奇城"] + ".txt" }, f.Names("Envir/Market_Def"));
         }
     }
 }

@@ -44,7 +44,8 @@ namespace WpfApp1.Tests
         }
 
         /// <summary>
-        /// Writes an .xls whose first sheet holds the rows; a null value leaves its cell out.
+        /// Writes an .xls whose first sheet holds the rows; a null value leaves its cell out, and a
+        /// null row leaves the row out.
         /// </summary>
         public void Sheet(string relative, params object[][] rows)
         {
@@ -52,6 +53,8 @@ namespace WpfApp1.Tests
             ISheet sheet = workbook.CreateSheet("Sheet1");
             for (int r = 0; r < rows.Length; r++)
             {
+                if (rows[r] == null)
+                    continue;
                 IRow row = sheet.CreateRow(r);
                 for (int c = 0; c < rows[r].Length; c++)
                 {
