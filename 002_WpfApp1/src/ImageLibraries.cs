@@ -319,11 +319,15 @@ namespace WpfApp1
                 System.IO.FileStream file;
                 file = System.IO.File.Open(tempFile, System.IO.FileMode.Open);
                 // Clone gives an image that does not depend on the stream. file is closed only
-                // after the PNG is saved.
-                System.Drawing.Bitmap src = new System.Drawing.Bitmap(
-                    System.Drawing.Image.FromStream(file).Clone() as System.Drawing.Image);
-
-                src = GeneralConvert(src, Color.Black);
+                // after the PNG is saved. The decoded image, its clone and the bitmap before
+                // GeneralConvert are disposed once converted.
+                System.Drawing.Bitmap src;
+                using (System.Drawing.Image decoded = System.Drawing.Image.FromStream(file))
+                using (System.Drawing.Image clone = decoded.Clone() as System.Drawing.Image)
+                using (System.Drawing.Bitmap raw = new System.Drawing.Bitmap(clone))
+                {
+                    src = GeneralConvert(raw, Color.Black);
+                }
 
                 if(isImageMis==true)
                 {
@@ -334,6 +338,7 @@ namespace WpfApp1
 
                     src1.Save(libPath + "\\" + imageFileName + ".png");
                     src1.Dispose();
+                    src.Dispose();
                 }
                 else
                 {

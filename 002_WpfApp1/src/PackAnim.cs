@@ -13,7 +13,7 @@ namespace WpfApp1
     {
         public static string configName;
         /// <summary>
-        /// Static, so records build up over every call in the process.
+        /// Static, but RunPackAnim starts it empty on each call.
         /// </summary>
         public static List<string> offsets_map_sfx = new List<string>();
         public Dictionary<string, string> framename_map = new Dictionary<string, string>();
@@ -23,7 +23,8 @@ namespace WpfApp1
         public static bool isWait = true;
 
         /// <summary>
-        /// Static and only added to, so later calls return earlier entries too.
+        /// Static, but RunPackAnim starts it empty on each call, so a call returns only its own
+        /// entries.
         /// </summary>
         public static Dictionary<string, Dictionary<string, string>> offsets_map = new Dictionary<string, Dictionary<string, string>>();
 
@@ -32,6 +33,9 @@ namespace WpfApp1
             framename_map_out = framename_map;
             offset_support_out = false;
             Path_list = new List<string>();
+            configName = null;
+            offsets_map_sfx = new List<string>();
+            offsets_map = new Dictionary<string, Dictionary<string, string>>();
             string folder_name = Path.GetFileNameWithoutExtension(input_path);
             string output_path = output_path1;
             try
@@ -136,7 +140,7 @@ namespace WpfApp1
         {
             try
             {
-                FileStream fs = new FileStream(file_path, FileMode.OpenOrCreate);
+                FileStream fs = new FileStream(file_path, FileMode.Create);
                 //获取StreamWriter对象
                 StreamWriter sw = new StreamWriter(fs);
                 foreach (var item in offsets_map_sfx)
@@ -192,9 +196,8 @@ namespace WpfApp1
                                     }
                                 }
                             }
-                            // offsets_map_sfx is static and never cleared. Each save writes every
-                            // record gathered so far, including those from earlier folders and
-                            // calls.
+                            // Each save rewrites the file with every record this call has gathered
+                            // so far.
                             SaveOffsets(offset_path);
                         }
                         // Second layout: the offset folder sits inside the frame folder. PNGs are
@@ -372,7 +375,7 @@ internal class Transformers {
             // Distinct keeps the first occurrence, but entry order depends on when the parallel
             // folders finished.
             var config_list = outConfigList.Distinct();
-                FileStream fs = new FileStream(System.IO.Path.Combine(output_path, "ModelAtlasSplitConfigs.txt"), FileMode.OpenOrCreate);
+                FileStream fs = new FileStream(System.IO.Path.Combine(output_path, "ModelAtlasSplitConfigs.txt"), FileMode.Create);
                 //获取StreamWriter对象
                 StreamWriter sw = new StreamWriter(fs);
                 foreach (var item in config_list) {
@@ -535,12 +538,12 @@ internal class Transformers {
 					string folder_name = generate_folder_name(direction);
 
                     // 如果 dif_count 大于1, 表示配置的输出文件夹文件个数大于1
-                    if (self_id!=-1) {
+                    if (self_id!=-1 && TypeDirectory.ContainsKey(category)) {
                         // This line is written once per direction, so duplicates are expected and
                         // SaveConfigs removes them. Example: monster, id 12, sex 1, action 3,
-                        // dif_count 2 gives "2,12,1,3,2". GetTypeNum throws for a category missing
-                        // from TypeDirectory. The catch below turns that into a message box and
-                        // stops this folder.
+                        // dif_count 2 gives "2,12,1,3,2". A category with no number in
+                        // TypeDirectory (aaa, mount_head, mount_body) gets no line but is still
+                        // packed.
                         int typeNum = GetTypeNum(category);
                         string difCount = dif_count == 1 ? "" : "," + dif_count.ToString();
                         lock (outConfigList) {
@@ -579,9 +582,9 @@ internal class Transformers {
                         double total_count = group.Keys.Count * file_list.Keys.Count;
                         double interval = dif_count; // 分解为多快
                         double frame_interval = total_count / interval; // 每帧分块索引数   
-						// The keys are not sorted. The frame number follows dictionary enumeration
-						// order, not the index parsed from the file name.
-						foreach (int key in group.Keys) {       
+						// The frame number follows the index parsed from the file name, so "walk_0_10"
+						// comes after "walk_0_2".
+						foreach (int key in group.Keys.OrderBy(k => k)) {       
 							string file_name = generate_filename(direction, frame);                     
 							if (file_name != null) {
                                 string target_folder_path = "";

@@ -51,12 +51,12 @@ namespace WpfApp1
         public static string[] action_keys = { "start", "frame", "skip", "output" };
         /// <summary>
         /// Composite format for the numeric part of an input file name: "{0:D6}" turns index 12
-        /// into "000012". ReadJsonFormat can replace it from the config.
+        /// into "000012". ReadJsonFormat sets it from the config on each run, "{0:D6}" when the
+        /// config has none.
         /// </summary>
         public static string img_name_format = "{0:D6}";
         /// <summary>
-        /// RunSplit does not reset this, so a config with start_img 0 or no start_img keeps the
-        /// value an earlier run set.
+        /// RunSplit sets this on each run; a config with start_img 0 or no start_img gives 0.
         /// </summary>
         public static int start_img_id = 0;
         public static List<Action> actions;
@@ -172,9 +172,9 @@ namespace WpfApp1
         {
             try
             {
-                // OpenOrCreate does not truncate an existing file; RunSplit recreated the output
-                // folder just before this. Any write error is swallowed and leaves a partial file.
-                FileStream fs = new FileStream(@file_path, FileMode.OpenOrCreate);
+                // Create empties an existing file first. Any write error is swallowed and leaves a
+                // partial file.
+                FileStream fs = new FileStream(@file_path, FileMode.Create);
                 StreamWriter sw = new StreamWriter(fs);
 
                 foreach (string s in offsets_map)
@@ -209,10 +209,10 @@ namespace WpfApp1
 
         /// <summary>
         /// Folds one image's opaque bounds into a running crop box. x and y hold the leftmost and
-        /// rightmost opaque columns; x2 and y2 hold the top and bottom rows. The new offset is the
-        /// smaller of the old offset and this image's edge. The new size is the larger of the old
-        /// size and this image's span. Example: opaque columns 10..30 give a span of 20 and an
-        /// offsetX of at most 10. This method disposes img.
+        /// rightmost opaque columns; x2 and y2 hold the top and bottom rows. The new box is the
+        /// union of the old box (none while its size is 0 or less) and this image's opaque pixels,
+        /// last column and row included. Example: opaque columns 10..30 give an offsetX of at
+        /// most 10 and a right edge of at least 31. This method disposes img.
         /// </summary>
         public static void GetPngSize(Image img, int minoffsetX, int minoffsetY, int maxwidth, int maxheight, out int width, out int height, out int offsetX, out int offsetY)
         {
@@ -224,7 +224,7 @@ namespace WpfApp1
             int widths = img.Width;
 
             // These start at 480 so the first opaque pixel replaces them. An image with no opaque
-            // pixel has a span of -480, so the running width and height stay as they were.
+            // pixel has a right edge of 1 and an offset of 480, so a running box stays as it was.
             int x = 480;
             int x2 = 480;
             int y2 = 0;
@@ -249,10 +249,10 @@ namespace WpfApp1
             img1.Dispose();
             img.Dispose();
 
-            width = maxwidth > (y - x) ? maxwidth : (y - x);
-            height = maxheight > (y2 - x2) ? maxheight : (y2 - x2);
             offsetX = minoffsetX < x ? minoffsetX : x;
             offsetY = minoffsetY < x2 ? minoffsetY : x2;
+            width = (maxwidth > 0 && minoffsetX + maxwidth > y + 1 ? minoffsetX + maxwidth : y + 1) - offsetX;
+            height = (maxheight > 0 && minoffsetY + maxheight > y2 + 1 ? minoffsetY + maxheight : y2 + 1) - offsetY;
 
         }
 
@@ -707,13 +707,13 @@ namespace WpfApp1
                 }
                 else
                 {
-                    return img_name_format;
+                    return "{0:D6}";
                 }
                 
             }
             else
             {
-                return img_name_format;
+                return "{0:D6}";
             }
             
         }
@@ -728,8 +728,8 @@ namespace WpfApp1
             sr.Close();
             Data config = JsonConvert.DeserializeObject<Data>(fileContent);
 
-            // start_img is an int, so 0 and a missing key look the same; both keep the current
-            // start_img_id. The digit filter drops a minus sign, turning -5 into 5.
+            // start_img is an int, so 0 and a missing key look the same; both give 0. The digit
+            // filter drops a minus sign, turning -5 into 5.
             if (config.start_img !=0)
             {
                 if (config.start_img.ToString().Length > 0)
@@ -743,12 +743,12 @@ namespace WpfApp1
                 }
                 else
                 {
-                    return start_img_id;
+                    return 0;
                 }
             }
             else
             {
-                return start_img_id;
+                return 0;
             }
 
         }

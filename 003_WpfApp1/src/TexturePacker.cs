@@ -26,6 +26,10 @@ public partial class TexturePacker
     private bool _isRun = true;
     private Timer _timerGetTime;
     /// <summary>
+    /// The helper process this window started last; closing the window kills it if it still runs.
+    /// </summary>
+    private Process _cmdProcess;
+    /// <summary>
     /// Any line on the helper's stderr counts the run as failed. The lines are joined with "|".
     /// </summary>
     public string ErrorMes;
@@ -127,12 +131,18 @@ public partial class TexturePacker
 
     private void Windows_close(object sender, CancelEventArgs e)
     {
-        // Kills every running process named cmd or CallPython, not only the one started by this
-        // screen.
-        var arrProcess = Process.GetProcesses();
-        for (var i = 0; i <= arrProcess.Length - 1; i++)
-            if (arrProcess[i].ProcessName == "cmd" || arrProcess[i].ProcessName == "CallPython")
-                arrProcess[i].Kill();
+        // Kills only the helper started by this screen, if it is still running; it may exit on
+        // its own at any moment.
+        if (_cmdProcess != null)
+        {
+            try
+            {
+                if (!_cmdProcess.HasExited) _cmdProcess.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
+        }
 
         Environment.Exit(0);
     }
@@ -161,8 +171,14 @@ public partial class TexturePacker
         _isRun = true;
         ErrorMes = string.Empty;
         // The output subfolder takes the last segment of the input path, e.g. D:\in\items gives
-        // items.
-        var combinePath = Path.GetFileNameWithoutExtension(textBox1.Text);
+        // items and D:\in\my.items gives my.items. A drive root has none and is refused.
+        var combinePath = Path.GetFileName(textBox1.Text.TrimEnd('\\', '/'));
+        if (combinePath.Length == 0)
+        {
+            MessageBox.Show("请选择磁盘根目录以外的文件夹！");
+            SetProcedureState(false);
+            return;
+        }
         var tstr = GetTStr(mes1.Text, mes2.Text);
         // Any existing output subfolder with this name is deleted before the run.
         var outputPath = GetOutPath(combinePath);
@@ -190,6 +206,7 @@ public partial class TexturePacker
         // Without this, Exited never fires and the screen stays in the running state.
         cmdProcess.EnableRaisingEvents = true;
         cmdProcess.Exited += CmdProcess_Exited;
+        _cmdProcess = cmdProcess;
         cmdProcess.Start();
         cmdProcess.BeginOutputReadLine();
         cmdProcess.BeginErrorReadLine();
@@ -257,6 +274,8 @@ public partial class TexturePacker
 
     private void CmdProcess_Exited(object? sender, EventArgs e)
     {
+        // Waits until the asynchronous readers have passed on every stderr line.
+        ((Process)sender).WaitForExit();
         _isRun = false;
 
         if (string.IsNullOrEmpty(ErrorMes))

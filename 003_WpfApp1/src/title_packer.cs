@@ -28,6 +28,7 @@ namespace WpfApp1
         {
             DirectoryInfo d = new DirectoryInfo(path);
             double fileCount = 0;
+            double max_idx = -1;
             List<string> filesName = new List<string>();
 
             //获取指定文件个数
@@ -35,10 +36,16 @@ namespace WpfApp1
             {
                 fileCount += 1;
                 filesName.Add(file.Name);
+                if (double.TryParse(file.Name.Split('.')[0], out double idx) && idx > max_idx)
+                {
+                    max_idx = idx;
+                }
             }
             Console.WriteLine("file_count === " + fileCount.ToString());
             //需要打包的list包数
-            pack_count = (Math.Ceiling(fileCount / int.Parse(num)));
+            // Enough batch folders for the highest file number, e.g. files 1 to 10 with batch size
+            // 10 give folders 0 and 1.
+            pack_count = getPackIdx(max_idx, int.Parse(num)) + 1;
             Console.WriteLine("====" + Math.Ceiling(pack_count).ToString());
 
             //创建目录
@@ -84,6 +91,7 @@ namespace WpfApp1
             catch (Exception e)
             {
                MessageBox.Show(e.Message);
+               return e.Message;
             }
 
             string bigger_alias_png_path = Path.Combine(output_path, "bigger_alias.png");
@@ -139,6 +147,8 @@ namespace WpfApp1
 
             // Closing input tells cmd no more commands follow.
             p.StandardInput.Close();
+            // Standard output is read alongside, so neither pipe fills and blocks cmd.
+            Task<string> output = p.StandardOutput.ReadToEndAsync();
             string resultString = p.StandardError.ReadToEnd();
             Console.WriteLine("resultString ===== " + resultString);
             // Any error text left after removing quotes counts as failure.
@@ -211,7 +221,9 @@ namespace WpfApp1
             }
             catch (Exception e)
             {
+                // Shown, then passed on so that runPacker reports the failure.
                 MessageBox.Show(e.Message);
+                throw;
             }
         }
 

@@ -26,7 +26,7 @@ namespace WpfApp1.Tests
             {
                 using (Bitmap bitmap = new Bitmap(1, 1))
                 {
-                    bitmap.SetPixel(0, 0, Color.FromArgb(255, id * 40, 0, 0));
+                    bitmap.SetPixel(0, 0, Color.FromArgb(255, id * 30, 0, 0));
                     bitmap.Save(Path.Combine(dir, string.Format("{0:D6}.png", id)));
                 }
                 if (placements)
@@ -100,6 +100,37 @@ namespace WpfApp1.Tests
 
             Assert.Equal(Md5(Path.Combine(input, "000000.png")), Md5(Path.Combine(output, "0", "男", "stand", "stand_0_0000.png")));
             Assert.Equal(Md5(Path.Combine(input, "000003.png")), Md5(Path.Combine(output, "0", "女", "stand", "stand_0_0001.png")));
+        }
+
+        [Fact]
+        public void ConfigWithoutStartImgOrFormatUsesDefaultsAfterOneThatSetThem()
+        {
+            string input = MakeFrames(new[] { 0, 1, 2, 3, 4, 5, 6, 7 }, false);
+            string action = "\"actions\": [{\"start\": \"0\", \"frame\": \"4\", \"skip\": \"0\", \"output\": \"stand\", \"dir\": \"1\"}]";
+            File.WriteAllText(Path.Combine(input, "config.json"), "{\"image_format\": 4, \"start_img\": 2, " + action + "}");
+            new splitImage().RunSplit(input, TestFolder.Create(), out _, out _);
+            File.WriteAllText(Path.Combine(input, "config.json"), "{" + action + "}");
+
+            string result = new splitImage().RunSplit(input, TestFolder.Create(), out string output, out _);
+
+            // Default "{0:D6}" names and start 0: packs of four frames begin at 0 and 4.
+            Assert.Equal("执行成功", result);
+            Assert.Equal(Md5(Path.Combine(input, "000004.png")), Md5(Path.Combine(output, "1", "stand", "stand_0_0000.png")));
+            Assert.False(Directory.Exists(Path.Combine(output, "2")));
+        }
+
+        [Fact]
+        public void CropBoxCoversEveryFramesOpaquePixels()
+        {
+            int width = 0, height = 0, offsetX = 480, offsetY = 480;
+            foreach (Point opaque in new[] { new Point(2, 3), new Point(9, 9) })
+            {
+                Bitmap frame = new Bitmap(10, 10);
+                frame.SetPixel(opaque.X, opaque.Y, Color.Red);
+                splitImage.GetPngSize(frame, offsetX, offsetY, width, height, out width, out height, out offsetX, out offsetY);
+            }
+
+            Assert.Equal(new[] { 2, 3, 8, 7 }, new[] { offsetX, offsetY, width, height });
         }
 
         [Fact]
