@@ -80,10 +80,15 @@ public partial class WipeBlack
         };
 
         // 该事件会在进程完毕时执行
-        _bgWorker.RunWorkerCompleted += (_, _) =>
+        _bgWorker.RunWorkerCompleted += (_, args) =>
         {
             progressBar.Visibility = System.Windows.Visibility.Hidden;
             btn_start.Visibility = System.Windows.Visibility.Visible;
+            if (args.Error != null)
+            {
+                MessageBox.Show(string.Format("导出失败：{0}", args.Error.Message));
+                return;
+            }
             MessageBox.Show("导出完成");
         };
     }
@@ -101,8 +106,9 @@ public partial class WipeBlack
             foreach (var fl in files)
             {
                 // Only the first two dot-separated parts are used, so "a.b.png" is written as
-                // "a.b".
+                // "a.b". A file with no extension is written without one.
                 var fileInfos = Path.GetFileName(fl).Split('.');
+                var fileExt = fileInfos.Length > 1 ? "." + fileInfos[1].ToLower() : "";
                 // Removing the input root leaves the relative path with a leading "\", e.g.
                 // "\sub\12.png", which is appended to outputPath2.
                 var vs = fl.Split(new[] { _inputPath }, StringSplitOptions.RemoveEmptyEntries);
@@ -115,12 +121,12 @@ public partial class WipeBlack
                 {
                     // Example: "12.PNG" becomes "000012.png". Non-numeric names keep their base
                     // name, and their extension is lowercased.
-                    var fileStr = string.Format(targetPath + "\\{0:D6}.{1}", filId, fileInfos[1].ToLower());
+                    var fileStr = string.Format(targetPath + "\\{0:D6}{1}", filId, fileExt);
                     File.Copy(fl, fileStr, true);
                 }
                 else
                 {
-                    var fileStr = string.Format(targetPath + "\\{0}.{1}", fileInfos[0], fileInfos[1].ToLower());
+                    var fileStr = string.Format(targetPath + "\\{0}{1}", fileInfos[0], fileExt);
                     File.Copy(fl, fileStr, true);
                 }
 

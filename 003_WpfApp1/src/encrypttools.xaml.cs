@@ -23,7 +23,7 @@ namespace WpfApp1
 
         /// <summary>
         /// GetFiles appends to this list, and the encrypt and decrypt loops rewrite every path it
-        /// holds in place.
+        /// holds in place. Each run clears it first, so only the current output folder is listed.
         /// </summary>
         public List<string> file_list = new List<string>();
 
@@ -63,6 +63,7 @@ namespace WpfApp1
             string txtSecretPwd = "YOUR_SECRET_KEY";
             // The copy must run before GetFiles so that the listing picks up the copied files.
             CopyFile(this.text_box1.Text.ToString(), this.text_box2.Text.ToString());
+            file_list.Clear();
             this.GetFiles(this.text_box2.Text.ToString());
 
             foreach (var file_path in file_list)
@@ -232,9 +233,8 @@ namespace WpfApp1
             return path_dir;
         }
         /// <summary>
-        /// Same copy-then-rewrite flow as encryption. Each copy is read as UTF-8 text, and only
-        /// files whose text contains the signature are rewritten, with the decrypted string saved
-        /// as UTF-8.
+        /// Same copy-then-rewrite flow as encryption. Only copies that start with the signature are
+        /// rewritten: the bytes after it are decrypted and saved as they were before encryption.
         /// </summary>
         private void Decrypt_click(object sender, RoutedEventArgs e)
         {
@@ -252,6 +252,7 @@ namespace WpfApp1
             string txtSecretKey = "YOUR_SECRET_SIGN";
             string txtSecretPwd = "YOUR_SECRET_KEY";
             CopyFile(this.text_box1.Text.ToString(), this.text_box2.Text.ToString());
+            file_list.Clear();
             this.GetFiles(this.text_box2.Text.ToString());
 
             foreach (var file_path in file_list)
@@ -260,14 +261,12 @@ namespace WpfApp1
                 {
                     byte[] by = new byte[(int)fileStream.Length];
                     fileStream.Read(by, 0, by.Length);//Stream读取器的Read方法将字节流文件写入到by数组中
-                    string str = Encoding.UTF8.GetString(by);//转UTF8
-                    if (str.Contains(txtSecretKey))
+                    byte[] KeyBytes = Encoding.UTF8.GetBytes(txtSecretKey);
+                    if (by.Take(KeyBytes.Length).SequenceEqual(KeyBytes))
                     {
-                        // Every occurrence of the signature is removed, not only the leading one.
-                        // The remaining text is decrypted as Base64.
-                        str = str.Replace(txtSecretKey, "");
-                        string decrypt_str = Xxtea.XXTEA.DecryptBase64StringToString(str, txtSecretPwd);
-                        byte[] newBytes = Encoding.UTF8.GetBytes(decrypt_str);
+                        // Only the leading signature is removed. The remaining bytes are the raw
+                        // ciphertext written by encryption.
+                        byte[] newBytes = Xxtea.XXTEA.Decrypt(by.Skip(KeyBytes.Length).ToArray(), txtSecretPwd);
                         fileStream.Seek(0, SeekOrigin.Begin);
                         fileStream.SetLength(0);//清空原有文本
                         //开始写入

@@ -256,7 +256,8 @@ namespace WpfApp1
         {
             jsonLayersList = new List<JsonLayer>();
             var json_path = this.textbox3.Text.ToString();
-            jsonLayersList = ReadJsonLayerInfo(this.textbox3.Text);
+            jsonLayersList = ReadJsonLayerInfo(this.textbox3.Text) ?? new List<JsonLayer>();
+            obstacle = null;
             /////添加数据
             foreach (JsonLayer item in jsonLayersList)
             {
@@ -265,6 +266,13 @@ namespace WpfApp1
                 {
                     obstacle = item.data;
                 }
+            }
+            // No JSON file, an unreadable one, or no layer with data gives no obstacle list.
+            if (obstacle == null)
+            {
+                MessageBox.Show("读取json文件失败!");
+                label_des.Visibility = Visibility.Hidden;
+                return;
             }
             Console.WriteLine("obstacle == " + obstacle.Count);
             if (this.textbox_name.Text.Length > 0)
@@ -295,27 +303,33 @@ namespace WpfApp1
             int num = 0;
             int num2 = 0;
             // Only cells in an even row and even column start a tile, so tile numbers follow the
-            // row-major order used for the PNG names. A tile lists its top-left cell, plus the
-            // right, lower and diagonal neighbours when the whole image divides evenly by 96 and
-            // 64. With WidthCount 4, tile 0 covers cells 0, 1, 4 and 5.
+            // row-major order used for the PNG names. Each tile row starts at its row of PNGs,
+            // which may hold one more PNG than tile starts when the image has a partial cell at
+            // the right edge. A tile lists its top-left cell, plus the right, lower and diagonal
+            // neighbours that exist. With WidthCount 4, tile 0 covers cells 0, 1, 4 and 5.
+            int pngColumns = (int)Math.Ceiling(imgWidth * 1.0 / (cutwidth * Size_Cut));
             for (int i = 0; i < this.HeightCount; i++)
             {
+                if (i % 2 == 0)
+                {
+                    num = i / 2 * pngColumns;
+                }
                 for (int j = 0; j < this.WidthCount; j++)
                 {
                     if (i % 2 == 0 && j % 2 == 0)
                     {
                         this.PngMdx.Add(num, new List<int>());
                         this.PngMdx[num].Add(num2);
-                        //如果除不尽就添加别的索引
-                        if (imgWidth % (cutwidth * Size_Cut) == 0)
+                        //边上没有相邻格子时不添加
+                        if (j + 1 < this.WidthCount)
                         {
                             this.PngMdx[num].Add(num2 + 1);
                         }
-                        if (imgHeight % (cutheight * Size_Cut) == 0)
+                        if (i + 1 < this.HeightCount)
                         {
                             this.PngMdx[num].Add(num2 + this.WidthCount);
                         }
-                        if (imgHeight % (cutheight * Size_Cut) == 0 && imgWidth % (cutwidth * Size_Cut) == 0)
+                        if (i + 1 < this.HeightCount && j + 1 < this.WidthCount)
                         {
                             this.PngMdx[num].Add(num2 + this.WidthCount + 1);
                         }
@@ -358,9 +372,9 @@ namespace WpfApp1
                 }
             }
             Console.WriteLine(string.Format("mapstring ==== {0}  width = {1}  height = {2} ", mapstring.Length / 2, this.WidthCount, this.HeightCount));
-            // Integer division drops the 52-byte header once there are more than 52 cells. For 100
-            // cells, (52 + 1400) / 100 = 14.
-            if ((mapstring.Length / 2) / (this.WidthCount * this.HeightCount) != 14)
+            // Without the 52-byte header, every cell must have one 14-byte record. For 100 cells,
+            // (52 + 1400 - 52) / 100 = 14.
+            if ((mapstring.Length / 2 - 52) / (this.WidthCount * this.HeightCount) != 14)
             {
                 MessageBox.Show("生成map文件失败!");
                 label_des.Visibility = Visibility.Hidden;
@@ -393,7 +407,7 @@ namespace WpfApp1
             {
                 try
                 {
-                    if (obstacle.Count >= ob_index)
+                    if (obstacle.Count > ob_index)
                     {
                         this.mapstring = IntConvertHex(0);
                         this.mapstring = IntConvertHex(0);
@@ -445,7 +459,7 @@ namespace WpfApp1
             {
                 try
                 {
-                    if (obstacle.Count >= ob_index)
+                    if (obstacle.Count > ob_index)
                     {
                         if (obstacle[ob_index] == 1)
                         {
@@ -496,7 +510,7 @@ namespace WpfApp1
             {
                 try
                 {
-                    if (obstacle.Count >= ob_index)
+                    if (obstacle.Count > ob_index)
                     {
                         this.mapstring = IntConvertHex(0);
                         if (obstacle[ob_index] == 1)

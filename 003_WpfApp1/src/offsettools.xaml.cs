@@ -172,14 +172,18 @@ namespace WpfApp1
             Dictionary<string, object> dic = new Dictionary<string, object>();
             string read_file = "";
             DirectoryInfo folder = new DirectoryInfo(read_file_path);
+            // A missing Placements folder stops the run with a message, keeping the old output.
+            if (!folder.Exists)
+            {
+                MessageBox.Show("找不到目录：" + read_file_path);
+                return;
+            }
             // Deleted first because OpenOrCreate below does not truncate. A shorter JSON would
             // otherwise leave old bytes at the end.
             if (File.Exists(save_file))
             {
                 File.Delete(save_file);
             }
-            // Throws DirectoryNotFoundException if the Placements folder is missing, after the old
-            // output has already been deleted.
             foreach (FileInfo file in folder.GetFiles("*.txt"))
             {
                 read_file = System.IO.Path.GetFileNameWithoutExtension(file.FullName);
@@ -193,15 +197,13 @@ namespace WpfApp1
                 Dictionary<string, int> xy_cordinate = new Dictionary<string, int>();
                 while ((line = sr.ReadLine()) != null)
                 {
-                    if (index == 0)
+                    // A first or second line that is not an integer stops the whole run with a
+                    // message naming the file, and nothing is written.
+                    if (index == 0 && !int.TryParse(line, out offset_x) || index == 1 && !int.TryParse(line, out offset_y))
                     {
-                        // A first or second line that is not an integer throws and stops the whole
-                        // run.
-                        offset_x = int.Parse(line);
-                    }
-                    if (index == 1)
-                    {
-                        offset_y = int.Parse(line);
+                        sr.Close();
+                        MessageBox.Show("偏移不是整数：" + file.FullName);
+                        return;
                     }
                     index++;
                     // Runs for every line from the second on, each time replacing the entry with

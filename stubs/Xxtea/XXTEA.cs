@@ -19,19 +19,18 @@ namespace Xxtea
             return ToBytes(v, v.Length * 4);
         }
 
-        /// <summary>Decodes Base64 text, decrypts it and returns the UTF-8 text, or null when the
+        /// <summary>Decrypts the bytes made by Encrypt and returns the plain bytes, or null when the
         /// stored length does not fit the decrypted data.</summary>
-        public static string DecryptBase64StringToString(string data, string key)
+        public static byte[] Decrypt(byte[] raw, string key)
         {
-            byte[] raw = Convert.FromBase64String(data);
-            if (raw.Length == 0) return "";
+            if (raw.Length == 0) return new byte[0];
             if (raw.Length % 4 != 0 || raw.Length < 8) return null;
             uint[] v = ToWords(raw, false);
             Decode(v, KeyWords(key));
             uint len = v[v.Length - 1];
             int max = (v.Length - 1) * 4;
             if (len > max || len <= max - 4) return null;
-            return Encoding.UTF8.GetString(ToBytes(v, (int)len));
+            return ToBytes(v, (int)len);
         }
 
         private static uint[] KeyWords(string key)
