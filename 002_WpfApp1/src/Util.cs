@@ -39,6 +39,23 @@ namespace WpfApp1
 			}
 		}
 
+		/// <summary>
+		/// Kills those of a window's started processes that still run, and empties the list. The
+		/// windows add and remove their processes under the list's lock.
+		/// </summary>
+		public static void KillProcesses(List<System.Diagnostics.Process> processes)
+		{
+			lock (processes)
+			{
+				foreach (System.Diagnostics.Process p in processes)
+				{
+					// The child may exit between the check and the kill.
+					try { if (!p.HasExited) p.Kill(); } catch (InvalidOperationException) { }
+				}
+				processes.Clear();
+			}
+		}
+
 		public static string GetClipboardData()
 		{
 			return System.Windows.Clipboard.GetText();

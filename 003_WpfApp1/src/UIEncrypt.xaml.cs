@@ -307,18 +307,7 @@ namespace WpfApp1
             SetProcedureState(false);
             bgWorker.CancelAsync(); //多线程终止操作。急刹车
             // Only the pngquant processes this window started and that are still running are ended.
-            lock (_processes)
-            {
-                foreach (Process p in _processes)
-                {
-                    if (!p.HasExited)
-                    {
-                        //结束进程
-                        p.Kill();
-                    }
-                }
-                _processes.Clear();
-            }
+            Util.KillProcesses(_processes);
 
             if (args.Error != null)
             {

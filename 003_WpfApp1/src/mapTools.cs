@@ -82,30 +82,12 @@ namespace WpfApp1
             }
 
             ///打包程序中
-            KillPackProcesses();
+            Util.KillProcesses(_packProcesses);
             // A new MainWindow is created on each return, and this window is hidden rather than
             // closed.
             MainWindow main_wd = new MainWindow();
             main_wd.Show();
             this.Hide();
-        }
-
-        /*
-         * 结束本窗口启动且仍在运行的打包进程
-         */
-        private void KillPackProcesses()
-        {
-            lock (_packProcesses)
-            {
-                foreach (Process p in _packProcesses)
-                {
-                    if (!p.HasExited)
-                    {
-                        // The child may exit between the check and the kill.
-                        try { p.Kill(); } catch (InvalidOperationException) { }
-                    }
-                }
-            }
         }
 
         /// <summary>
@@ -606,7 +588,7 @@ namespace WpfApp1
 
             ///打包程序中
             // Only the packing processes this window started are ended.
-            KillPackProcesses();
+            Util.KillProcesses(_packProcesses);
 
         }
 
@@ -715,7 +697,7 @@ namespace WpfApp1
             }
 
             ///打包程序中
-            KillPackProcesses();
+            Util.KillProcesses(_packProcesses);
             // Environment.Exit ends the whole application, not just this window.
             Environment.Exit(0);
         }

@@ -92,7 +92,7 @@ namespace WpfApp1
                 // folder.
                 bgWorker.CancelAsync();
             }
-            KillPackProcesses();
+            Util.KillProcesses(_packProcesses);
             // This window is hidden, not closed, so its state and any running worker survive while
             // MainWindow is shown.
             MainWindow main = new MainWindow();
@@ -100,24 +100,6 @@ namespace WpfApp1
             this.Hide();
             
 
-        }
-
-        /// <summary>
-        /// 结束本窗口启动且仍在运行的打包进程
-        /// </summary>
-        private void KillPackProcesses()
-        {
-            lock (_packProcesses)
-            {
-                foreach (Process p in _packProcesses)
-                {
-                    if (!p.HasExited)
-                    {
-                        // The child may exit between the check and the kill.
-                        try { p.Kill(); } catch (InvalidOperationException) { }
-                    }
-                }
-            }
         }
 
         /// <summary>
@@ -1029,7 +1011,7 @@ namespace WpfApp1
                 CheckOutPutDir();
 
                 this.Cleanup();
-                KillPackProcesses();
+                Util.KillProcesses(_packProcesses);
             }
             this.btn_command2.Visibility = Visibility.Visible;
             if (this._progressBar != null)
@@ -1316,7 +1298,7 @@ namespace WpfApp1
             {
                 bgWorker.CancelAsync();
             }
-            KillPackProcesses();
+            Util.KillProcesses(_packProcesses);
             // Ends the whole process, including any window hidden by back_event, instead of
             // closing only this window.
             System.Environment.Exit(0);
