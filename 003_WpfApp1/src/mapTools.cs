@@ -363,15 +363,14 @@ namespace WpfApp1
                 bgWorker = new BackgroundWorker();
                 string result = packer.PackerTitle(this.input_path, this.output_path, this.name, packNum, out this.pngcount);
                 Console.WriteLine("result ===== " + result);
+                label_desc.Visibility = Visibility.Hidden;
                 if (result != "运行成功")
                 {
                     // runPacker has already shown the error. Packing the incomplete batches would
                     // end the run with the success message.
-                    label_desc.Visibility = Visibility.Hidden;
                     btn_command_enable = false;
                     return;
                 }
-                label_desc.Visibility = Visibility.Hidden;
                 btn_command.Visibility = Visibility.Hidden;
                 runProgress(this.pngcount);
             }
