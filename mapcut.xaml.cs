@@ -34,7 +34,7 @@ namespace WpfApp1
         /// </summary>
         private Dictionary<int, List<int>> PngMdx = new Dictionary<int, List<int>>();
         /// <summary>
-        /// Cell size in pixels. Cropping also divides by these same figures written as literals.
+        /// Cell size in pixels. Cropping also divides the image size by these to count the cells.
         /// </summary>
         private int cutwidth = 48;
         private int cutheight = 32;
@@ -93,7 +93,6 @@ namespace WpfApp1
         public string GetButton_Click(string path_dir)
         {
             System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
-            System.Windows.PresentationSource source = System.Windows.PresentationSource.FromVisual(this);
             dialog.Description = "请选择文件夹";
             dialog.ShowNewFolderButton = true;
             dialog.SelectedPath = path_dir;
@@ -124,8 +123,7 @@ namespace WpfApp1
             {
                 return;
             }
-            string file = fileDialog.FileName;
-            this.textbox1.Text = file;
+            this.textbox1.Text = fileDialog.FileName;
         }
         /// <summary>
         /// 获取图片导出目录
@@ -191,9 +189,9 @@ namespace WpfApp1
             var imgSource = System.Drawing.Image.FromFile(inputImgPath);
             imgWidth = imgSource.Width;
             imgHeight = imgSource.Height;
-            // The cell counts use the fixed 48 × 32 cell, not cropWidth and cropHeight.
-            WidthCount = imgWidth / 48;
-            HeightCount = imgHeight / 32;
+            // The cell counts use the cutwidth × cutheight cell, not cropWidth and cropHeight.
+            WidthCount = imgWidth / cutwidth;
+            HeightCount = imgHeight / cutheight;
             // Rounding up includes partial tiles at the edges. For 1000 × 700 pixels with 96 × 64
             // tiles: 1000/96 ≈ 10.4 → 11 columns, and 700/64 ≈ 10.9 → 11 rows.
             int width = (int)Math.Ceiling(imgWidth * 1.0 / (cropWidth * 1.0));
@@ -255,7 +253,6 @@ namespace WpfApp1
         private void saveMapFile()
         {
             jsonLayersList = new List<JsonLayer>();
-            var json_path = this.textbox3.Text.ToString();
             jsonLayersList = ReadJsonLayerInfo(this.textbox3.Text) ?? new List<JsonLayer>();
             obstacle = null;
             /////添加数据
@@ -287,7 +284,7 @@ namespace WpfApp1
             mapstring = ToHexStr("YSCQMapTilesInfo");
             // The date follows the current culture's short format and is encoded with the default
             // code page. Only the first 8 bytes are written, and a shorter date throws.
-            mapstring = DataConvertToHex(DateTime.Now.ToShortDateString().ToString());
+            mapstring = DataConvertToHex(DateTime.Now.ToShortDateString());
             //第28，29两个字节是固定的为：0202
             mapstring.Append("0202");
             //30-54固定为0
@@ -300,8 +297,8 @@ namespace WpfApp1
             //根据图片大小，条记录所在图片的索引位置
 
             this.PngMdx.Clear();
-            int num = 0;
-            int num2 = 0;
+            int tileNumber = 0;
+            int cellIndex = 0;
             // Only cells in an even row and even column start a tile, so tile numbers follow the
             // row-major order used for the PNG names. Each tile row starts at its row of PNGs,
             // which may hold one more PNG than tile starts when the image has a partial cell at
@@ -312,30 +309,30 @@ namespace WpfApp1
             {
                 if (i % 2 == 0)
                 {
-                    num = i / 2 * pngColumns;
+                    tileNumber = i / 2 * pngColumns;
                 }
                 for (int j = 0; j < this.WidthCount; j++)
                 {
                     if (i % 2 == 0 && j % 2 == 0)
                     {
-                        this.PngMdx.Add(num, new List<int>());
-                        this.PngMdx[num].Add(num2);
+                        this.PngMdx.Add(tileNumber, new List<int>());
+                        this.PngMdx[tileNumber].Add(cellIndex);
                         //边上没有相邻格子时不添加
                         if (j + 1 < this.WidthCount)
                         {
-                            this.PngMdx[num].Add(num2 + 1);
+                            this.PngMdx[tileNumber].Add(cellIndex + 1);
                         }
                         if (i + 1 < this.HeightCount)
                         {
-                            this.PngMdx[num].Add(num2 + this.WidthCount);
+                            this.PngMdx[tileNumber].Add(cellIndex + this.WidthCount);
                         }
                         if (i + 1 < this.HeightCount && j + 1 < this.WidthCount)
                         {
-                            this.PngMdx[num].Add(num2 + this.WidthCount + 1);
+                            this.PngMdx[tileNumber].Add(cellIndex + this.WidthCount + 1);
                         }
-                        num++;
+                        tileNumber++;
                     }
-                    num2++;
+                    cellIndex++;
                 }
             }
             //查找索引到对应的URL
@@ -344,15 +341,14 @@ namespace WpfApp1
             // column i and row j has index j × WidthCount + i.
             for (int i = 0; i < this.WidthCount; i++)
             {
-                int num3 = 0;
                 for (int j = 0; j < HeightCount; j++)
                 {
                     foreach (KeyValuePair<int, List<int>> item in this.PngMdx)
                     {
-                        foreach (int item2 in item.Value)
+                        foreach (int cell in item.Value)
                         {
                             //WidthCount 是图片的总宽度,H就是总的OBJ序列号计数，  求余即可得出坐标系
-                            if ((item2 == j * this.WidthCount + i))
+                            if ((cell == j * this.WidthCount + i))
                             {
                                 //读取是否是新的图片，如果是重复的就改为false,这样方便图片资源切割
                                 if (dictionary.ContainsKey(item.Key))
@@ -363,12 +359,11 @@ namespace WpfApp1
                                 {
                                     dictionary.Add(item.Key, true);
                                 }
-                                this.selectindex(item.Key, item2, dictionary[item.Key]);
+                                this.selectindex(item.Key, cell, dictionary[item.Key]);
 
                             }
                         }
                     }
-                    num3++;
                 }
             }
             Console.WriteLine(string.Format("mapstring ==== {0}  width = {1}  height = {2} ", mapstring.Length / 2, this.WidthCount, this.HeightCount));
@@ -380,12 +375,12 @@ namespace WpfApp1
                 label_des.Visibility = Visibility.Hidden;
                 return;
             }
-            string text4 = System.IO.Path.Combine(this.textbox2.Text, this.Map_Name + ".map");
-            if (!File.Exists(text4))
+            string mapPath = System.IO.Path.Combine(this.textbox2.Text, this.Map_Name + ".map");
+            if (!File.Exists(mapPath))
             {
-                File.Create(text4).Close();
+                File.Create(mapPath).Close();
             }
-            FileStream fileStream = new FileStream(text4, FileMode.Create, FileAccess.Write);
+            FileStream fileStream = new FileStream(mapPath, FileMode.Create, FileAccess.Write);
             // Each pair of hex characters becomes one byte.
             for (int i = 0; i < mapstring.Length; i += 2)
             {
@@ -400,7 +395,7 @@ namespace WpfApp1
         /// puts it first and the id in byte 6, NPC puts it second and the id in byte 7. For
         /// example, new tile 5 on an obstacle gives 6 | 0x8000, written as "0680".
         /// </summary>
-        private void selectindex(int iLoop, int ob_index, bool isnew)
+        private void selectindex(int tileNumber, int ob_index, bool isnew)
         {
             //角色
             if (this.obj_checkbox.SelectedIndex == 0)
@@ -415,7 +410,7 @@ namespace WpfApp1
                         {
                             if (isnew)
                             {
-                                this.mapstring = IntConvertHex(iLoop + 1 | 0X8000);
+                                this.mapstring = IntConvertHex(tileNumber + 1 | 0X8000);
                             }
                             else
                             {
@@ -426,7 +421,7 @@ namespace WpfApp1
                         {
                             if (isnew)
                             {
-                                this.mapstring = IntConvertHex(iLoop + 1);
+                                this.mapstring = IntConvertHex(tileNumber + 1);
                             }
                             else
                             {
@@ -465,7 +460,7 @@ namespace WpfApp1
                         {
                             if (isnew)
                             {
-                                this.mapstring = IntConvertHex(iLoop + 1 | 0X8000);
+                                this.mapstring = IntConvertHex(tileNumber + 1 | 0X8000);
                             }
                             else
                             {
@@ -476,7 +471,7 @@ namespace WpfApp1
                         {
                             if (isnew)
                             {
-                                this.mapstring = IntConvertHex(iLoop + 1);
+                                this.mapstring = IntConvertHex(tileNumber + 1);
                             }
                             else
                             {
@@ -517,7 +512,7 @@ namespace WpfApp1
                         {
                             if (isnew)
                             {
-                                this.mapstring = IntConvertHex(iLoop + 1 | 0X8000);
+                                this.mapstring = IntConvertHex(tileNumber + 1 | 0X8000);
                             }
                             else
                             {
@@ -528,7 +523,7 @@ namespace WpfApp1
                         {
                             if (isnew)
                             {
-                                this.mapstring = IntConvertHex(iLoop + 1);
+                                this.mapstring = IntConvertHex(tileNumber + 1);
                             }
                             else
                             {
@@ -598,19 +593,17 @@ namespace WpfApp1
         /// <summary>
         /// Appends only the low byte of the value.
         /// </summary>
-        private StringBuilder ConvertHex(int vel)
+        private StringBuilder ConvertHex(int value)
         {
-            int val = vel;
             byte[] buf = new byte[1];
-            buf[0] = (byte)((val) & 0xff);
+            buf[0] = (byte)((value) & 0xff);
             mapstring.Append(buf[0].ToString("x2"));
             return mapstring;
         }
-        private StringBuilder byteConvertHex(int vel)
+        private StringBuilder byteConvertHex(int value)
         {
-            int val = vel;
             byte[] buf = new byte[1];
-            buf[0] = (byte)((val) & 0xff);
+            buf[0] = (byte)((value) & 0xff);
             for (int i = 0; i < buf.Length; i++)
             {
                 mapstring.Append(buf[i].ToString("x2"));
@@ -621,12 +614,11 @@ namespace WpfApp1
         /// Appends the low 16 bits in little-endian order: 0x8006 gives "0680", and -1 gives
         /// "ffff".
         /// </summary>
-        private StringBuilder IntConvertHex(int vel)
+        private StringBuilder IntConvertHex(int value)
         {
-            int val = vel;
             byte[] buf = new byte[2];
-            buf[0] = (byte)((val) & 0xff);
-            buf[1] = (byte)((val >> 8) & 0xff);
+            buf[0] = (byte)((value) & 0xff);
+            buf[1] = (byte)((value >> 8) & 0xff);
 
             for (int i = 0; i < buf.Length; i++)
             {
@@ -638,12 +630,11 @@ namespace WpfApp1
         /// <summary>
         /// 字符串转字节数组
         /// </summary>
-        /// <param name="HexString"></param>
+        /// <param name="text"></param>
         /// <returns></returns>
-        public static byte[] ToByteArray(String HexString)
+        public static byte[] ToByteArray(String text)
         {
-            int NumberChars = HexString.Length;
-            return System.Text.Encoding.Default.GetBytes(HexString);
+            return System.Text.Encoding.Default.GetBytes(text);
         }
         /// <summary>
         /// Appends exactly the first 16 bytes. A shorter input throws.
