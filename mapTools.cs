@@ -96,7 +96,6 @@ namespace WpfApp1
         public string GetButton_Click(string input_dir)
         {
             System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
-            PresentationSource source = PresentationSource.FromVisual(this);
             dialog.Description = "请选择文件夹";
             
             string origin_input = input_dir;
@@ -138,21 +137,20 @@ namespace WpfApp1
             typeList.Add("SmTiles", "mod_fgcq\\stab\\scene\\smtiles");
             typeList.Add("Tiles", "mod_fgcq\\stab\\scene\\tiles");
 
-            ICollection key = typeList.Values;
+            ICollection folderFragments = typeList.Values;
 
             List<string> diskList = listDisk();
             // An unknown type returns the shared list without searching.
             if (typeList.ContainsKey(type))
             {
 
-                foreach (string k in key)
+                foreach (string fragment in folderFragments)
                 {
-                    if (typeList[type].ToString() == k)
+                    if (typeList[type].ToString() == fragment)
                     {
                         foreach (string diskPath in diskList)
                         {
 
-                            DirectoryInfo thisOne = new DirectoryInfo(diskPath);
                             string[] searchPath = Directory.GetDirectories(diskPath);
                             foreach (var sea_path in searchPath)
                             {
@@ -162,7 +160,7 @@ namespace WpfApp1
                                 {
                                     // Each thread is joined right after it starts, so the
                                     // top-level folders are searched one at a time.
-                                    Thread thread = new Thread(new ThreadStart(new MyData(sea_path, k).threadMethod));
+                                    Thread thread = new Thread(new ThreadStart(new MyData(sea_path, fragment).threadMethod));
                                     thread.Start();
                                     thread.Join();
                                 }
@@ -185,8 +183,8 @@ namespace WpfApp1
           */
         private class MyData
         {
-            private readonly string d1;
-            private readonly string d2;
+            private readonly string searchRoot;
+            private readonly string fragment;
 
             /*
              * Desc: 特定文件容器
@@ -200,8 +198,8 @@ namespace WpfApp1
              */
             public MyData(string path, string src)
             {
-                d1 = path;
-                d2 = src;
+                searchRoot = path;
+                fragment = src;
             }
 
             /*
@@ -210,7 +208,6 @@ namespace WpfApp1
             public static void getDirectory(string path, string src)
             {
 
-                DirectoryInfo thisOne = new DirectoryInfo(path);
                 string[] searchPath = Directory.GetDirectories(path);
                 foreach (var sea_path in searchPath)
                 {
@@ -234,13 +231,12 @@ namespace WpfApp1
             public void threadMethod()
             {
 
-                DirectoryInfo thisOne = new DirectoryInfo(d1);
-                string[] searchPath = Directory.GetDirectories(d1);
+                string[] searchPath = Directory.GetDirectories(searchRoot);
                 foreach (var sea_path in searchPath)
                 {
                     if (((new FileInfo(sea_path).Attributes) & FileAttributes.Hidden) != FileAttributes.Hidden && ((new FileInfo(sea_path).Attributes) & FileAttributes.System) != FileAttributes.System)
                     {
-                        getDirectory(sea_path, d2);
+                        getDirectory(sea_path, fragment);
                     }
                 }
             }
@@ -251,14 +247,13 @@ namespace WpfApp1
         */
         private void getPreFixName()
         {
-            string shortName = Path.GetFileName(textBox1.Text);
             string fileName = Path.GetFileNameWithoutExtension(textBox1.Text); // 去除后缀
             // Examples: "Tiles12" gives "tiles12_", "Objects" gives "obj1_", and "Objects3" gives
             // "obj3_". All digits are taken, wherever they appear in the name.
-            string str = Regex.Replace(fileName, "\\d", "");  //去除数字  
+            string nameWithoutDigits = Regex.Replace(fileName, "\\d", "");  //去除数字  
             string nums = Regex.Replace(fileName, "[^\\d]*", "");  //提取数字  
 
-            if (str == "Objects")
+            if (nameWithoutDigits == "Objects")
             {
                 if (nums == "")
                 {
@@ -273,11 +268,11 @@ namespace WpfApp1
             {
                 if (nums == "")
                 {
-                    textBox3.Text = str.ToLower() + "1_";
+                    textBox3.Text = nameWithoutDigits.ToLower() + "1_";
                 }
                 else
                 {
-                    textBox3.Text = str.ToLower() + nums + "_";
+                    textBox3.Text = nameWithoutDigits.ToLower() + nums + "_";
                 }
             }
         }
@@ -465,10 +460,9 @@ namespace WpfApp1
                 // Groups are subfolders of the input folder named 0 through pngcount-1. The count
                 // comes from PackerTitle.
                 string temp_pack_path = System.IO.Path.Combine(this.input_path, dir_idx.ToString());
-                string container_name = this.name + dir_idx.ToString();
                 // Whitespace is removed so the container name stays a single field in the argument
                 // string.
-                string containerName = Regex.Replace(container_name, @"\s", "");
+                string containerName = Regex.Replace(this.name + dir_idx.ToString(), @"\s", "");
                 string cmdText = GetPythonJson(containerName, temp_pack_path, this.output_path);
 
                 Process exep = new Process();
@@ -623,23 +617,23 @@ namespace WpfApp1
          *  Desc: 保存文件信息文件
          *  Input: data 对应事件数据
          */
-        public void saveMapNum(string input_path, string output_path2, string num, string type)
+        public void saveMapNum(string input_path, string configFolder, string packCount, string type)
         {
             try
             {
                 // The config key is the digits in name, built as pack_name + map number + "_". For
                 // example, "tiles" with map number "12" gives "tiles12_", so the key is "12".
-                string nums = Regex.Replace(name, @"[^\d]*", "");
-                string fileName = System.IO.Path.Combine(output_path2, "sceneAtlasSplitConfigs.txt");
+                string mapNumber = Regex.Replace(name, @"[^\d]*", "");
+                string fileName = System.IO.Path.Combine(configFolder, "sceneAtlasSplitConfigs.txt");
                 
                 //读取
                 Dictionary<string, object> old_data = new Dictionary<string, object>();
                 if (File.Exists(fileName))
                 {
                     StreamReader sr = File.OpenText(fileName);
-                    string line = sr.ReadToEnd();
+                    string json = sr.ReadToEnd();
                     //转换为Dictionary< string,object>
-                    old_data = JsonToDictionary(line);
+                    old_data = JsonToDictionary(json);
                     sr.Close();
                     if (!old_data.ContainsKey(type))
                     {
@@ -666,14 +660,14 @@ namespace WpfApp1
                             // An existing entry for this map number is removed first, so the
                             // latest count replaces the old one instead of making Add throw on a
                             // duplicate key.
-                            if (dict_item.ContainsKey(nums))
+                            if (dict_item.ContainsKey(mapNumber))
                             {
-                                dict_item.Remove(nums);
+                                dict_item.Remove(mapNumber);
                             }
 
                             // A count that is not a whole number throws here. The empty catch then
                             // leaves the config file as it was.
-                            dict_item.Add(nums, int.Parse(num));
+                            dict_item.Add(mapNumber, int.Parse(packCount));
                         }      
                     }
                 }
@@ -834,10 +828,10 @@ namespace WpfApp1
                         if (newBitmap.Width < 260 || newBitmap.Height < 260)
                         {
                             //比较原图 找到最大的一张  比较面积
-                            int mxItem = newBitmap.Width * newBitmap.Height;
-                            if (mxItem > maxSize)
+                            int area = newBitmap.Width * newBitmap.Height;
+                            if (area > maxSize)
                             {
-                                maxSize = mxItem;
+                                maxSize = area;
                                 maxWidth = newBitmap.Width;
                                 maxHeigth = newBitmap.Height;
                             }
