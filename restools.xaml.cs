@@ -241,11 +241,11 @@ namespace WpfApp1
             Util.SetDirNameBits(textBox1.Text);
 
             //检查坐标偏移量
-            var carefulPixel = Path.Combine(textBox1.Text, "Placements");
+            var placementsPath = Path.Combine(textBox1.Text, "Placements");
             // When a Placements folder exists, every .png anywhere under the input must have a
             // matching Placements\<name>.txt beside it. Otherwise the split is refused and the
             // missing paths are listed.
-            if (Directory.Exists(carefulPixel))
+            if (Directory.Exists(placementsPath))
             {
                 CheckLackOffsets(out List<string> pixelList);
                 if (pixelList.Count > 0)
@@ -271,7 +271,7 @@ namespace WpfApp1
 
             splitImage split = new splitImage();
       
-            string str = split.RunSplit(textBox1.Text, textBox2.Text, out string _input_path, out string _);
+            string splitResult = split.RunSplit(textBox1.Text, textBox2.Text, out string _input_path, out string _);
 
             // The split's output becomes the packing input. The packing output is saved from the
             // current outPutCount, and Addpacklist in JumpMakeResouce overwrites it again.
@@ -281,7 +281,7 @@ namespace WpfApp1
             string _output_path = Path.Combine(_input_path, _outPutDir + this.outPutCount.ToString());
             SaveFolderPath("output2", _output_path);
 
-            System.Windows.MessageBox.Show("可以执行资源打包", str);
+            System.Windows.MessageBox.Show("可以执行资源打包", splitResult);
             label_desc.Content = "";
 
             JumpMakeResouce();
@@ -312,9 +312,7 @@ namespace WpfApp1
             {
                 File.Delete(jsonPath);
             }
-            ObservableCollection<SplitActionInfo> splitactionlist = new ObservableCollection<SplitActionInfo>();
-
-            splitactionlist = this.split_action_list.ItemsSource as ObservableCollection<SplitActionInfo>;
+            ObservableCollection<SplitActionInfo> splitactionlist = this.split_action_list.ItemsSource as ObservableCollection<SplitActionInfo>;
             int i = 0;
             List<ActionsInfo> actions = new List<ActionsInfo>();
             //保存json
@@ -660,7 +658,6 @@ namespace WpfApp1
                     }
                 }
 
-                var type_combo = data.type_combobox;
                 // type_combobox comes straight from the JSON index and follows the split page's
                 // combo order.
                 this.type_combobox.SelectedIndex = data.type_combobox;
@@ -1334,9 +1331,9 @@ namespace WpfApp1
             // The value is assigned before the comparison. If nothing matches, Find has visited
             // every entry, so the result is the last entry's value ("sfx"). With an empty list it
             // stays null.
-            actionsNameList.Find(delegate (CategoryInfo user) {
-                actionValue = user.Value;
-                return user.Name.Equals(output_name);
+            actionsNameList.Find(delegate (CategoryInfo category) {
+                actionValue = category.Value;
+                return category.Name.Equals(output_name);
             });
             return actionValue;
         }
@@ -1346,9 +1343,9 @@ namespace WpfApp1
             string actionValue = null;
             // Same shape as the lookup above: with no match, the last entry's name ("特效") comes
             // back.
-            actionsNameList.Find(delegate (CategoryInfo user) {
-                actionValue = user.Name;
-                return user.Value.Equals(output_value);
+            actionsNameList.Find(delegate (CategoryInfo category) {
+                actionValue = category.Name;
+                return category.Value.Equals(output_value);
             });
             return actionValue;
         }
@@ -1601,12 +1598,12 @@ namespace WpfApp1
 
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
-            int comindex = this.split_action_list.SelectedIndex;
+            int selectedRow = this.split_action_list.SelectedIndex;
             if (this.split_action_list.ItemsSource != null && this.split_action_list.SelectedItems.Count>0)
             {
                 // This removes from the field, which is the same collection bound as ItemsSource
                 // in both branches of Addsplitlist.
-                this.splitactionlist.RemoveAt(comindex);
+                this.splitactionlist.RemoveAt(selectedRow);
                 this.split_action_list.ItemsSource = this.splitactionlist;
             }
             else
@@ -1666,16 +1663,16 @@ namespace WpfApp1
                 Marshal.Copy(imgPtr + y * data.Stride, rgbValues, y * bitmap.Width * 3, bitmap.Width * 3);
             }
            
-            byte temp = 0;
+            byte channelValue = 0;
             this._maxPixel = 0;
             Array.Clear(countPixel, 0, 256);
             for (int i = 0; i < len; ++i)
             {
-                temp = rgbValues[i];
-                countPixel[temp] += 1;
-                if (countPixel[temp] > _maxPixel)
+                channelValue = rgbValues[i];
+                countPixel[channelValue] += 1;
+                if (countPixel[channelValue] > _maxPixel)
                 {
-                    _maxPixel = countPixel[temp];
+                    _maxPixel = countPixel[channelValue];
                 }
 
             }
@@ -1715,13 +1712,13 @@ namespace WpfApp1
                     {
                         this.start_img.Text = "0";
                     }
-                    int cinemaIndex = int.Parse(this.start_img.Text);
+                    int firstImage = int.Parse(this.start_img.Text);
                     // Each player action starts at a fixed offset from the first image. A block
                     // holds all 8 directions back to back, so the gap to the next start divided by
                     // 8 is the frame count per direction. Worked example: stand is 64/8 = 8, ready
                     // is 8/8 = 1, and sitdown is 16/8 = 2.
-                    List<int> startList = new List<int>() { cinemaIndex, cinemaIndex + 64, cinemaIndex + 128, cinemaIndex + 192, cinemaIndex + 200,
-                    cinemaIndex + 264,cinemaIndex + 392,cinemaIndex + 456,cinemaIndex + 472,cinemaIndex + 536};
+                    List<int> startList = new List<int>() { firstImage, firstImage + 64, firstImage + 128, firstImage + 192, firstImage + 200,
+                    firstImage + 264,firstImage + 392,firstImage + 456,firstImage + 472,firstImage + 536};
 
                     List<string> actionlist = new List<string>() { "stand", "walk", "run","ready", "attack", "mining", "attack2", "sitdown", "stuck"
                     ,"die"};
@@ -1734,8 +1731,8 @@ namespace WpfApp1
                     {
 
                         ActionsInfo action = new ActionsInfo();
-                        int falseCout = 0;
-                        int trueCount = 0;
+                        int frameCount = 0;
+                        int skipCount = 0;
                         var formatNum = int.Parse(this.image_format.Text);
                         // With image_format 6 the pattern becomes {0:D6}, so image 64 is probed as
                         // "000064". A non-integer here throws and is reported by the outer catch.
@@ -1756,11 +1753,11 @@ namespace WpfApp1
 
                                     if (check_png_name(name))
                                     {
-                                        trueCount++;
+                                        skipCount++;
                                     }
                                     else
                                     {
-                                        falseCout++;
+                                        frameCount++;
 
                                     }
 
@@ -1781,11 +1778,11 @@ namespace WpfApp1
 
                                     if (check_png_name(name))
                                     {
-                                        trueCount++;
+                                        skipCount++;
                                     }
                                     else
                                     {
-                                        falseCout++;
+                                        frameCount++;
 
                                     }
 
@@ -1807,11 +1804,11 @@ namespace WpfApp1
 
                                 if (check_png_name(name))
                                 {
-                                    trueCount++;
+                                    skipCount++;
                                 }
                                 else
                                 {
-                                    falseCout++;
+                                    frameCount++;
 
                                 }
 
@@ -1824,8 +1821,8 @@ namespace WpfApp1
                         // .bmp file also counts as a frame. Only the first direction's names
                         // (start to start+count-1) are probed, and the counts are assumed to hold
                         // for every direction.
-                        action.frame = falseCout.ToString();
-                        action.skip = trueCount.ToString();
+                        action.frame = frameCount.ToString();
+                        action.skip = skipCount.ToString();
                         action.start = startList[actionlistindex].ToString();
                         action.output = actionlist[actionlistindex];
                         action.dir = "8";
@@ -1875,12 +1872,12 @@ namespace WpfApp1
                     {
                         this.start_img.Text = "0";
                     }
-                    int mine_num = 8;
-                    int cinemaIndex = int.Parse(this.start_img.Text);
+                    int directionCount = 8;
+                    int firstImage = int.Parse(this.start_img.Text);
                     // Monster blocks are 80 wide with 8 directions, giving 10 frames each. stuck
                     // is 20/8 = 2 after integer division, and die falls through to the catch and
                     // probes 10.
-                    List<int> startList = new List<int>() { cinemaIndex, cinemaIndex + 80, cinemaIndex + 160, cinemaIndex + 240, cinemaIndex + 260
+                    List<int> startList = new List<int>() { firstImage, firstImage + 80, firstImage + 160, firstImage + 240, firstImage + 260
                     };
 
                     List<string> actionlist = new List<string>() { "stand", "walk",  "attack", "stuck"
@@ -1894,15 +1891,15 @@ namespace WpfApp1
                     {
 
                         ActionsInfo action = new ActionsInfo();
-                        int falseCout = 0;
-                        int trueCount = 0;
+                        int frameCount = 0;
+                        int skipCount = 0;
                         var formatNum = int.Parse(this.image_format.Text);
                         var formatStr = "{0:D" + formatNum.ToString() + "}";
 
                         try
                         {
                             System.Console.WriteLine("action_index ==== " + actionlistindex.ToString());
-                            for (int i = 0; i < (startList[actionlistindex + 1] - startList[actionlistindex]) / mine_num; i++)
+                            for (int i = 0; i < (startList[actionlistindex + 1] - startList[actionlistindex]) / directionCount; i++)
                             {
                                 string name = String.Format(formatStr, start + i);
 
@@ -1911,11 +1908,11 @@ namespace WpfApp1
 
                                 if (check_png_name(name))
                                 {
-                                    trueCount++;
+                                    skipCount++;
                                 }
                                 else
                                 {
-                                    falseCout++;
+                                    frameCount++;
 
                                 }
 
@@ -1932,19 +1929,19 @@ namespace WpfApp1
 
                                 if (check_png_name(name))
                                 {
-                                    trueCount++;
+                                    skipCount++;
                                 }
                                 else
                                 {
-                                    falseCout++;
+                                    frameCount++;
 
                                 }
 
                             }
                         }
 
-                        action.frame = falseCout.ToString();
-                        action.skip = trueCount.ToString();
+                        action.frame = frameCount.ToString();
+                        action.skip = skipCount.ToString();
                         action.start = startList[actionlistindex].ToString();
                         action.output = actionlist[actionlistindex];
                         action.dir = "8";
@@ -1993,11 +1990,11 @@ namespace WpfApp1
                     {
                         this.start_img.Text = "0";
                     }
-                    int mine_num = 3;
-                    int cinemaIndex = int.Parse(this.start_img.Text);
+                    int directionCount = 3;
+                    int firstImage = int.Parse(this.start_img.Text);
                     // NPC blocks hold 3 directions, so stand probes 30/3 = 10 names. attack has no
                     // next start and falls through to the catch, which probes 10.
-                    List<int> startList = new List<int>() { cinemaIndex, cinemaIndex + 30
+                    List<int> startList = new List<int>() { firstImage, firstImage + 30
                     };
 
                     List<string> actionlist = new List<string>() { "stand", "attack" };
@@ -2010,15 +2007,15 @@ namespace WpfApp1
                     {
 
                         ActionsInfo action = new ActionsInfo();
-                        int falseCout = 0;
-                        int trueCount = 0;
+                        int frameCount = 0;
+                        int skipCount = 0;
                         var formatNum = int.Parse(this.image_format.Text);
                         var formatStr = "{0:D" + formatNum.ToString() + "}";
 
                         try
                         {
                             System.Console.WriteLine("action_index === " + actionlistindex.ToString());
-                            for (int i = 0; i < (startList[actionlistindex + 1] - startList[actionlistindex]) / mine_num; i++)
+                            for (int i = 0; i < (startList[actionlistindex + 1] - startList[actionlistindex]) / directionCount; i++)
                             {
                                 string name = String.Format(formatStr, start + i);
 
@@ -2027,11 +2024,11 @@ namespace WpfApp1
 
                                 if (check_png_name(name))
                                 {
-                                    trueCount++;
+                                    skipCount++;
                                 }
                                 else
                                 {
-                                    falseCout++;
+                                    frameCount++;
 
                                 }
 
@@ -2048,19 +2045,19 @@ namespace WpfApp1
 
                                 if (check_png_name(name))
                                 {
-                                    trueCount++;
+                                    skipCount++;
                                 }
                                 else
                                 {
-                                    falseCout++;
+                                    frameCount++;
 
                                 }
 
                             }
                         }
 
-                        action.frame = falseCout.ToString();
-                        action.skip = trueCount.ToString();
+                        action.frame = frameCount.ToString();
+                        action.skip = skipCount.ToString();
                         action.start = startList[actionlistindex].ToString();
                         action.output = actionlist[actionlistindex];
                         action.dir = "3";
@@ -2106,9 +2103,9 @@ namespace WpfApp1
                     {
                         this.start_img.Text = "0";
                     }
-                    int toward = 1;
-                    int cinemaIndex = int.Parse(this.start_img.Text);
-                    List<int> startList = new List<int>() { cinemaIndex
+                    int directionCount = 1;
+                    int firstImage = int.Parse(this.start_img.Text);
+                    List<int> startList = new List<int>() { firstImage
                     };
 
                     List<string> actionlist = new List<string>() { "sfx" };
@@ -2122,14 +2119,14 @@ namespace WpfApp1
 
                         ActionsInfo action = new ActionsInfo();
                         // An sfx action defaults to 10 frames, no skip and one direction.
-                        int falseCout = 10;
-                        int trueCount = 0;
+                        int frameCount = 10;
+                        int skipCount = 0;
 
-                        action.frame = falseCout.ToString();
-                        action.skip = trueCount.ToString();
+                        action.frame = frameCount.ToString();
+                        action.skip = skipCount.ToString();
                         action.start = startList[actionlistindex].ToString();
                         action.output = actionlist[actionlistindex];
-                        action.dir = toward.ToString();
+                        action.dir = directionCount.ToString();
                         action.no_act_name = NoActEnum.否;
                         action.ignor_offset = IgnoreOffsetEnum.否;
 
@@ -2189,8 +2186,8 @@ namespace WpfApp1
             JObject jsonObj = new JObject { };
 
             ActionsInfo action = new ActionsInfo();
-            int falseCout = 10;
-            int trueCount = 0;
+            int frameCount = 10;
+            int skipCount = 0;
            
             string start = start_img.Text;
             if (actions.Count > 0)
@@ -2198,18 +2195,18 @@ namespace WpfApp1
                 var lastAction = actions.Last();
                 System.Console.WriteLine(lastAction);
                 int lastStart = int.Parse(lastAction.start);
-                int lastFalse = int.Parse(lastAction.frame);
+                int lastFrameCount = int.Parse(lastAction.frame);
                 int lastSkip = int.Parse(lastAction.skip);
                 // An empty dir counts as 8 directions, as in the split.
-                int lastToward = string.IsNullOrEmpty(lastAction.dir) ? 8 : int.Parse(lastAction.dir);
+                int lastDirectionCount = string.IsNullOrEmpty(lastAction.dir) ? 8 : int.Parse(lastAction.dir);
                 // The new sfx action starts right after the last one. Worked example: start 0,
                 // frame 10, skip 0 and dir 1 give 10. With dir 8, frame 10 and skip 2 it gives 96.
-                start = (lastStart + (lastFalse + lastSkip) * lastToward).ToString();
+                start = (lastStart + (lastFrameCount + lastSkip) * lastDirectionCount).ToString();
             }
 
-            action.frame = falseCout.ToString();
-            action.skip = trueCount.ToString();
-            action.start = start.ToString();
+            action.frame = frameCount.ToString();
+            action.skip = skipCount.ToString();
+            action.start = start;
             action.output = "sfx";
             action.dir = "1";
             action.no_act_name = NoActEnum.否;
@@ -2246,9 +2243,7 @@ namespace WpfApp1
             }
 
 
-            ObservableCollection<SplitActionInfo> splitactionlist = new ObservableCollection<SplitActionInfo>();
-
-            splitactionlist = this.split_action_list.ItemsSource as ObservableCollection<SplitActionInfo>;
+            ObservableCollection<SplitActionInfo> splitactionlist = this.split_action_list.ItemsSource as ObservableCollection<SplitActionInfo>;
             int i = 0;
             List<ActionsInfo> actions = new List<ActionsInfo>();
             //保存json
