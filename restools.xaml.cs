@@ -503,48 +503,45 @@ namespace WpfApp1
         /// </summary>
         private void btn_sure()
         {
-            string qgixPath = Path.Combine(gridBox1.Text, "config.ini");
-            if (!System.IO.File.Exists(qgixPath))
+            string iniPath = Path.Combine(gridBox1.Text, "config.ini");
+            if (!System.IO.File.Exists(iniPath))
             {
                 // Creates an empty INI first so the following writes have a file to go into.
-                FileStream stream = new FileStream(qgixPath,FileMode.Create);
+                FileStream stream = new FileStream(iniPath,FileMode.Create);
                 stream.Close();
             }
-            Ini.IniFile PCini = new Ini.IniFile(qgixPath);
+            Ini.IniFile configIni = new Ini.IniFile(iniPath);
             //存储资源 动作配置
-            PCini.WriteValue("category", "type", typecombobox.SelectedValue.ToString());
+            configIni.WriteValue("category", "type", typecombobox.SelectedValue.ToString());
             
-            ObservableCollection<ActionListInfo> actionlist = new ObservableCollection<ActionListInfo>();
-            actionlist = this.action_list.ItemsSource as ObservableCollection<ActionListInfo>;
+            ObservableCollection<ActionListInfo> actionlist = this.action_list.ItemsSource as ObservableCollection<ActionListInfo>;
             int i = 0;
             for (; i < action_list.Items.Count; i++)
             {
                 if (actionlist[i].action_name.Trim().Length > 0)
                 {
                     // Rows with a blank name are skipped. The key is passed untrimmed; IniFile trims it.
-                    PCini.WriteValue("action", actionlist[i].action_name, actionlist[i].action_id);
+                    configIni.WriteValue("action", actionlist[i].action_name, actionlist[i].action_id);
                 }
 
             }
 
             //存储资源 文件ID配置
-            ObservableCollection<FileListInfo> filelist = new ObservableCollection<FileListInfo>();
-            filelist = this.fileinfo_list.ItemsSource as ObservableCollection<FileListInfo>;
+            ObservableCollection<FileListInfo> filelist = this.fileinfo_list.ItemsSource as ObservableCollection<FileListInfo>;
             for (int index = 0; index < this.fileinfo_list.Items.Count; index++)
             {
                 if (filelist[index].file_name.Trim().Length > 0)
                 {
-                    int val = filelist[index].file_id.Length;
-                    PCini.WriteValue("id", filelist[index].file_name, filelist[index].file_id);
+                    configIni.WriteValue("id", filelist[index].file_name, filelist[index].file_id);
                 }
 
             }
 
             // The label texts "男" and "女" serve as the INI keys, the folder names splitImage makes.
-            PCini.WriteValue("sex", this.label_male.Content.ToString(), male_id.Text);
-            PCini.WriteValue("sex", this.label_female.Content.ToString(), female_id.Text);
+            configIni.WriteValue("sex", this.label_male.Content.ToString(), male_id.Text);
+            configIni.WriteValue("sex", this.label_female.Content.ToString(), female_id.Text);
 
-            PCini.WriteValue("div", "count", this.TypeQg.Text);
+            configIni.WriteValue("div", "count", this.TypeQg.Text);
 
         }
 
@@ -578,14 +575,14 @@ namespace WpfApp1
                     FileInfo fileInfo = fileSystemInfo as FileInfo;
                     if (fileInfo != null)
                     {
-                        string[] strs = fileInfo.Name.Split('.');
+                        string[] nameParts = fileInfo.Name.Split('.');
 
                         // The extension is taken as the text after the first dot. Listed image
                         // types get the black background removed, and all other files are copied
                         // with overwrite.
-                        if (_fileTypeList.Contains(strs[1]))
+                        if (_fileTypeList.Contains(nameParts[1]))
                         {
-                            ImageLibraries.WipeBlackImage(fileInfo.FullName, saveDir, strs[0]);
+                            ImageLibraries.WipeBlackImage(fileInfo.FullName, saveDir, nameParts[0]);
 
                         }
                         else
@@ -796,8 +793,8 @@ namespace WpfApp1
                 typecombobox.DisplayMemberPath = "Name";
                 typecombobox.SelectedValuePath = "Value";
 
-                Ini.IniFile MinMapIni = new Ini.IniFile(filePath);
-                string type = MinMapIni.IniReadValue("category", "type", "");
+                Ini.IniFile configIni = new Ini.IniFile(filePath);
+                string type = configIni.IniReadValue("category", "type", "");
                 // A type outside the eight known values leaves the combo selection unchanged.
                 if (type == "monster")
                 {
@@ -834,8 +831,7 @@ namespace WpfApp1
                 }
 
                 // An INI without a div count sets the combo text to empty.
-                string type_div = MinMapIni.IniReadValue("div", "count", "");
-                this.TypeQg.Text = type_div;
+                this.TypeQg.Text = configIni.IniReadValue("div", "count", "");
 
                 this.action_list.ItemsSource = actionlist_info();
 
@@ -856,7 +852,7 @@ namespace WpfApp1
                         // kept out of the file ID list.
                         if (!path_name.Contains(this._outPutDir)&& path_name != __workspace__)
                         {
-                            string idvalue = MinMapIni.IniReadValue("id", path_name, "");
+                            string idvalue = configIni.IniReadValue("id", path_name, "");
 
                             filelist.Add(new FileListInfo(path_name, idvalue));
                         }
@@ -872,12 +868,11 @@ namespace WpfApp1
         //进度条进度
         private void ProgressChanged_Handler(object sender, ProgressChangedEventArgs args)
         {
-            this._progressBar.Maximum = (double)this._maxFile;
-            this._progressBar.Value = (double)args.ProgressPercentage;
+            this._progressBar.Maximum = this._maxFile;
+            this._progressBar.Value = args.ProgressPercentage;
             // Worked example: 3 of 12 folders done gives 25%. Reports only come from inside the
             // loop, so _maxFile is at least 1 here.
-            int progressVal = (args.ProgressPercentage * 100 / _maxFile);
-            this.LabelProgress.Content = progressVal.ToString() + "%";
+            this.LabelProgress.Content = (args.ProgressPercentage * 100 / _maxFile).ToString() + "%";
         }
 
         private string GetPythonJson(string cName, string packPath, string outStr, int alpha)
@@ -885,12 +880,12 @@ namespace WpfApp1
             Util.setBlank(ref packPath);
             Util.setBlank(ref outStr);
            
-            string exePath = "Packer";
+            string packerName = "Packer";
 
             // Fields are joined with "&&" in a fixed order: verb, packer name, atlas name, source,
             // output, alpha. CallPython reads them by position.
             return string.Format("function&&{0}&&{1}&&{2}&&{3}&&{4}",
-                exePath,
+                packerName,
                 cName,
                 packPath,
                 outStr,
@@ -1078,14 +1073,14 @@ namespace WpfApp1
         /// <summary>
         /// 管理数量
         /// </summary>
-        /// <param name="_num">过大文件数</param>
+        /// <param name="tooBigCount">过大文件数</param>
         /// <returns>新数量</returns>
-        private int ManageNum(int _num)
+        private int ManageNum(int tooBigCount)
         {
             // Worked example: with qgCount 2 and tooBig 3 the product is 6, so the result is 8. A
             // product of 3 or 4 gives 4, and anything up to 2 gives 2. The result is always one of
             // 2, 4 or 8, the same values the 切割数 combo offers.
-            int newNum = _num * this.qgCount;
+            int newNum = tooBigCount * this.qgCount;
             if (newNum > 4)
             {
                 return 8;
@@ -1112,26 +1107,26 @@ namespace WpfApp1
                     // A name splits around "导出图片_". For example, "导出图片_3" gives ["3"], and
                     // "去黑底导出图片_3" gives ["去黑底", "3"]. A name that contains the marker but has no
                     // number contributes 0.
-                    var paths = path_name.Split(new string[] { this._outPutDir }, StringSplitOptions.RemoveEmptyEntries);
-                    int index = 0;
-                    if (paths[0] == this.blackPath)
+                    var nameParts = path_name.Split(new string[] { this._outPutDir }, StringSplitOptions.RemoveEmptyEntries);
+                    int folderNumber = 0;
+                    if (nameParts[0] == this.blackPath)
                     {
-                        if (int.TryParse(paths[1], out int num))
+                        if (int.TryParse(nameParts[1], out int parsed))
                         {
-                            index = num;
+                            folderNumber = parsed;
                         }
                     }
                     else
                     {
-                        if (int.TryParse(paths[0], out int num))
+                        if (int.TryParse(nameParts[0], out int parsed))
                         {
-                            index = num;
+                            folderNumber = parsed;
                         }
                     }
 
-                    if (this.outPutCount < index)
+                    if (this.outPutCount < folderNumber)
                     {
-                        this.outPutCount = index;
+                        this.outPutCount = folderNumber;
                     }
                 }
             }
@@ -1150,7 +1145,7 @@ namespace WpfApp1
         private bool check_plist_offset(IEnumerable<XElement> enumerable)
         {
             int index = 0;
-            string offsetStr = "";
+            string frameName = "";
             bool isChange = false;
             try
             {
@@ -1161,7 +1156,7 @@ namespace WpfApp1
                     // sits between them.
                     if (index % 2 == 0)
                     {
-                        offsetStr = item.Value;
+                        frameName = item.Value;
                     }
                     else
                     {
@@ -1170,10 +1165,10 @@ namespace WpfApp1
                         {
                             if (offsetNext)
                             {
-                                string copyStr;
-                                correct_offset_node(childEle, offsetStr, out copyStr);
+                                string offsetText;
+                                correct_offset_node(childEle, frameName, out offsetText);
 
-                                childEle.Value = copyStr;
+                                childEle.Value = offsetText;
                                 isChange = true;
                                 break;
                             }
@@ -1199,14 +1194,14 @@ namespace WpfApp1
 
         private List<string> find_plist_file(string find_path)
         {
-            List<string> lst = new List<string>();
+            List<string> plistPaths = new List<string>();
             DirectoryInfo fileDir = new DirectoryInfo(find_path);
             FileInfo[] files = fileDir.GetFiles("*.plist");
             foreach (FileInfo fileInfo in files)
             {
-                lst.Add(fileInfo.FullName);
+                plistPaths.Add(fileInfo.FullName);
             }
-            return lst;
+            return plistPaths;
         }
 
         private void correct_offset_node(XElement offset_node, string frame_name, out string offset_node_string)
@@ -1262,13 +1257,11 @@ namespace WpfApp1
                 {
                     foreach (var plistFile in plists)
                     {
-                        string value2 = Path.GetFileNameWithoutExtension(plistFile);
                         XElement root = XDocument.Load(plistFile).Root;
-                        XElement xElement = root.Element("dict");
-                        XElement element_metadata = xElement.Element("key");
-                        XElement element_active_log = xElement.Element("dict");
+                        XElement rootDict = root.Element("dict");
+                        XElement framesDict = rootDict.Element("dict");
 
-                        IEnumerable<XElement> children = element_active_log.Elements();
+                        IEnumerable<XElement> children = framesDict.Elements();
 
                         bool isChange = this.check_plist_offset(children);
 
@@ -1359,8 +1352,8 @@ namespace WpfApp1
                 return;
             }
             this.grid_edite.Visibility = Visibility.Visible;
-            ListView tempsender = (ListView)sender;
-            if (tempsender == this.action_list)
+            ListView senderList = (ListView)sender;
+            if (senderList == this.action_list)
             {
                 this.label_refresh.Content = "修改动作数据";
                 this.label_name.Content = "动作名称";
@@ -1375,7 +1368,7 @@ namespace WpfApp1
                 }
 
             }
-            if (tempsender == this.fileinfo_list)
+            if (senderList == this.fileinfo_list)
             {
                 this.label_refresh.Content = "修改文件数据";
                 this.label_name.Content = "文件名称";
