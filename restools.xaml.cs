@@ -697,7 +697,7 @@ namespace WpfApp1
 
 
                     string dirStr = "";
-                    string dsName = "否";
+                    string noActName = "否";
                     string ignoreOff = "否";
                     if (data.actions[i].dir != null)
                     {
@@ -707,13 +707,13 @@ namespace WpfApp1
                     // in btn_save_json.
                     if (data.actions[i].no_act_name == null || data.actions[i].no_act_name == "0")
                     {
-                        dsName = "是";
+                        noActName = "是";
                     }
                     if (data.actions[i].ignor_offset == null || data.actions[i].ignor_offset == "0")
                     {
                         ignoreOff = "是";
                     }
-                    splitactionlist.Add(new SplitActionInfo(data.actions[i].start, data.actions[i].frame, data.actions[i].skip, GetactionNameByValues(data.actions[i].output), dirStr, dsName, ignoreOff));
+                    splitactionlist.Add(new SplitActionInfo(data.actions[i].start, data.actions[i].frame, data.actions[i].skip, GetactionNameByValues(data.actions[i].output), dirStr, noActName, ignoreOff));
                 }
 
                 // Ten empty rows are appended so new actions can be typed into the grid, which
@@ -1305,8 +1305,8 @@ namespace WpfApp1
             if (change[0].AddedLength > 0)
             {
 
-                double num = 0;
-                if (!Double.TryParse(textbox.Text, out num))
+                double number = 0;
+                if (!Double.TryParse(textbox.Text, out number))
                 {
                     // The inserted text is removed whenever the result stops parsing as a number.
                     // Deletions are never checked, and "1.5" passes here even though the field is
