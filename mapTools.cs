@@ -428,10 +428,10 @@ namespace WpfApp1
         {
             Util.setBlank(ref packPath);
             Util.setBlank(ref outStr);          
-            string tollFunc = "Packer";
+            string packerName = "Packer";
             // Arguments are joined with "&&". For example: function&&Packer&&tiles12_0&&<group
             // folder>&&<output folder>&&0.
-            return string.Format("function&&{0}&&{1}&&{2}&&{3}&&{4}", tollFunc , cName, packPath, outStr, 0);
+            return string.Format("function&&{0}&&{1}&&{2}&&{3}&&{4}", packerName , cName, packPath, outStr, 0);
         }
 
         /**
