@@ -336,7 +336,7 @@ namespace WpfApp1
                 }
             }
             //查找索引到对应的URL
-            Dictionary<int, bool> dictionary = new Dictionary<int, bool>();
+            Dictionary<int, bool> isNewTile = new Dictionary<int, bool>();
             // Columns are the outer loop, so records are written column by column. The cell at
             // column i and row j has index j × WidthCount + i.
             for (int i = 0; i < this.WidthCount; i++)
@@ -351,15 +351,15 @@ namespace WpfApp1
                             if ((cell == j * this.WidthCount + i))
                             {
                                 //读取是否是新的图片，如果是重复的就改为false,这样方便图片资源切割
-                                if (dictionary.ContainsKey(item.Key))
+                                if (isNewTile.ContainsKey(item.Key))
                                 {
-                                    dictionary[item.Key] = false;
+                                    isNewTile[item.Key] = false;
                                 }
                                 else
                                 {
-                                    dictionary.Add(item.Key, true);
+                                    isNewTile.Add(item.Key, true);
                                 }
-                                this.selectindex(item.Key, cell, dictionary[item.Key]);
+                                this.selectindex(item.Key, cell, isNewTile[item.Key]);
 
                             }
                         }
