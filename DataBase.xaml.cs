@@ -553,7 +553,7 @@ namespace WpfApp1
                         }
                         // myIndex is the zero-based sheet row that edits are written back to.
                         item.Add("myIndex", i);
-                        // listIndex is the row's position in dd and oldLise. With startIndex 2 the
+                        // listIndex is the row's position in dd and allRows. With startIndex 2 the
                         // first data row is sheet row 3 and gets listIndex 0. Every row read is
                         // added, blank or not, so the two stay in step. It indexes the full list,
                         // so it stays valid while the grid shows a filtered list.
@@ -628,8 +628,8 @@ namespace WpfApp1
                     Console.WriteLine(ex);
                     throw;
                 }
-                // oldLise keeps the full list; filtering only swaps ItemsSource.
-                oldLise = dd;
+                // allRows keeps the full list; filtering only swaps ItemsSource.
+                allRows = dd;
                 split_action_list.ItemsSource = dd;
             }
             catch (System.Exception)
@@ -786,7 +786,7 @@ namespace WpfApp1
         Grid showGrild;
         string selXlsName;
         // Empty until a table loads, so a search typed before then finds no rows.
-        List<IDictionary<string, object>> oldLise = new List<IDictionary<string, object>>();
+        List<IDictionary<string, object>> allRows = new List<IDictionary<string, object>>();
         private void BtnSelClicked(object sender, RoutedEventArgs e)
         {
             Button b = (Button)sender;
@@ -842,20 +842,20 @@ namespace WpfApp1
             string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text;
             oldValue = oldItem;
             IDictionary<string, object> colletion = (item) as IDictionary<string, object>;
-            // oldColumnIndex holds the row's listIndex and oldRowIndex holds the column key.
+            // selectedListIndex holds the row's listIndex and selectedKey holds the column key.
             // GridItemClick, GridSuitItemClick and KeyDownEvent use this pair to reach the row in
-            // oldLise.
-            oldColumnIndex = (int)colletion["listIndex"];
-            oldRowIndex = this.split_action_list.SelectedCells[0].Column.SortMemberPath;
+            // allRows.
+            selectedListIndex = (int)colletion["listIndex"];
+            selectedKey = this.split_action_list.SelectedCells[0].Column.SortMemberPath;
             if (selXlsName == "cfg_suit.xls")
             {
-                if (oldRowIndex == "attribute")
+                if (selectedKey == "attribute")
                 {
                     // In the suit table, "attribute" (lower case) opens the numeric editor for
                     // "id#value" entries, and "Special" opens the check box editor.
                     RuseGridItem(4);
                 }
-                else if (oldRowIndex == "Special")
+                else if (selectedKey == "Special")
                 {
                     RuseSuitSpItem(5);
                 }
@@ -869,11 +869,11 @@ namespace WpfApp1
             }
             else
             {
-                if (oldRowIndex == "Article")
+                if (selectedKey == "Article")
                 {
                     RuseSuitSpItem(6);
                 }
-                else if (itemAddSpecial.TryGetValue(oldRowIndex, out string[] attr) && int.TryParse(attr[1], out int index))
+                else if (itemAddSpecial.TryGetValue(selectedKey, out string[] attr) && int.TryParse(attr[1], out int index))
                 {
                     // Attribute1, 2 and 3 open editor 2, 1 or 3, taken from the second field of
                     // itemAddSpecial. That number also picks attributeDic2, 1 or 3.
@@ -888,15 +888,15 @@ namespace WpfApp1
                 }
             }
         }
-        int oldColumnIndex;
-        string oldRowIndex;
+        int selectedListIndex;
+        string selectedKey;
         string oldValue = string.Empty;
         #endregion
         #region 物品特殊属性保存
         //按钮点击
         void GridItemClick(object sender, RoutedEventArgs e)
         {
-            List<IDictionary<string, object>> cc = oldLise;
+            List<IDictionary<string, object>> cc = allRows;
             if (showGrild != null)
             {
                 showGrild.Visibility = Visibility.Hidden;
@@ -906,18 +906,18 @@ namespace WpfApp1
             if (selXlsName == "cfg_suit.xls")
             {
                 attributeStr = GetSuitattributeStr();
-                // The new string goes straight into the row in oldLise and into the visible cell.
+                // The new string goes straight into the row in allRows and into the visible cell.
                 // The cell is not in edit mode, so no CellEditEvent follows.
-                cc[oldColumnIndex][oldRowIndex] = attributeStr;
+                cc[selectedListIndex][selectedKey] = attributeStr;
                 string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = attributeStr;
             }
             else
             {
-                cc[oldColumnIndex][oldRowIndex] = GetattributeStr();
+                cc[selectedListIndex][selectedKey] = GetattributeStr();
                 string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = GetattributeStr();
             }
 
-            IDictionary<string, object> colletion = cc[oldColumnIndex];
+            IDictionary<string, object> colletion = cc[selectedListIndex];
             int serialIndex = (int)colletion["myIndex"];
             //读取属性信息
             int columnIndex = 0;
@@ -961,16 +961,16 @@ namespace WpfApp1
         }
         void GridSuitItemClick(object sender, RoutedEventArgs e)
         {
-            List<IDictionary<string, object>> cc = oldLise;
+            List<IDictionary<string, object>> cc = allRows;
             if (showGrild != null)
             {
                 showGrild.Visibility = Visibility.Hidden;
             }
             string attributeStr = GetSuitSpecialStr();
             object item = this.split_action_list.SelectedCells[0].Item;
-            cc[oldColumnIndex][oldRowIndex] = attributeStr;
+            cc[selectedListIndex][selectedKey] = attributeStr;
             string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = attributeStr;
-            IDictionary<string, object> colletion = cc[oldColumnIndex];
+            IDictionary<string, object> colletion = cc[selectedListIndex];
             int serialIndex = (int)colletion["myIndex"];
             //读取属性信息
             int columnIndex = 0;
@@ -1446,7 +1446,7 @@ namespace WpfApp1
             if (string.IsNullOrEmpty(text))
             {
                 // An empty search shows the full list again.
-                split_action_list.ItemsSource = oldLise;
+                split_action_list.ItemsSource = allRows;
                 return;
             }
             // The key is the text of the selected combo item, which RuseSelScene renames for each
@@ -1469,10 +1469,10 @@ namespace WpfApp1
             {
                 jj = new string[] { text };
             }
-            // The filtered list holds the same row objects as oldLise, so edits made through it
-            // change oldLise too.
+            // The filtered list holds the same row objects as allRows, so edits made through it
+            // change allRows too.
             List<IDictionary<string, object>> aaa = new List<IDictionary<string, object>>();
-            foreach (var item in oldLise)
+            foreach (var item in allRows)
             {
                 if (item.TryGetValue(key, out object kk1))
                 {
@@ -1587,7 +1587,7 @@ namespace WpfApp1
                 // The value goes to the column found by key position. A split column has no sheet
                 // column of its own, so, as in CellEditEvent, the Attribute or percent cell it was
                 // read from is rebuilt and written instead.
-                oldLise[oldColumnIndex][oldRowIndex] = clipTxt;
+                allRows[selectedListIndex][selectedKey] = clipTxt;
                 IDictionary<string, object> colletion = (item) as IDictionary<string, object>;
                 int rowIndex = (int)colletion["myIndex"];
                 string key = split_action_list.SelectedCells[0].Column.SortMemberPath;
