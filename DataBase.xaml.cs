@@ -777,50 +777,50 @@ namespace WpfApp1
         #region xls选择
         string nowSelName = "selName1";
         /// <summary>
-        /// myBrush2 is the selected-button colour #C89696FF from the XAML, and myBrush1 is the
-        /// normal #FFDDDDDD.
+        /// selectedBrush is the selected-button colour #C89696FF from the XAML, and normalBrush is
+        /// the normal #FFDDDDDD.
         /// </summary>
-        SolidColorBrush myBrush1 = new SolidColorBrush(Color.FromArgb(255, 221, 221, 221));
-        SolidColorBrush myBrush2 = new SolidColorBrush(Color.FromArgb(200, 150, 150, 255));
-        Grid useGrild;
-        Grid showGrild;
+        SolidColorBrush normalBrush = new SolidColorBrush(Color.FromArgb(255, 221, 221, 221));
+        SolidColorBrush selectedBrush = new SolidColorBrush(Color.FromArgb(200, 150, 150, 255));
+        Grid editorGrid;
+        Grid editorPopup;
         string selXlsName;
         // Empty until a table loads, so a search typed before then finds no rows.
         List<IDictionary<string, object>> allRows = new List<IDictionary<string, object>>();
         private void BtnSelClicked(object sender, RoutedEventArgs e)
         {
-            Button b = (Button)sender;
-            if (b.Name == nowSelName)
+            Button button = (Button)sender;
+            if (button.Name == nowSelName)
             {
                 return;
             }
-            nowSelName = b.Name;
-            selName1.Background = myBrush1;
-            selName2.Background = myBrush1;
-            selName3.Background = myBrush1;
-            selName4.Background = myBrush1;
-            b.Background = myBrush2;
+            nowSelName = button.Name;
+            selName1.Background = normalBrush;
+            selName2.Background = normalBrush;
+            selName3.Background = normalBrush;
+            selName4.Background = normalBrush;
+            button.Background = selectedBrush;
             // Clearing the search runs SearchTextChange on the old list before the new table
             // replaces it.
             this.searchBox.Text = string.Empty;
-            if (showGrild != null)
+            if (editorPopup != null)
             {
-                showGrild.Visibility = Visibility.Hidden;
+                editorPopup.Visibility = Visibility.Hidden;
             }
-            if (b.Name == "selName1")
+            if (button.Name == "selName1")
             {
                 SetXlsItem("cfg_item.xls", 2);
             }
-            else if (b.Name == "selName2")
+            else if (button.Name == "selName2")
             {
                 SetXlsItem("cfg_monster.xls", 2);
             }
-            else if (b.Name == "selName3")
+            else if (button.Name == "selName3")
             {
                 // The suit sheet has its header rows one row higher than the others.
                 SetXlsItem("cfg_suit.xls", 1);
             }
-            else if (b.Name == "selName4")
+            else if (button.Name == "selName4")
             {
                 SetXlsItem("cfg_equip.xls", 2);
             }
@@ -861,9 +861,9 @@ namespace WpfApp1
                 }
                 else
                 {
-                    if (showGrild != null)
+                    if (editorPopup != null)
                     {
-                        showGrild.Visibility = Visibility.Hidden;
+                        editorPopup.Visibility = Visibility.Hidden;
                     }
                 }
             }
@@ -881,9 +881,9 @@ namespace WpfApp1
                 }
                 else
                 {
-                    if (showGrild != null)
+                    if (editorPopup != null)
                     {
-                        showGrild.Visibility = Visibility.Hidden;
+                        editorPopup.Visibility = Visibility.Hidden;
                     }
                 }
             }
@@ -897,9 +897,9 @@ namespace WpfApp1
         void GridItemClick(object sender, RoutedEventArgs e)
         {
             List<IDictionary<string, object>> cc = allRows;
-            if (showGrild != null)
+            if (editorPopup != null)
             {
-                showGrild.Visibility = Visibility.Hidden;
+                editorPopup.Visibility = Visibility.Hidden;
             }
             string attributeStr = string.Empty;
             object item = this.split_action_list.SelectedCells[0].Item;
@@ -962,9 +962,9 @@ namespace WpfApp1
         void GridSuitItemClick(object sender, RoutedEventArgs e)
         {
             List<IDictionary<string, object>> cc = allRows;
-            if (showGrild != null)
+            if (editorPopup != null)
             {
-                showGrild.Visibility = Visibility.Hidden;
+                editorPopup.Visibility = Visibility.Hidden;
             }
             string attributeStr = GetSuitSpecialStr();
             object item = this.split_action_list.SelectedCells[0].Item;
@@ -992,7 +992,7 @@ namespace WpfApp1
         string GetattributeStr()
         {
             string str = string.Empty;
-            foreach (var child in this.useGrild.Children)
+            foreach (var child in this.editorGrid.Children)
             {
                 TextBox textBox = child as TextBox;
                 // Boxes holding "0" are left out. Any other text, an empty box included, is
@@ -1015,7 +1015,7 @@ namespace WpfApp1
         string GetSuitattributeStr()
         {
             string str = string.Empty;
-            foreach (var child in this.useGrild.Children)
+            foreach (var child in this.editorGrid.Children)
             {
                 TextBox textBox = child as TextBox;
                 if (textBox != null && textBox.Text != "0")
@@ -1041,7 +1041,7 @@ namespace WpfApp1
         string GetSuitSpecialStr()
         {
             string str = string.Empty;
-            foreach (var child in this.useGrild.Children)
+            foreach (var child in this.editorGrid.Children)
             {
                 CheckBox textBox = child as CheckBox;
                 if (textBox != null && textBox.IsChecked == true)
@@ -1202,36 +1202,36 @@ namespace WpfApp1
             {
                 case 1:
 
-                    useGrild = this.gridItem2;
-                    this.showGrild = this.gridItem1;
+                    editorGrid = this.gridItem2;
+                    this.editorPopup = this.gridItem1;
                     useAttributeaDic = attributeDic1;
                     break;
                 case 2:
 
-                    useGrild = this.gridItem2;
-                    this.showGrild = this.gridItem1;
+                    editorGrid = this.gridItem2;
+                    this.editorPopup = this.gridItem1;
                     useAttributeaDic = attributeDic2;
                     break;
                 case 3:
 
-                    useGrild = this.gridItem4;
-                    this.showGrild = this.gridItem3;
+                    editorGrid = this.gridItem4;
+                    this.editorPopup = this.gridItem3;
                     useAttributeaDic = attributeDic3;
                     break;
                 case 4:
-                    useGrild = this.gridItem6;
-                    this.showGrild = this.gridItem5;
+                    editorGrid = this.gridItem6;
+                    this.editorPopup = this.gridItem5;
                     useAttributeaDic = attributeDic4;
                     break;
                 default:
                     break;
             }
-            if (showGrild != null)
+            if (editorPopup != null)
             {
-                showGrild.Visibility = Visibility.Visible;
+                editorPopup.Visibility = Visibility.Visible;
             }
-            useGrild.Children.Clear();
-            int colum = useGrild.ColumnDefinitions.Count;
+            editorGrid.Children.Clear();
+            int colum = editorGrid.ColumnDefinitions.Count;
             // Slots are filled row by row in the order of the Add calls, so index 5 in a 2-column
             // grid is row 2, column 1. Capacities: gridItem2 has 10 slots for the 10 entries of
             // attributeDic1 or 2, gridItem4 has 56 for the 55 of attributeDic3, and gridItem6 has
@@ -1257,7 +1257,7 @@ namespace WpfApp1
                     lab.SetValue(Grid.RowProperty, row);
                     lab.SetValue(Grid.ColumnProperty, column);
                     lab.HorizontalAlignment = HorizontalAlignment.Right;
-                    useGrild.Children.Add(lab);
+                    editorGrid.Children.Add(lab);
                 }
                 else
                 {
@@ -1283,7 +1283,7 @@ namespace WpfApp1
                 mGrid.VerticalContentAlignment = VerticalAlignment.Center;
                 mGrid.HorizontalAlignment = HorizontalAlignment.Right;
                 mGrid.VerticalAlignment = VerticalAlignment.Top;
-                useGrild.Children.Add(mGrid);
+                editorGrid.Children.Add(mGrid);
                 index++;
             }
 
@@ -1297,14 +1297,14 @@ namespace WpfApp1
             gridItem3.Visibility = Visibility.Hidden;
             gridItem5.Visibility = Visibility.Hidden;
             gridItem7.Visibility = Visibility.Hidden;
-            useGrild = this.gridItem8;
-            this.showGrild = this.gridItem7;
-            if (showGrild != null)
+            editorGrid = this.gridItem8;
+            this.editorPopup = this.gridItem7;
+            if (editorPopup != null)
             {
-                showGrild.Visibility = Visibility.Visible;
+                editorPopup.Visibility = Visibility.Visible;
             }
-            useGrild.Children.Clear();
-            int colum = useGrild.ColumnDefinitions.Count;
+            editorGrid.Children.Clear();
+            int colum = editorGrid.ColumnDefinitions.Count;
             Dictionary<string, string> useAttributeaDic = new Dictionary<string, string>();
             if (openIndex == 5)
             {
@@ -1333,7 +1333,7 @@ namespace WpfApp1
                 {
                     mGrid.IsChecked = true;
                 }
-                useGrild.Children.Add(mGrid);
+                editorGrid.Children.Add(mGrid);
                 index++;
             }
 
