@@ -1043,10 +1043,10 @@ namespace WpfApp1
             string str = string.Empty;
             foreach (var child in this.editorGrid.Children)
             {
-                CheckBox textBox = child as CheckBox;
-                if (textBox != null && textBox.IsChecked == true)
+                CheckBox checkBox = child as CheckBox;
+                if (checkBox != null && checkBox.IsChecked == true)
                 {
-                    string[] texts = textBox.Name.Split(new string[] { "gridItemText" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] texts = checkBox.Name.Split(new string[] { "gridItemText" }, StringSplitOptions.RemoveEmptyEntries);
                     if (string.IsNullOrEmpty(str))
                     {
                         str += texts[0];
@@ -1231,7 +1231,7 @@ namespace WpfApp1
                 editorPopup.Visibility = Visibility.Visible;
             }
             editorGrid.Children.Clear();
-            int colum = editorGrid.ColumnDefinitions.Count;
+            int columnCount = editorGrid.ColumnDefinitions.Count;
             // Slots are filled row by row in the order of the Add calls, so index 5 in a 2-column
             // grid is row 2, column 1. Capacities: gridItem2 has 10 slots for the 10 entries of
             // attributeDic1 or 2, gridItem4 has 56 for the 55 of attributeDic3, and gridItem6 has
@@ -1245,8 +1245,8 @@ namespace WpfApp1
                     index++;
                     continue;
                 }
-                int row = index / colum;
-                int column = index % colum;
+                int row = index / columnCount;
+                int column = index % columnCount;
 
                 Thickness thickness = new Thickness(0, 7, 4, 0);
                 if (!string.IsNullOrEmpty(obj.Value))
@@ -1270,20 +1270,20 @@ namespace WpfApp1
                 {
                     nowValue = value;
                 }
-                TextBox mGrid = new TextBox();
+                TextBox valueBox = new TextBox();
                 // The box name carries the id. GetattributeStr splits "gridItemText" off the name
                 // to get the id back.
-                mGrid.Name = obj.Key;
-                mGrid.Text = nowValue;
-                mGrid.Width = 80;
-                mGrid.Height = 23;
-                mGrid.Margin = thickness;
-                mGrid.SetValue(Grid.RowProperty, row);
-                mGrid.SetValue(Grid.ColumnProperty, column);
-                mGrid.VerticalContentAlignment = VerticalAlignment.Center;
-                mGrid.HorizontalAlignment = HorizontalAlignment.Right;
-                mGrid.VerticalAlignment = VerticalAlignment.Top;
-                editorGrid.Children.Add(mGrid);
+                valueBox.Name = obj.Key;
+                valueBox.Text = nowValue;
+                valueBox.Width = 80;
+                valueBox.Height = 23;
+                valueBox.Margin = thickness;
+                valueBox.SetValue(Grid.RowProperty, row);
+                valueBox.SetValue(Grid.ColumnProperty, column);
+                valueBox.VerticalContentAlignment = VerticalAlignment.Center;
+                valueBox.HorizontalAlignment = HorizontalAlignment.Right;
+                valueBox.VerticalAlignment = VerticalAlignment.Top;
+                editorGrid.Children.Add(valueBox);
                 index++;
             }
 
@@ -1304,7 +1304,7 @@ namespace WpfApp1
                 editorPopup.Visibility = Visibility.Visible;
             }
             editorGrid.Children.Clear();
-            int colum = editorGrid.ColumnDefinitions.Count;
+            int columnCount = editorGrid.ColumnDefinitions.Count;
             Dictionary<string, string> useAttributeaDic = new Dictionary<string, string>();
             if (openIndex == 5)
             {
@@ -1317,23 +1317,23 @@ namespace WpfApp1
             int index = 0;
             foreach (var obj in useAttributeaDic)
             {
-                int row = index / colum;
-                int column = index % colum;
+                int row = index / columnCount;
+                int column = index % columnCount;
 
-                CheckBox mGrid = new CheckBox();
-                mGrid.Content = obj.Value;
-                mGrid.Name = obj.Key;
-                mGrid.Margin = new Thickness(10, 16, 0, 0);
-                mGrid.SetValue(Grid.RowProperty, row);
-                mGrid.SetValue(Grid.ColumnProperty, column);
-                mGrid.FontSize = 14;
-                mGrid.HorizontalAlignment = HorizontalAlignment.Left;
-                mGrid.VerticalAlignment = VerticalAlignment.Top;
+                CheckBox checkBox = new CheckBox();
+                checkBox.Content = obj.Value;
+                checkBox.Name = obj.Key;
+                checkBox.Margin = new Thickness(10, 16, 0, 0);
+                checkBox.SetValue(Grid.RowProperty, row);
+                checkBox.SetValue(Grid.ColumnProperty, column);
+                checkBox.FontSize = 14;
+                checkBox.HorizontalAlignment = HorizontalAlignment.Left;
+                checkBox.VerticalAlignment = VerticalAlignment.Top;
                 if (nowAttrDic.TryGetValue(obj.Key, out string value))
                 {
-                    mGrid.IsChecked = true;
+                    checkBox.IsChecked = true;
                 }
-                editorGrid.Children.Add(mGrid);
+                editorGrid.Children.Add(checkBox);
                 index++;
             }
 
@@ -1507,49 +1507,49 @@ namespace WpfApp1
             Dictionary<string, string> dic = new Dictionary<string, string>();
             if (selXlsName == "cfg_item.xls")
             {
-                ComboBoxItem item = this.GenderSupport.Items[0] as ComboBoxItem;
-                ComboBoxItem item2 = this.GenderSupport.Items[1] as ComboBoxItem;
-                item.Content = "Name";
-                item2.Content = "StdMode";
+                ComboBoxItem firstItem = this.GenderSupport.Items[0] as ComboBoxItem;
+                ComboBoxItem secondItem = this.GenderSupport.Items[1] as ComboBoxItem;
+                firstItem.Content = "Name";
+                secondItem.Content = "StdMode";
                 dic = checkDic1;
 
             }
             else if (selXlsName == "cfg_equip.xls")
             {
-                ComboBoxItem item = this.GenderSupport.Items[0] as ComboBoxItem;
-                ComboBoxItem item2 = this.GenderSupport.Items[1] as ComboBoxItem;
-                item.Content = "Name";
-                item2.Content = "StdMode";
+                ComboBoxItem firstItem = this.GenderSupport.Items[0] as ComboBoxItem;
+                ComboBoxItem secondItem = this.GenderSupport.Items[1] as ComboBoxItem;
+                firstItem.Content = "Name";
+                secondItem.Content = "StdMode";
                 dic = checkDic2;
             }
             else if (selXlsName == "cfg_monster.xls")
             {
-                ComboBoxItem item = this.GenderSupport.Items[0] as ComboBoxItem;
-                ComboBoxItem item2 = this.GenderSupport.Items[1] as ComboBoxItem;
-                item.Content = "Name";
-                item2.Content = "Race";
+                ComboBoxItem firstItem = this.GenderSupport.Items[0] as ComboBoxItem;
+                ComboBoxItem secondItem = this.GenderSupport.Items[1] as ComboBoxItem;
+                firstItem.Content = "Name";
+                secondItem.Content = "Race";
                 dic = checkDic3;
             }
             else if (selXlsName == "cfg_suit.xls")
             {
-                ComboBoxItem item = this.GenderSupport.Items[0] as ComboBoxItem;
-                ComboBoxItem item2 = this.GenderSupport.Items[1] as ComboBoxItem;
-                item.Content = "Kititems";
-                item2.Content = "Package";
+                ComboBoxItem firstItem = this.GenderSupport.Items[0] as ComboBoxItem;
+                ComboBoxItem secondItem = this.GenderSupport.Items[1] as ComboBoxItem;
+                firstItem.Content = "Kititems";
+                secondItem.Content = "Package";
                 dic = checkDic4;
             }
             CheckItem1.Children.Clear();
-            var colum = CheckItem1.ColumnDefinitions.Count;
-            int kk = 0;
-            foreach (var key in dic)
+            var columnCount = CheckItem1.ColumnDefinitions.Count;
+            int index = 0;
+            foreach (var entry in dic)
             {
                 // CheckItem1 has 8 columns and 3 rows, room for 24 boxes. checkDic2 has 18, so its
                 // last box (index 17) lands in row 2, column 1.
-                int row = kk / colum;
-                int column = kk % colum;
+                int row = index / columnCount;
+                int column = index % columnCount;
                 CheckBox checkBox = new CheckBox();
-                checkBox.Content = key.Key;
-                checkBox.Tag = key.Value;
+                checkBox.Content = entry.Key;
+                checkBox.Tag = entry.Value;
                 checkBox.Margin = new Thickness(0, 5, 0, 0);
                 checkBox.SetValue(Grid.RowProperty, row);
                 checkBox.SetValue(Grid.ColumnProperty, column);
@@ -1558,7 +1558,7 @@ namespace WpfApp1
                 checkBox.VerticalAlignment = VerticalAlignment.Top;
                 checkBox.Click += this.CbClickEvet;
                 CheckItem1.Children.Add(checkBox);
-                kk++;
+                index++;
             }
             // The two frozen columns are the two added without a fixed width in SetXlsItem.
             this.split_action_list.FrozenColumnCount = 2;
