@@ -391,29 +391,29 @@ namespace WpfApp1
                 rowList = new List<string>();
                 // The row above the code row holds display names, and the code row holds the field
                 // names used as keys. For cfg_suit startIndex is 1, so these are rows 0 and 1.
-                IRow rowItem = sheet.GetRow(startIndex - 1);
-                IRow rowCode = sheet.GetRow(startIndex);
+                IRow nameRow = sheet.GetRow(startIndex - 1);
+                IRow codeRow = sheet.GetRow(startIndex);
                 //读取表头信息。
                 split_action_list.Columns.Clear();
                 // NPOI's LastCellNum is one past the last cell index. The code row decides how
                 // many columns every data row reads.
-                for (int i = 0; i < rowCode.LastCellNum; i++)
+                for (int i = 0; i < codeRow.LastCellNum; i++)
                 {
                     string text = "无";
-                    if (rowItem.GetCell(i) != null)
+                    if (nameRow.GetCell(i) != null)
                     {
                         // Drops "//;", line breaks, and everything from the first "(" to the last
                         // ")". For example, "名称(备注)" becomes "名称".
-                        text = Regex.Replace(rowItem.GetCell(i).ToString().Trim().Replace(@"//;", "").Replace("\n", ""), @"\(.+\)", "");
+                        text = Regex.Replace(nameRow.GetCell(i).ToString().Trim().Replace(@"//;", "").Replace("\n", ""), @"\(.+\)", "");
                     }
                     string code = "无" + i;
                     string codeText = "无";
-                    if (rowCode.GetCell(i) != null)
+                    if (codeRow.GetCell(i) != null)
                     {
-                        string t = rowCode.GetCell(i).ToString().Trim();
-                        if (!string.IsNullOrEmpty(t))
+                        string cellText = codeRow.GetCell(i).ToString().Trim();
+                        if (!string.IsNullOrEmpty(cellText))
                         {
-                            code = t;
+                            code = cellText;
                             codeText = code;
                         }
                     }
@@ -427,8 +427,8 @@ namespace WpfApp1
                         // per header character, so a four-character header is 65 px wide.
                         if (split_action_list.Columns.Count > 1)
                         {
-                            int serial = 9 + text.Length * 14;
-                            split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(serial), Header = text + "\n" + codeText, Binding = new Binding(code) });
+                            int columnWidth = 9 + text.Length * 14;
+                            split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(columnWidth), Header = text + "\n" + codeText, Binding = new Binding(code) });
 
                         }
                         else
@@ -440,20 +440,20 @@ namespace WpfApp1
                         {
                             if (codeText == "OverLap")
                             {
-                                foreach (var obj in itemAddAttribute)
+                                foreach (var entry in itemAddAttribute)
                                 {
-                                    string codejj = obj.Key;
-                                    string textjj = obj.Value[0];
-                                    int serialjj = 9 + textjj.Length * 14;
-                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(serialjj), Header = textjj + "\n" + codejj, Binding = new Binding(codejj) });
+                                    string attrCode = entry.Key;
+                                    string attrText = entry.Value[0];
+                                    int attrWidth = 9 + attrText.Length * 14;
+                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(attrWidth), Header = attrText + "\n" + attrCode, Binding = new Binding(attrCode) });
 
                                 }
-                                foreach (var obj in itemAddSpecial)
+                                foreach (var entry in itemAddSpecial)
                                 {
-                                    string codejj = obj.Key;
-                                    string textjj = obj.Value[0];
-                                    int serialjj = 9 + textjj.Length * 14;
-                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(serialjj), Header = textjj + "\n" + codejj, Binding = new Binding(codejj) });
+                                    string attrCode = entry.Key;
+                                    string attrText = entry.Value[0];
+                                    int attrWidth = 9 + attrText.Length * 14;
+                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(attrWidth), Header = attrText + "\n" + attrCode, Binding = new Binding(attrCode) });
 
                                 }
                             }
@@ -462,12 +462,12 @@ namespace WpfApp1
                         {
                             if (codeText == "Exp")
                             {
-                                foreach (var obj in itemMonsterDic)
+                                foreach (var entry in itemMonsterDic)
                                 {
-                                    string codejj = obj.Key;
-                                    string textjj = obj.Value[0];
-                                    int serialjj = 9 + textjj.Length * 14;
-                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(serialjj), Header = textjj + "\n" + codejj, Binding = new Binding(codejj) });
+                                    string attrCode = entry.Key;
+                                    string attrText = entry.Value[0];
+                                    int attrWidth = 9 + attrText.Length * 14;
+                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(attrWidth), Header = attrText + "\n" + attrCode, Binding = new Binding(attrCode) });
 
                                 }
                             }
@@ -476,12 +476,12 @@ namespace WpfApp1
                         {
                             if (codeText == "Kititems")
                             {
-                                foreach (var obj in itemSuitDic)
+                                foreach (var entry in itemSuitDic)
                                 {
-                                    string codejj = obj.Key;
-                                    string textjj = obj.Value[0];
-                                    int serialjj = 9 + textjj.Length * 14;
-                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(serialjj), Header = textjj + "\n" + codejj, Binding = new Binding(codejj) });
+                                    string attrCode = entry.Key;
+                                    string attrText = entry.Value[0];
+                                    int attrWidth = 9 + attrText.Length * 14;
+                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(attrWidth), Header = attrText + "\n" + attrCode, Binding = new Binding(attrCode) });
 
                                 }
                             }
@@ -489,25 +489,25 @@ namespace WpfApp1
                     }
                 }
                 //设置数据.
-                List<IDictionary<string, object>> dd = new List<IDictionary<string, object>>();
+                List<IDictionary<string, object>> loadedRows = new List<IDictionary<string, object>>();
                 // A row whose first cell is missing is still added as an empty grid row, up to
                 // five times in total, and the sixth such row ends reading. Filled rows do not
                 // reset the count, so it counts all blank rows, not one run of them.
-                int indexIndex = 5;
+                int blankRowsLeft = 5;
                 try
                 {
                     for (int i = startIndex + 1; i <= sheet.LastRowNum; i++)
                     {
-                        IRow rowMy = sheet.GetRow(i);
-                        if (rowMy == null || rowMy.GetCell(0) == null)
+                        IRow sheetRow = sheet.GetRow(i);
+                        if (sheetRow == null || sheetRow.GetCell(0) == null)
                         {
-                            if (indexIndex <= 0)
+                            if (blankRowsLeft <= 0)
                             {
                                 break;
                             }
                             else
                             {
-                                indexIndex--;
+                                blankRowsLeft--;
                             }
                         }
                         // An ExpandoObject lets each Binding(code) find its value by key name.
@@ -520,16 +520,16 @@ namespace WpfApp1
                         // CellEditEvent, GridItemClick and KeyDownEvent count keys to find the
                         // sheet column. Adding a key twice throws, which is why an empty header
                         // code gets the unique name "无" plus its column number.
-                        for (int j = 0; j < rowCode.LastCellNum; j++)
+                        for (int j = 0; j < codeRow.LastCellNum; j++)
                         {
                             string key = rowList[j];
-                            if (rowMy == null || rowMy.GetCell(j) == null)
+                            if (sheetRow == null || sheetRow.GetCell(j) == null)
                             {
                                 item.Add(key, string.Empty);
                             }
                             else
                             {
-                                string value = rowMy.GetCell(j).ToString();
+                                string value = sheetRow.GetCell(j).ToString();
                                 item.Add(key, value);
                                 if (key == "Attribute")
                                 {
@@ -553,74 +553,75 @@ namespace WpfApp1
                         }
                         // myIndex is the zero-based sheet row that edits are written back to.
                         item.Add("myIndex", i);
-                        // listIndex is the row's position in dd and allRows. With startIndex 2 the
-                        // first data row is sheet row 3 and gets listIndex 0. Every row read is
-                        // added, blank or not, so the two stay in step. It indexes the full list,
-                        // so it stays valid while the grid shows a filtered list.
+                        // listIndex is the row's position in loadedRows and allRows. With
+                        // startIndex 2 the first data row is sheet row 3 and gets listIndex 0.
+                        // Every row read is added, blank or not, so the two stay in step. It
+                        // indexes the full list, so it stays valid while the grid shows a
+                        // filtered list.
                         item.Add("listIndex", i - 1 - (startIndex));
                         if (xlsName == "cfg_item.xls" || xlsName == "cfg_equip.xls")//物品和装备
                         {
-                            foreach (var obj in itemAddAttribute)
+                            foreach (var entry in itemAddAttribute)
                             {
-                                if (attributeDic.TryGetValue(obj.Key, out string value))
+                                if (attributeDic.TryGetValue(entry.Key, out string value))
                                 {
-                                    item.Add(obj.Key, value);
+                                    item.Add(entry.Key, value);
                                 }
                                 else
                                 {
-                                    item.Add(obj.Key, "0");
+                                    item.Add(entry.Key, "0");
                                 }
                             }
-                            foreach (var obj in itemAddSpecial)
+                            foreach (var entry in itemAddSpecial)
                             {
                                 // Value[1] picks the string, not the key name. Attribute1 gets
                                 // str2 (attributeDic2 ids), Attribute2 gets str1 (attributeDic1
                                 // ids), and Attribute3 gets str3.
-                                string textjj = obj.Value[1];
-                                switch (textjj)
+                                string specialIndex = entry.Value[1];
+                                switch (specialIndex)
                                 {
                                     case "1":
-                                        item.Add(obj.Key, str1);
+                                        item.Add(entry.Key, str1);
                                         break;
                                     case "2":
-                                        item.Add(obj.Key, str2);
+                                        item.Add(entry.Key, str2);
                                         break;
                                     case "3":
-                                        item.Add(obj.Key, str3);
+                                        item.Add(entry.Key, str3);
                                         break;
                                 }
                             }
                         }
                         else if (xlsName == "cfg_monster.xls")//怪物
                         {
-                            foreach (var obj in itemMonsterDic)
+                            foreach (var entry in itemMonsterDic)
                             {
-                                if (attributeDic.TryGetValue(obj.Key, out string value))
+                                if (attributeDic.TryGetValue(entry.Key, out string value))
                                 {
-                                    item.Add(obj.Key, value);
+                                    item.Add(entry.Key, value);
                                 }
                                 else
                                 {
-                                    item.Add(obj.Key, "0");
+                                    item.Add(entry.Key, "0");
                                 }
                             }
                         }
                         else if (xlsName == "cfg_suit.xls")//套装
                         {
-                            foreach (var obj in itemSuitDic)
+                            foreach (var entry in itemSuitDic)
                             {
-                                if (attributeDic.TryGetValue(obj.Key, out string value))
+                                if (attributeDic.TryGetValue(entry.Key, out string value))
                                 {
-                                    item.Add(obj.Key, value);
+                                    item.Add(entry.Key, value);
                                 }
                                 else
                                 {
-                                    item.Add(obj.Key, "0");
+                                    item.Add(entry.Key, "0");
                                 }
                             }
                         }
 
-                        dd.Add(item);
+                        loadedRows.Add(item);
                     }
                 }
                 catch (System.Exception ex)
@@ -629,8 +630,8 @@ namespace WpfApp1
                     throw;
                 }
                 // allRows keeps the full list; filtering only swaps ItemsSource.
-                allRows = dd;
-                split_action_list.ItemsSource = dd;
+                allRows = loadedRows;
+                split_action_list.ItemsSource = loadedRows;
             }
             catch (System.Exception)
             {
