@@ -656,28 +656,28 @@ namespace WpfApp1
             {
                 return;
             }
-            IDictionary<string, object> colletion = (e.Row.Item) as IDictionary<string, object>;
-            int rowIndex = (int)colletion["myIndex"];
+            IDictionary<string, object> rowData = (e.Row.Item) as IDictionary<string, object>;
+            int rowIndex = (int)rowData["myIndex"];
             // For a DataGridTextColumn the sort path defaults to the binding path, which here is
             // the row key.
             string key = e.Column.SortMemberPath;
             // The row is updated before SaveAttribute and the other Save methods run, so the
             // rebuilt string includes the value just typed.
-            colletion[key] = txt;
+            rowData[key] = txt;
             int columnIndex = 0;
-            int jj = 0;
+            int keyIndex = 0;
             // The position of a key among the row's keys is used as the sheet column number. This
             // holds because SetXlsItem adds one key per header cell, in column order, before any
             // other key (myIndex, listIndex, the split attribute keys), so the first keys line up
             // with columns 0 upward.
-            foreach (var sss in colletion.Keys)
+            foreach (var rowKey in rowData.Keys)
             {
-                if (sss == key)
+                if (rowKey == key)
                 {
-                    columnIndex = jj;
+                    columnIndex = keyIndex;
                     break;
                 }
-                jj++;
+                keyIndex++;
             }
             if (selXlsName == "cfg_item.xls" || selXlsName == "cfg_equip.xls")
             {
@@ -687,17 +687,17 @@ namespace WpfApp1
                 {
                     //读取属性信息
                     int atColumnIndex = 0;
-                    int jje = 0;
-                    foreach (var sss in colletion.Keys)
+                    int attrKeyIndex = 0;
+                    foreach (var rowKey in rowData.Keys)
                     {
-                        if (sss == "Attribute")
+                        if (rowKey == "Attribute")
                         {
-                            atColumnIndex = jje;
+                            atColumnIndex = attrKeyIndex;
                             break;
                         }
-                        jje++;
+                        attrKeyIndex++;
                     }
-                    string newAttr = SaveAttribute(colletion);
+                    string newAttr = SaveAttribute(rowData);
                     SetXlsValue(rowIndex, atColumnIndex, newAttr);
                 }
                 else
@@ -711,17 +711,17 @@ namespace WpfApp1
                 {
                     //读取属性信息
                     int atColumnIndex = 0;
-                    int jje = 0;
-                    foreach (var sss in colletion.Keys)
+                    int attrKeyIndex = 0;
+                    foreach (var rowKey in rowData.Keys)
                     {
-                        if (sss == "Attribute")
+                        if (rowKey == "Attribute")
                         {
-                            atColumnIndex = jje;
+                            atColumnIndex = attrKeyIndex;
                             break;
                         }
-                        jje++;
+                        attrKeyIndex++;
                     }
-                    string newAttr = SaveMonsterMes(colletion);
+                    string newAttr = SaveMonsterMes(rowData);
                     SetXlsValue(rowIndex, atColumnIndex, newAttr);
                 }
                 else
@@ -735,17 +735,17 @@ namespace WpfApp1
                 {
                     //读取属性信息
                     int suitColumnIndex = 0;
-                    int jje = 0;
-                    foreach (var sss in colletion.Keys)
+                    int attrKeyIndex = 0;
+                    foreach (var rowKey in rowData.Keys)
                     {
-                        if (sss == "percent")
+                        if (rowKey == "percent")
                         {
-                            suitColumnIndex = jje;
+                            suitColumnIndex = attrKeyIndex;
                             break;
                         }
-                        jje++;
+                        attrKeyIndex++;
                     }
-                    string newAttr = SaveSuitMes(colletion);
+                    string newAttr = SaveSuitMes(rowData);
                     SetXlsValue(rowIndex, suitColumnIndex, newAttr);
                 }
                 else
@@ -842,11 +842,11 @@ namespace WpfApp1
             // CellEditEvent compares against and the value the pop-up editors are filled from.
             string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text;
             oldValue = oldItem;
-            IDictionary<string, object> colletion = (item) as IDictionary<string, object>;
+            IDictionary<string, object> rowData = (item) as IDictionary<string, object>;
             // selectedListIndex holds the row's listIndex and selectedKey holds the column key.
             // GridItemClick, GridSuitItemClick and KeyDownEvent use this pair to reach the row in
             // allRows.
-            selectedListIndex = (int)colletion["listIndex"];
+            selectedListIndex = (int)rowData["listIndex"];
             selectedKey = this.split_action_list.SelectedCells[0].Column.SortMemberPath;
             if (selXlsName == "cfg_suit.xls")
             {
@@ -918,46 +918,46 @@ namespace WpfApp1
                 string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = GetattributeStr();
             }
 
-            IDictionary<string, object> colletion = cc[selectedListIndex];
-            int serialIndex = (int)colletion["myIndex"];
+            IDictionary<string, object> rowData = cc[selectedListIndex];
+            int rowIndex = (int)rowData["myIndex"];
             //读取属性信息
             int columnIndex = 0;
-            int jje = 0;
-            foreach (var sss in colletion.Keys)
+            int keyIndex = 0;
+            foreach (var rowKey in rowData.Keys)
             {
                 if (selXlsName == "cfg_suit.xls")
                 {
                     // The suit editor writes to "attribute" and the others to "Attribute". The two
                     // key names differ only in case.
-                    if (sss == "attribute")
+                    if (rowKey == "attribute")
                     {
-                        columnIndex = jje;
+                        columnIndex = keyIndex;
                         break;
                     }
-                    jje++;
+                    keyIndex++;
                 }
                 else
                 {
-                    if (sss == "Attribute")
+                    if (rowKey == "Attribute")
                     {
-                        columnIndex = jje;
+                        columnIndex = keyIndex;
                         break;
                     }
-                    jje++;
+                    keyIndex++;
                 }
             }
 
             if (selXlsName == "cfg_suit.xls")
             {
-                SetXlsValue(serialIndex, columnIndex, attributeStr);
+                SetXlsValue(rowIndex, columnIndex, attributeStr);
             }
             else
             {
                 // For items, the edited special string sits in its own key, so the whole Attribute
                 // cell is rebuilt from all split columns before writing. The suit string is
                 // written as it is.
-                string newAttr = SaveAttribute(colletion);
-                SetXlsValue(serialIndex, columnIndex, newAttr);
+                string newAttr = SaveAttribute(rowData);
+                SetXlsValue(rowIndex, columnIndex, newAttr);
             }
         }
         void GridSuitItemClick(object sender, RoutedEventArgs e)
@@ -971,24 +971,24 @@ namespace WpfApp1
             object item = this.split_action_list.SelectedCells[0].Item;
             cc[selectedListIndex][selectedKey] = attributeStr;
             string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = attributeStr;
-            IDictionary<string, object> colletion = cc[selectedListIndex];
-            int serialIndex = (int)colletion["myIndex"];
+            IDictionary<string, object> rowData = cc[selectedListIndex];
+            int rowIndex = (int)rowData["myIndex"];
             //读取属性信息
             int columnIndex = 0;
-            int jje = 0;
-            foreach (var sss in colletion.Keys)
+            int keyIndex = 0;
+            foreach (var rowKey in rowData.Keys)
             {
                 // Special is the suit column and Article the one used for the other tables. The
                 // first of the two found among the keys is written.
-                if (sss == "Special" || sss == "Article")
+                if (rowKey == "Special" || rowKey == "Article")
                 {
-                    columnIndex = jje;
+                    columnIndex = keyIndex;
                     break;
                 }
-                jje++;
+                keyIndex++;
             }
 
-            SetXlsValue(serialIndex, columnIndex, attributeStr);
+            SetXlsValue(rowIndex, columnIndex, attributeStr);
         }
         string GetattributeStr()
         {
@@ -1589,34 +1589,34 @@ namespace WpfApp1
                 // column of its own, so, as in CellEditEvent, the Attribute or percent cell it was
                 // read from is rebuilt and written instead.
                 allRows[selectedListIndex][selectedKey] = clipTxt;
-                IDictionary<string, object> colletion = (item) as IDictionary<string, object>;
-                int rowIndex = (int)colletion["myIndex"];
+                IDictionary<string, object> rowData = (item) as IDictionary<string, object>;
+                int rowIndex = (int)rowData["myIndex"];
                 string key = split_action_list.SelectedCells[0].Column.SortMemberPath;
                 if ((selXlsName == "cfg_item.xls" || selXlsName == "cfg_equip.xls") && (itemAddAttribute.ContainsKey(key) || itemAddSpecial.ContainsKey(key)))
                 {
-                    clipTxt = SaveAttribute(colletion);
+                    clipTxt = SaveAttribute(rowData);
                     key = "Attribute";
                 }
                 else if (selXlsName == "cfg_monster.xls" && itemMonsterDic.ContainsKey(key))
                 {
-                    clipTxt = SaveMonsterMes(colletion);
+                    clipTxt = SaveMonsterMes(rowData);
                     key = "Attribute";
                 }
                 else if (selXlsName == "cfg_suit.xls" && itemSuitDic.ContainsKey(key))
                 {
-                    clipTxt = SaveSuitMes(colletion);
+                    clipTxt = SaveSuitMes(rowData);
                     key = "percent";
                 }
                 int columnIndex = 0;
-                int jj = 0;
-                foreach (var sss in colletion.Keys)
+                int keyIndex = 0;
+                foreach (var rowKey in rowData.Keys)
                 {
-                    if (sss == key)
+                    if (rowKey == key)
                     {
-                        columnIndex = jj;
+                        columnIndex = keyIndex;
                         break;
                     }
-                    jj++;
+                    keyIndex++;
                 }
                 SetXlsValue(rowIndex, columnIndex, clipTxt);
             }
