@@ -697,8 +697,7 @@ namespace WpfApp1
                         }
                         attrKeyIndex++;
                     }
-                    string newAttr = SaveAttribute(rowData);
-                    SetXlsValue(rowIndex, atColumnIndex, newAttr);
+                    SetXlsValue(rowIndex, atColumnIndex, SaveAttribute(rowData));
                 }
                 else
                 {
@@ -721,8 +720,7 @@ namespace WpfApp1
                         }
                         attrKeyIndex++;
                     }
-                    string newAttr = SaveMonsterMes(rowData);
-                    SetXlsValue(rowIndex, atColumnIndex, newAttr);
+                    SetXlsValue(rowIndex, atColumnIndex, SaveMonsterMes(rowData));
                 }
                 else
                 {
@@ -745,8 +743,7 @@ namespace WpfApp1
                         }
                         attrKeyIndex++;
                     }
-                    string newAttr = SaveSuitMes(rowData);
-                    SetXlsValue(rowIndex, suitColumnIndex, newAttr);
+                    SetXlsValue(rowIndex, suitColumnIndex, SaveSuitMes(rowData));
                 }
                 else
                 {
@@ -840,8 +837,7 @@ namespace WpfApp1
             object item = this.split_action_list.SelectedCells[0].Item;
             // The displayed text is read before any edit starts. It is both the value
             // CellEditEvent compares against and the value the pop-up editors are filled from.
-            string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text;
-            oldValue = oldItem;
+            oldValue = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text;
             IDictionary<string, object> rowData = (item) as IDictionary<string, object>;
             // selectedListIndex holds the row's listIndex and selectedKey holds the column key.
             // GridItemClick, GridSuitItemClick and KeyDownEvent use this pair to reach the row in
@@ -897,7 +893,6 @@ namespace WpfApp1
         //按钮点击
         void GridItemClick(object sender, RoutedEventArgs e)
         {
-            List<IDictionary<string, object>> cc = allRows;
             if (editorPopup != null)
             {
                 editorPopup.Visibility = Visibility.Hidden;
@@ -909,16 +904,16 @@ namespace WpfApp1
                 attributeStr = GetSuitattributeStr();
                 // The new string goes straight into the row in allRows and into the visible cell.
                 // The cell is not in edit mode, so no CellEditEvent follows.
-                cc[selectedListIndex][selectedKey] = attributeStr;
-                string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = attributeStr;
+                allRows[selectedListIndex][selectedKey] = attributeStr;
+                (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = attributeStr;
             }
             else
             {
-                cc[selectedListIndex][selectedKey] = GetattributeStr();
-                string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = GetattributeStr();
+                allRows[selectedListIndex][selectedKey] = GetattributeStr();
+                (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = GetattributeStr();
             }
 
-            IDictionary<string, object> rowData = cc[selectedListIndex];
+            IDictionary<string, object> rowData = allRows[selectedListIndex];
             int rowIndex = (int)rowData["myIndex"];
             //读取属性信息
             int columnIndex = 0;
@@ -956,22 +951,20 @@ namespace WpfApp1
                 // For items, the edited special string sits in its own key, so the whole Attribute
                 // cell is rebuilt from all split columns before writing. The suit string is
                 // written as it is.
-                string newAttr = SaveAttribute(rowData);
-                SetXlsValue(rowIndex, columnIndex, newAttr);
+                SetXlsValue(rowIndex, columnIndex, SaveAttribute(rowData));
             }
         }
         void GridSuitItemClick(object sender, RoutedEventArgs e)
         {
-            List<IDictionary<string, object>> cc = allRows;
             if (editorPopup != null)
             {
                 editorPopup.Visibility = Visibility.Hidden;
             }
             string attributeStr = GetSuitSpecialStr();
             object item = this.split_action_list.SelectedCells[0].Item;
-            cc[selectedListIndex][selectedKey] = attributeStr;
-            string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = attributeStr;
-            IDictionary<string, object> rowData = cc[selectedListIndex];
+            allRows[selectedListIndex][selectedKey] = attributeStr;
+            (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = attributeStr;
+            IDictionary<string, object> rowData = allRows[selectedListIndex];
             int rowIndex = (int)rowData["myIndex"];
             //读取属性信息
             int columnIndex = 0;
@@ -1583,7 +1576,7 @@ namespace WpfApp1
                     return;
                 }
                 object item = this.split_action_list.SelectedCells[0].Item;
-                string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = clipTxt;
+                (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = clipTxt;
                 // Relies on SelectedEvent having stored the list index and key of this same cell.
                 // The value goes to the column found by key position. A split column has no sheet
                 // column of its own, so, as in CellEditEvent, the Attribute or percent cell it was
