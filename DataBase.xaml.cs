@@ -1060,9 +1060,9 @@ namespace WpfApp1
         Dictionary<string, string> GetSuitAttributeDic(string attribute)
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            foreach (string jj in attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string id in attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                dic.Add("gridItemText" + jj, "true");
+                dic.Add("gridItemText" + id, "true");
             }
             return dic;
         }
@@ -1074,12 +1074,12 @@ namespace WpfApp1
             // the split, so "3##5" has only two parts.
             int optionValue = bitNum - 2;//需要设置在字典value的位置
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            foreach (string jj in attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string entry in attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                string[] kk = jj.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
-                if (kk.Length >= bitNum)
+                string[] parts = entry.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length >= bitNum)
                 {
-                    dic.Add("gridItemText" + kk[optionValue], kk[optionValue + 1]);
+                    dic.Add("gridItemText" + parts[optionValue], parts[optionValue + 1]);
                 }
             }
             return dic;
@@ -1092,18 +1092,18 @@ namespace WpfApp1
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
             string[] attrs = attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var str in attrs)
+            foreach (var entry in attrs)
             {
-                string[] kk = str.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
-                if (kk.Length >= 3)
+                string[] parts = entry.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length >= 3)
                 {
                     // If a cell has two entries with the same listed id, Add throws. The exception
                     // reaches SetXlsItem's outer catch, and that table does not load.
-                    foreach (var obj in selXlsName == "cfg_monster.xls" ? itemMonsterDic : selXlsName == "cfg_suit.xls" ? itemSuitDic : itemAddAttribute)
+                    foreach (var attr in selXlsName == "cfg_monster.xls" ? itemMonsterDic : selXlsName == "cfg_suit.xls" ? itemSuitDic : itemAddAttribute)
                     {
-                        if (obj.Value[1] == kk[1])
+                        if (attr.Value[1] == parts[1])
                         {
-                            dic.Add(obj.Key, kk[2]);
+                            dic.Add(attr.Key, parts[2]);
                         }
                     }
 
@@ -1118,16 +1118,16 @@ namespace WpfApp1
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
             string[] attrs = attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var str in attrs)
+            foreach (var entry in attrs)
             {
-                string[] kk = str.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
-                if (kk.Length >= 2)
+                string[] parts = entry.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length >= 2)
                 {
-                    foreach (var obj in selXlsName == "cfg_monster.xls" ? itemMonsterDic : selXlsName == "cfg_suit.xls" ? itemSuitDic : itemAddAttribute)
+                    foreach (var attr in selXlsName == "cfg_monster.xls" ? itemMonsterDic : selXlsName == "cfg_suit.xls" ? itemSuitDic : itemAddAttribute)
                     {
-                        if (obj.Value[1] == kk[0])
+                        if (attr.Value[1] == parts[0])
                         {
-                            dic.Add(obj.Key, kk[1]);
+                            dic.Add(attr.Key, parts[1]);
                         }
                     }
 
@@ -1142,39 +1142,39 @@ namespace WpfApp1
         /// </summary>
         string GetAttributeStr1(string inputStr, int selIndex)
         {
-            Dictionary<string, string> cc = new Dictionary<string, string>();
+            Dictionary<string, string> attributeDic = new Dictionary<string, string>();
             switch (selIndex)
             {
                 case 1:
-                    cc = attributeDic1;
+                    attributeDic = attributeDic1;
                     break;
                 case 2:
-                    cc = attributeDic2;
+                    attributeDic = attributeDic2;
                     break;
                 case 3:
-                    cc = attributeDic3;
+                    attributeDic = attributeDic3;
                     break;
                 default:
                     break;
             }
-            string sstr = string.Empty;
-            foreach (var str in inputStr.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
+            string matched = string.Empty;
+            foreach (var entry in inputStr.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                string[] kk = str.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
-                if (kk.Length >= 3 && cc.TryGetValue("gridItemText" + kk[1], out string inpValue))
+                string[] parts = entry.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length >= 3 && attributeDic.TryGetValue("gridItemText" + parts[1], out string inpValue))
                 {
-                    if (string.IsNullOrEmpty(sstr))
+                    if (string.IsNullOrEmpty(matched))
                     {
-                        sstr += str;
+                        matched += entry;
                     }
                     else
                     {
-                        sstr += "|" + str;
+                        matched += "|" + entry;
                     }
                 }
             }
 
-            return sstr;
+            return matched;
 
         }
 
@@ -1230,11 +1230,11 @@ namespace WpfApp1
             // grid is row 2, column 1. Capacities: gridItem2 has 10 slots for the 10 entries of
             // attributeDic1 or 2, gridItem4 has 56 for the 55 of attributeDic3, and gridItem6 has
             // 21 for the 21 of attributeDic4.
-            foreach (var obj in useAttributeaDic)
+            foreach (var entry in useAttributeaDic)
             {
                 // A "NULL" entry keeps its slot empty, so the attributeDic4 entries stay aligned
                 // in rows of three.
-                if (obj.Value == "NULL")
+                if (entry.Value == "NULL")
                 {
                     index++;
                     continue;
@@ -1243,10 +1243,10 @@ namespace WpfApp1
                 int column = index % columnCount;
 
                 Thickness thickness = new Thickness(0, 7, 4, 0);
-                if (!string.IsNullOrEmpty(obj.Value))
+                if (!string.IsNullOrEmpty(entry.Value))
                 {
                     Label lab = new Label();
-                    lab.Content = obj.Value;
+                    lab.Content = entry.Value;
                     lab.Margin = new Thickness(0, 7, 82, 0);
                     lab.SetValue(Grid.RowProperty, row);
                     lab.SetValue(Grid.ColumnProperty, column);
@@ -1260,14 +1260,14 @@ namespace WpfApp1
                     thickness = new Thickness(0, 7, 78, 0);
                 }
                 string nowValue = "0";
-                if (nowAttrDic.TryGetValue(obj.Key, out string value))
+                if (nowAttrDic.TryGetValue(entry.Key, out string value))
                 {
                     nowValue = value;
                 }
                 TextBox valueBox = new TextBox();
                 // The box name carries the id. GetattributeStr splits "gridItemText" off the name
                 // to get the id back.
-                valueBox.Name = obj.Key;
+                valueBox.Name = entry.Key;
                 valueBox.Text = nowValue;
                 valueBox.Width = 80;
                 valueBox.Height = 23;
@@ -1309,21 +1309,21 @@ namespace WpfApp1
                 useAttributeaDic = attributeDic6;
             }
             int index = 0;
-            foreach (var obj in useAttributeaDic)
+            foreach (var entry in useAttributeaDic)
             {
                 int row = index / columnCount;
                 int column = index % columnCount;
 
                 CheckBox checkBox = new CheckBox();
-                checkBox.Content = obj.Value;
-                checkBox.Name = obj.Key;
+                checkBox.Content = entry.Value;
+                checkBox.Name = entry.Key;
                 checkBox.Margin = new Thickness(10, 16, 0, 0);
                 checkBox.SetValue(Grid.RowProperty, row);
                 checkBox.SetValue(Grid.ColumnProperty, column);
                 checkBox.FontSize = 14;
                 checkBox.HorizontalAlignment = HorizontalAlignment.Left;
                 checkBox.VerticalAlignment = VerticalAlignment.Top;
-                if (nowAttrDic.TryGetValue(obj.Key, out string value))
+                if (nowAttrDic.TryGetValue(entry.Key, out string value))
                 {
                     checkBox.IsChecked = true;
                 }
@@ -1341,42 +1341,42 @@ namespace WpfApp1
         /// </summary>
         string SaveAttribute(IDictionary<string, object> item)
         {
-            string sstr = string.Empty;
-            foreach (var jj in item)
+            string result = string.Empty;
+            foreach (var field in item)
             {
 
-                if (itemAddAttribute.TryGetValue(jj.Key, out string[] attr))
+                if (itemAddAttribute.TryGetValue(field.Key, out string[] attr))
                 {
-                    string strValue = jj.Value.ToString();
+                    string strValue = field.Value.ToString();
                     if (strValue != string.Empty && strValue != "0")
                     {
-                        if (string.IsNullOrEmpty(sstr))
+                        if (string.IsNullOrEmpty(result))
                         {
-                            sstr += string.Format("3#{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("3#{0}#{1}", attr[1], field.Value);
                         }
                         else
                         {
-                            sstr += string.Format("|3#{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("|3#{0}#{1}", attr[1], field.Value);
                         }
                     }
                 }
-                if (itemAddSpecial.TryGetValue(jj.Key, out string[] attr1))
+                if (itemAddSpecial.TryGetValue(field.Key, out string[] attr1))
                 {
-                    string strValue = jj.Value.ToString();
+                    string strValue = field.Value.ToString();
                     if (strValue != string.Empty && strValue != "0")
                     {
-                        if (string.IsNullOrEmpty(sstr))
+                        if (string.IsNullOrEmpty(result))
                         {
-                            sstr += jj.Value;
+                            result += field.Value;
                         }
                         else
                         {
-                            sstr += string.Format("|{0}", jj.Value);
+                            result += string.Format("|{0}", field.Value);
                         }
                     }
                 }
             }
-            return sstr;
+            return result;
 
         }
         /// <summary>
@@ -1385,52 +1385,52 @@ namespace WpfApp1
         /// </summary>
         string SaveMonsterMes(IDictionary<string, object> item)
         {
-            string sstr = string.Empty;
-            foreach (var jj in item)
+            string result = string.Empty;
+            foreach (var field in item)
             {
-                if (itemMonsterDic.TryGetValue(jj.Key, out string[] attr))
+                if (itemMonsterDic.TryGetValue(field.Key, out string[] attr))
                 {
-                    string strValue = jj.Value.ToString();
+                    string strValue = field.Value.ToString();
                     if (strValue != string.Empty && strValue != "0")
                     {
-                        if (string.IsNullOrEmpty(sstr))
+                        if (string.IsNullOrEmpty(result))
                         {
-                            sstr += string.Format("3#{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("3#{0}#{1}", attr[1], field.Value);
                         }
                         else
                         {
-                            sstr += string.Format("|3#{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("|3#{0}#{1}", attr[1], field.Value);
                         }
                     }
                 }
             }
-            return sstr;
+            return result;
         }
         /// <summary>
         /// Suit entries are written as "id#value", without the leading field.
         /// </summary>
         string SaveSuitMes(IDictionary<string, object> item)
         {
-            string sstr = string.Empty;
-            foreach (var jj in item)
+            string result = string.Empty;
+            foreach (var field in item)
             {
-                if (itemSuitDic.TryGetValue(jj.Key, out string[] attr))
+                if (itemSuitDic.TryGetValue(field.Key, out string[] attr))
                 {
-                    string strValue = jj.Value.ToString();
+                    string strValue = field.Value.ToString();
                     if (strValue != string.Empty && strValue != "0")
                     {
-                        if (string.IsNullOrEmpty(sstr))
+                        if (string.IsNullOrEmpty(result))
                         {
-                            sstr += string.Format("{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("{0}#{1}", attr[1], field.Value);
                         }
                         else
                         {
-                            sstr += string.Format("|{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("|{0}#{1}", attr[1], field.Value);
                         }
                     }
                 }
             }
-            return sstr;
+            return result;
         }
         #endregion
         #region 物品过滤
