@@ -1446,45 +1446,45 @@ namespace WpfApp1
             // The key is the text of the selected combo item, which RuseSelScene renames for each
             // table.
             string key = this.GenderSupport.Text;
-            bool shuzu = false;
+            bool exactMatch = false;
             // StdMode and Race are matched exactly against each "|"-separated term, and other keys
             // match by substring. A Name search splits on "|" only when the text contains one.
             // Example: StdMode "5|6" keeps rows whose StdMode is "5" or "6".
             if (key == "StdMode" || key == "Race")
             {
-                shuzu = true;
+                exactMatch = true;
             }
-            string[] jj;
+            string[] terms;
             if (key == "StdMode" || key == "Race" || text.Contains("|"))
             {
-                jj = text.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                terms = text.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
             }
             else
             {
-                jj = new string[] { text };
+                terms = new string[] { text };
             }
             // The filtered list holds the same row objects as allRows, so edits made through it
             // change allRows too.
-            List<IDictionary<string, object>> aaa = new List<IDictionary<string, object>>();
+            List<IDictionary<string, object>> matches = new List<IDictionary<string, object>>();
             foreach (var item in allRows)
             {
-                if (item.TryGetValue(key, out object kk1))
+                if (item.TryGetValue(key, out object cellValue))
                 {
-                    for (int i = 0; i < jj.Length; i++)
+                    for (int i = 0; i < terms.Length; i++)
                     {
-                        if (shuzu)
+                        if (exactMatch)
                         {
-                            if (kk1.ToString() == jj[i])
+                            if (cellValue.ToString() == terms[i])
                             {
-                                aaa.Add(item);
+                                matches.Add(item);
                                 break;
                             }
                         }
                         else
                         {
-                            if (kk1.ToString().Contains(jj[i]))
+                            if (cellValue.ToString().Contains(terms[i]))
                             {
-                                aaa.Add(item);
+                                matches.Add(item);
                                 break;
                             }
                         }
@@ -1493,7 +1493,7 @@ namespace WpfApp1
 
                 }
             }
-            split_action_list.ItemsSource = aaa;
+            split_action_list.ItemsSource = matches;
         }
         #endregion
         private void RuseSelScene()
@@ -1621,23 +1621,23 @@ namespace WpfApp1
             // the search text, which runs SearchTextChange. With no box ticked, the text is empty
             // and the full list returns.
             GenderSupport.SelectedIndex = 1;
-            string dd = string.Empty;
+            string searchText = string.Empty;
             // RuseSelScene adds only check boxes to CheckItem1, so this cast holds.
             foreach (CheckBox item in CheckItem1.Children)
             {
                 if (item.IsChecked == true)
                 {
-                    if (string.IsNullOrEmpty(dd))
+                    if (string.IsNullOrEmpty(searchText))
                     {
-                        dd += item.Tag.ToString();
+                        searchText += item.Tag.ToString();
                     }
                     else
                     {
-                        dd += string.Format("|{0}", item.Tag);
+                        searchText += string.Format("|{0}", item.Tag);
                     }
                 }
             }
-            searchBox.Text = dd;
+            searchBox.Text = searchText;
         }
     }
 }
