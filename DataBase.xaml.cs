@@ -1186,7 +1186,7 @@ namespace WpfApp1
             int optionValue = openIndex == 4 ? 2 : 3;//需要设置在字典value的位置
             Dictionary<string, string> nowAttrDic = GetAttributeDic(oldValue, optionValue);
             int index = 0;
-            Dictionary<string, string> useAttributeaDic = new Dictionary<string, string>();
+            Dictionary<string, string> useAttributeDic = new Dictionary<string, string>();
             // All editors are hidden first, so only one pop-up is ever shown.
             gridItem1.Visibility = Visibility.Hidden;
             gridItem3.Visibility = Visibility.Hidden;
@@ -1198,24 +1198,24 @@ namespace WpfApp1
 
                     editorGrid = this.gridItem2;
                     this.editorPopup = this.gridItem1;
-                    useAttributeaDic = attributeDic1;
+                    useAttributeDic = attributeDic1;
                     break;
                 case 2:
 
                     editorGrid = this.gridItem2;
                     this.editorPopup = this.gridItem1;
-                    useAttributeaDic = attributeDic2;
+                    useAttributeDic = attributeDic2;
                     break;
                 case 3:
 
                     editorGrid = this.gridItem4;
                     this.editorPopup = this.gridItem3;
-                    useAttributeaDic = attributeDic3;
+                    useAttributeDic = attributeDic3;
                     break;
                 case 4:
                     editorGrid = this.gridItem6;
                     this.editorPopup = this.gridItem5;
-                    useAttributeaDic = attributeDic4;
+                    useAttributeDic = attributeDic4;
                     break;
                 default:
                     break;
@@ -1230,7 +1230,7 @@ namespace WpfApp1
             // grid is row 2, column 1. Capacities: gridItem2 has 10 slots for the 10 entries of
             // attributeDic1 or 2, gridItem4 has 56 for the 55 of attributeDic3, and gridItem6 has
             // 21 for the 21 of attributeDic4.
-            foreach (var entry in useAttributeaDic)
+            foreach (var entry in useAttributeDic)
             {
                 // A "NULL" entry keeps its slot empty, so the attributeDic4 entries stay aligned
                 // in rows of three.
@@ -1299,17 +1299,17 @@ namespace WpfApp1
             }
             editorGrid.Children.Clear();
             int columnCount = editorGrid.ColumnDefinitions.Count;
-            Dictionary<string, string> useAttributeaDic = new Dictionary<string, string>();
+            Dictionary<string, string> useAttributeDic = new Dictionary<string, string>();
             if (openIndex == 5)
             {
-                useAttributeaDic = attributeDic5;
+                useAttributeDic = attributeDic5;
             }
             else if (openIndex == 6)
             {
-                useAttributeaDic = attributeDic6;
+                useAttributeDic = attributeDic6;
             }
             int index = 0;
-            foreach (var entry in useAttributeaDic)
+            foreach (var entry in useAttributeDic)
             {
                 int row = index / columnCount;
                 int column = index % columnCount;
