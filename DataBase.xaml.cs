@@ -391,29 +391,29 @@ namespace WpfApp1
                 rowList = new List<string>();
                 // The row above the code row holds display names, and the code row holds the field
                 // names used as keys. For cfg_suit startIndex is 1, so these are rows 0 and 1.
-                IRow rowItem = sheet.GetRow(startIndex - 1);
-                IRow rowCode = sheet.GetRow(startIndex);
+                IRow nameRow = sheet.GetRow(startIndex - 1);
+                IRow codeRow = sheet.GetRow(startIndex);
                 //读取表头信息。
                 split_action_list.Columns.Clear();
                 // NPOI's LastCellNum is one past the last cell index. The code row decides how
                 // many columns every data row reads.
-                for (int i = 0; i < rowCode.LastCellNum; i++)
+                for (int i = 0; i < codeRow.LastCellNum; i++)
                 {
                     string text = "无";
-                    if (rowItem.GetCell(i) != null)
+                    if (nameRow.GetCell(i) != null)
                     {
                         // Drops "//;", line breaks, and everything from the first "(" to the last
                         // ")". For example, "名称(备注)" becomes "名称".
-                        text = Regex.Replace(rowItem.GetCell(i).ToString().Trim().Replace(@"//;", "").Replace("\n", ""), @"\(.+\)", "");
+                        text = Regex.Replace(nameRow.GetCell(i).ToString().Trim().Replace(@"//;", "").Replace("\n", ""), @"\(.+\)", "");
                     }
                     string code = "无" + i;
                     string codeText = "无";
-                    if (rowCode.GetCell(i) != null)
+                    if (codeRow.GetCell(i) != null)
                     {
-                        string t = rowCode.GetCell(i).ToString().Trim();
-                        if (!string.IsNullOrEmpty(t))
+                        string cellText = codeRow.GetCell(i).ToString().Trim();
+                        if (!string.IsNullOrEmpty(cellText))
                         {
-                            code = t;
+                            code = cellText;
                             codeText = code;
                         }
                     }
@@ -427,8 +427,8 @@ namespace WpfApp1
                         // per header character, so a four-character header is 65 px wide.
                         if (split_action_list.Columns.Count > 1)
                         {
-                            int serial = 9 + text.Length * 14;
-                            split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(serial), Header = text + "\n" + codeText, Binding = new Binding(code) });
+                            int columnWidth = 9 + text.Length * 14;
+                            split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(columnWidth), Header = text + "\n" + codeText, Binding = new Binding(code) });
 
                         }
                         else
@@ -440,20 +440,20 @@ namespace WpfApp1
                         {
                             if (codeText == "OverLap")
                             {
-                                foreach (var obj in itemAddAttribute)
+                                foreach (var entry in itemAddAttribute)
                                 {
-                                    string codejj = obj.Key;
-                                    string textjj = obj.Value[0];
-                                    int serialjj = 9 + textjj.Length * 14;
-                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(serialjj), Header = textjj + "\n" + codejj, Binding = new Binding(codejj) });
+                                    string attrCode = entry.Key;
+                                    string attrText = entry.Value[0];
+                                    int attrWidth = 9 + attrText.Length * 14;
+                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(attrWidth), Header = attrText + "\n" + attrCode, Binding = new Binding(attrCode) });
 
                                 }
-                                foreach (var obj in itemAddSpecial)
+                                foreach (var entry in itemAddSpecial)
                                 {
-                                    string codejj = obj.Key;
-                                    string textjj = obj.Value[0];
-                                    int serialjj = 9 + textjj.Length * 14;
-                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(serialjj), Header = textjj + "\n" + codejj, Binding = new Binding(codejj) });
+                                    string attrCode = entry.Key;
+                                    string attrText = entry.Value[0];
+                                    int attrWidth = 9 + attrText.Length * 14;
+                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(attrWidth), Header = attrText + "\n" + attrCode, Binding = new Binding(attrCode) });
 
                                 }
                             }
@@ -462,12 +462,12 @@ namespace WpfApp1
                         {
                             if (codeText == "Exp")
                             {
-                                foreach (var obj in itemMonsterDic)
+                                foreach (var entry in itemMonsterDic)
                                 {
-                                    string codejj = obj.Key;
-                                    string textjj = obj.Value[0];
-                                    int serialjj = 9 + textjj.Length * 14;
-                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(serialjj), Header = textjj + "\n" + codejj, Binding = new Binding(codejj) });
+                                    string attrCode = entry.Key;
+                                    string attrText = entry.Value[0];
+                                    int attrWidth = 9 + attrText.Length * 14;
+                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(attrWidth), Header = attrText + "\n" + attrCode, Binding = new Binding(attrCode) });
 
                                 }
                             }
@@ -476,12 +476,12 @@ namespace WpfApp1
                         {
                             if (codeText == "Kititems")
                             {
-                                foreach (var obj in itemSuitDic)
+                                foreach (var entry in itemSuitDic)
                                 {
-                                    string codejj = obj.Key;
-                                    string textjj = obj.Value[0];
-                                    int serialjj = 9 + textjj.Length * 14;
-                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(serialjj), Header = textjj + "\n" + codejj, Binding = new Binding(codejj) });
+                                    string attrCode = entry.Key;
+                                    string attrText = entry.Value[0];
+                                    int attrWidth = 9 + attrText.Length * 14;
+                                    split_action_list.Columns.Add(new DataGridTextColumn() { Width = new DataGridLength(attrWidth), Header = attrText + "\n" + attrCode, Binding = new Binding(attrCode) });
 
                                 }
                             }
@@ -489,25 +489,25 @@ namespace WpfApp1
                     }
                 }
                 //设置数据.
-                List<IDictionary<string, object>> dd = new List<IDictionary<string, object>>();
+                List<IDictionary<string, object>> loadedRows = new List<IDictionary<string, object>>();
                 // A row whose first cell is missing is still added as an empty grid row, up to
                 // five times in total, and the sixth such row ends reading. Filled rows do not
                 // reset the count, so it counts all blank rows, not one run of them.
-                int indexIndex = 5;
+                int blankRowsLeft = 5;
                 try
                 {
                     for (int i = startIndex + 1; i <= sheet.LastRowNum; i++)
                     {
-                        IRow rowMy = sheet.GetRow(i);
-                        if (rowMy == null || rowMy.GetCell(0) == null)
+                        IRow sheetRow = sheet.GetRow(i);
+                        if (sheetRow == null || sheetRow.GetCell(0) == null)
                         {
-                            if (indexIndex <= 0)
+                            if (blankRowsLeft <= 0)
                             {
                                 break;
                             }
                             else
                             {
-                                indexIndex--;
+                                blankRowsLeft--;
                             }
                         }
                         // An ExpandoObject lets each Binding(code) find its value by key name.
@@ -520,16 +520,16 @@ namespace WpfApp1
                         // CellEditEvent, GridItemClick and KeyDownEvent count keys to find the
                         // sheet column. Adding a key twice throws, which is why an empty header
                         // code gets the unique name "无" plus its column number.
-                        for (int j = 0; j < rowCode.LastCellNum; j++)
+                        for (int j = 0; j < codeRow.LastCellNum; j++)
                         {
                             string key = rowList[j];
-                            if (rowMy == null || rowMy.GetCell(j) == null)
+                            if (sheetRow == null || sheetRow.GetCell(j) == null)
                             {
                                 item.Add(key, string.Empty);
                             }
                             else
                             {
-                                string value = rowMy.GetCell(j).ToString();
+                                string value = sheetRow.GetCell(j).ToString();
                                 item.Add(key, value);
                                 if (key == "Attribute")
                                 {
@@ -553,74 +553,75 @@ namespace WpfApp1
                         }
                         // myIndex is the zero-based sheet row that edits are written back to.
                         item.Add("myIndex", i);
-                        // listIndex is the row's position in dd and oldLise. With startIndex 2 the
-                        // first data row is sheet row 3 and gets listIndex 0. Every row read is
-                        // added, blank or not, so the two stay in step. It indexes the full list,
-                        // so it stays valid while the grid shows a filtered list.
+                        // listIndex is the row's position in loadedRows and allRows. With
+                        // startIndex 2 the first data row is sheet row 3 and gets listIndex 0.
+                        // Every row read is added, blank or not, so the two stay in step. It
+                        // indexes the full list, so it stays valid while the grid shows a
+                        // filtered list.
                         item.Add("listIndex", i - 1 - (startIndex));
                         if (xlsName == "cfg_item.xls" || xlsName == "cfg_equip.xls")//物品和装备
                         {
-                            foreach (var obj in itemAddAttribute)
+                            foreach (var entry in itemAddAttribute)
                             {
-                                if (attributeDic.TryGetValue(obj.Key, out string value))
+                                if (attributeDic.TryGetValue(entry.Key, out string value))
                                 {
-                                    item.Add(obj.Key, value);
+                                    item.Add(entry.Key, value);
                                 }
                                 else
                                 {
-                                    item.Add(obj.Key, "0");
+                                    item.Add(entry.Key, "0");
                                 }
                             }
-                            foreach (var obj in itemAddSpecial)
+                            foreach (var entry in itemAddSpecial)
                             {
                                 // Value[1] picks the string, not the key name. Attribute1 gets
                                 // str2 (attributeDic2 ids), Attribute2 gets str1 (attributeDic1
                                 // ids), and Attribute3 gets str3.
-                                string textjj = obj.Value[1];
-                                switch (textjj)
+                                string specialIndex = entry.Value[1];
+                                switch (specialIndex)
                                 {
                                     case "1":
-                                        item.Add(obj.Key, str1);
+                                        item.Add(entry.Key, str1);
                                         break;
                                     case "2":
-                                        item.Add(obj.Key, str2);
+                                        item.Add(entry.Key, str2);
                                         break;
                                     case "3":
-                                        item.Add(obj.Key, str3);
+                                        item.Add(entry.Key, str3);
                                         break;
                                 }
                             }
                         }
                         else if (xlsName == "cfg_monster.xls")//怪物
                         {
-                            foreach (var obj in itemMonsterDic)
+                            foreach (var entry in itemMonsterDic)
                             {
-                                if (attributeDic.TryGetValue(obj.Key, out string value))
+                                if (attributeDic.TryGetValue(entry.Key, out string value))
                                 {
-                                    item.Add(obj.Key, value);
+                                    item.Add(entry.Key, value);
                                 }
                                 else
                                 {
-                                    item.Add(obj.Key, "0");
+                                    item.Add(entry.Key, "0");
                                 }
                             }
                         }
                         else if (xlsName == "cfg_suit.xls")//套装
                         {
-                            foreach (var obj in itemSuitDic)
+                            foreach (var entry in itemSuitDic)
                             {
-                                if (attributeDic.TryGetValue(obj.Key, out string value))
+                                if (attributeDic.TryGetValue(entry.Key, out string value))
                                 {
-                                    item.Add(obj.Key, value);
+                                    item.Add(entry.Key, value);
                                 }
                                 else
                                 {
-                                    item.Add(obj.Key, "0");
+                                    item.Add(entry.Key, "0");
                                 }
                             }
                         }
 
-                        dd.Add(item);
+                        loadedRows.Add(item);
                     }
                 }
                 catch (System.Exception ex)
@@ -628,9 +629,9 @@ namespace WpfApp1
                     Console.WriteLine(ex);
                     throw;
                 }
-                // oldLise keeps the full list; filtering only swaps ItemsSource.
-                oldLise = dd;
-                split_action_list.ItemsSource = dd;
+                // allRows keeps the full list; filtering only swaps ItemsSource.
+                allRows = loadedRows;
+                split_action_list.ItemsSource = loadedRows;
             }
             catch (System.Exception)
             {
@@ -655,28 +656,28 @@ namespace WpfApp1
             {
                 return;
             }
-            IDictionary<string, object> colletion = (e.Row.Item) as IDictionary<string, object>;
-            int rowIndex = (int)colletion["myIndex"];
+            IDictionary<string, object> rowData = (e.Row.Item) as IDictionary<string, object>;
+            int rowIndex = (int)rowData["myIndex"];
             // For a DataGridTextColumn the sort path defaults to the binding path, which here is
             // the row key.
             string key = e.Column.SortMemberPath;
             // The row is updated before SaveAttribute and the other Save methods run, so the
             // rebuilt string includes the value just typed.
-            colletion[key] = txt;
+            rowData[key] = txt;
             int columnIndex = 0;
-            int jj = 0;
+            int keyIndex = 0;
             // The position of a key among the row's keys is used as the sheet column number. This
             // holds because SetXlsItem adds one key per header cell, in column order, before any
             // other key (myIndex, listIndex, the split attribute keys), so the first keys line up
             // with columns 0 upward.
-            foreach (var sss in colletion.Keys)
+            foreach (var rowKey in rowData.Keys)
             {
-                if (sss == key)
+                if (rowKey == key)
                 {
-                    columnIndex = jj;
+                    columnIndex = keyIndex;
                     break;
                 }
-                jj++;
+                keyIndex++;
             }
             if (selXlsName == "cfg_item.xls" || selXlsName == "cfg_equip.xls")
             {
@@ -686,18 +687,17 @@ namespace WpfApp1
                 {
                     //读取属性信息
                     int atColumnIndex = 0;
-                    int jje = 0;
-                    foreach (var sss in colletion.Keys)
+                    int attrKeyIndex = 0;
+                    foreach (var rowKey in rowData.Keys)
                     {
-                        if (sss == "Attribute")
+                        if (rowKey == "Attribute")
                         {
-                            atColumnIndex = jje;
+                            atColumnIndex = attrKeyIndex;
                             break;
                         }
-                        jje++;
+                        attrKeyIndex++;
                     }
-                    string newAttr = SaveAttribute(colletion);
-                    SetXlsValue(rowIndex, atColumnIndex, newAttr);
+                    SetXlsValue(rowIndex, atColumnIndex, SaveAttribute(rowData));
                 }
                 else
                 {
@@ -710,18 +710,17 @@ namespace WpfApp1
                 {
                     //读取属性信息
                     int atColumnIndex = 0;
-                    int jje = 0;
-                    foreach (var sss in colletion.Keys)
+                    int attrKeyIndex = 0;
+                    foreach (var rowKey in rowData.Keys)
                     {
-                        if (sss == "Attribute")
+                        if (rowKey == "Attribute")
                         {
-                            atColumnIndex = jje;
+                            atColumnIndex = attrKeyIndex;
                             break;
                         }
-                        jje++;
+                        attrKeyIndex++;
                     }
-                    string newAttr = SaveMonsterMes(colletion);
-                    SetXlsValue(rowIndex, atColumnIndex, newAttr);
+                    SetXlsValue(rowIndex, atColumnIndex, SaveMonsterMes(rowData));
                 }
                 else
                 {
@@ -734,18 +733,17 @@ namespace WpfApp1
                 {
                     //读取属性信息
                     int suitColumnIndex = 0;
-                    int jje = 0;
-                    foreach (var sss in colletion.Keys)
+                    int attrKeyIndex = 0;
+                    foreach (var rowKey in rowData.Keys)
                     {
-                        if (sss == "percent")
+                        if (rowKey == "percent")
                         {
-                            suitColumnIndex = jje;
+                            suitColumnIndex = attrKeyIndex;
                             break;
                         }
-                        jje++;
+                        attrKeyIndex++;
                     }
-                    string newAttr = SaveSuitMes(colletion);
-                    SetXlsValue(rowIndex, suitColumnIndex, newAttr);
+                    SetXlsValue(rowIndex, suitColumnIndex, SaveSuitMes(rowData));
                 }
                 else
                 {
@@ -777,50 +775,50 @@ namespace WpfApp1
         #region xls选择
         string nowSelName = "selName1";
         /// <summary>
-        /// myBrush2 is the selected-button colour #C89696FF from the XAML, and myBrush1 is the
-        /// normal #FFDDDDDD.
+        /// selectedBrush is the selected-button colour #C89696FF from the XAML, and normalBrush is
+        /// the normal #FFDDDDDD.
         /// </summary>
-        SolidColorBrush myBrush1 = new SolidColorBrush(Color.FromArgb(255, 221, 221, 221));
-        SolidColorBrush myBrush2 = new SolidColorBrush(Color.FromArgb(200, 150, 150, 255));
-        Grid useGrild;
-        Grid showGrild;
+        SolidColorBrush normalBrush = new SolidColorBrush(Color.FromArgb(255, 221, 221, 221));
+        SolidColorBrush selectedBrush = new SolidColorBrush(Color.FromArgb(200, 150, 150, 255));
+        Grid editorGrid;
+        Grid editorPopup;
         string selXlsName;
         // Empty until a table loads, so a search typed before then finds no rows.
-        List<IDictionary<string, object>> oldLise = new List<IDictionary<string, object>>();
+        List<IDictionary<string, object>> allRows = new List<IDictionary<string, object>>();
         private void BtnSelClicked(object sender, RoutedEventArgs e)
         {
-            Button b = (Button)sender;
-            if (b.Name == nowSelName)
+            Button button = (Button)sender;
+            if (button.Name == nowSelName)
             {
                 return;
             }
-            nowSelName = b.Name;
-            selName1.Background = myBrush1;
-            selName2.Background = myBrush1;
-            selName3.Background = myBrush1;
-            selName4.Background = myBrush1;
-            b.Background = myBrush2;
+            nowSelName = button.Name;
+            selName1.Background = normalBrush;
+            selName2.Background = normalBrush;
+            selName3.Background = normalBrush;
+            selName4.Background = normalBrush;
+            button.Background = selectedBrush;
             // Clearing the search runs SearchTextChange on the old list before the new table
             // replaces it.
             this.searchBox.Text = string.Empty;
-            if (showGrild != null)
+            if (editorPopup != null)
             {
-                showGrild.Visibility = Visibility.Hidden;
+                editorPopup.Visibility = Visibility.Hidden;
             }
-            if (b.Name == "selName1")
+            if (button.Name == "selName1")
             {
                 SetXlsItem("cfg_item.xls", 2);
             }
-            else if (b.Name == "selName2")
+            else if (button.Name == "selName2")
             {
                 SetXlsItem("cfg_monster.xls", 2);
             }
-            else if (b.Name == "selName3")
+            else if (button.Name == "selName3")
             {
                 // The suit sheet has its header rows one row higher than the others.
                 SetXlsItem("cfg_suit.xls", 1);
             }
-            else if (b.Name == "selName4")
+            else if (button.Name == "selName4")
             {
                 SetXlsItem("cfg_equip.xls", 2);
             }
@@ -839,41 +837,40 @@ namespace WpfApp1
             object item = this.split_action_list.SelectedCells[0].Item;
             // The displayed text is read before any edit starts. It is both the value
             // CellEditEvent compares against and the value the pop-up editors are filled from.
-            string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text;
-            oldValue = oldItem;
-            IDictionary<string, object> colletion = (item) as IDictionary<string, object>;
-            // oldColumnIndex holds the row's listIndex and oldRowIndex holds the column key.
+            oldValue = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text;
+            IDictionary<string, object> rowData = (item) as IDictionary<string, object>;
+            // selectedListIndex holds the row's listIndex and selectedKey holds the column key.
             // GridItemClick, GridSuitItemClick and KeyDownEvent use this pair to reach the row in
-            // oldLise.
-            oldColumnIndex = (int)colletion["listIndex"];
-            oldRowIndex = this.split_action_list.SelectedCells[0].Column.SortMemberPath;
+            // allRows.
+            selectedListIndex = (int)rowData["listIndex"];
+            selectedKey = this.split_action_list.SelectedCells[0].Column.SortMemberPath;
             if (selXlsName == "cfg_suit.xls")
             {
-                if (oldRowIndex == "attribute")
+                if (selectedKey == "attribute")
                 {
                     // In the suit table, "attribute" (lower case) opens the numeric editor for
                     // "id#value" entries, and "Special" opens the check box editor.
                     RuseGridItem(4);
                 }
-                else if (oldRowIndex == "Special")
+                else if (selectedKey == "Special")
                 {
                     RuseSuitSpItem(5);
                 }
                 else
                 {
-                    if (showGrild != null)
+                    if (editorPopup != null)
                     {
-                        showGrild.Visibility = Visibility.Hidden;
+                        editorPopup.Visibility = Visibility.Hidden;
                     }
                 }
             }
             else
             {
-                if (oldRowIndex == "Article")
+                if (selectedKey == "Article")
                 {
                     RuseSuitSpItem(6);
                 }
-                else if (itemAddSpecial.TryGetValue(oldRowIndex, out string[] attr) && int.TryParse(attr[1], out int index))
+                else if (itemAddSpecial.TryGetValue(selectedKey, out string[] attr) && int.TryParse(attr[1], out int index))
                 {
                     // Attribute1, 2 and 3 open editor 2, 1 or 3, taken from the second field of
                     // itemAddSpecial. That number also picks attributeDic2, 1 or 3.
@@ -881,118 +878,115 @@ namespace WpfApp1
                 }
                 else
                 {
-                    if (showGrild != null)
+                    if (editorPopup != null)
                     {
-                        showGrild.Visibility = Visibility.Hidden;
+                        editorPopup.Visibility = Visibility.Hidden;
                     }
                 }
             }
         }
-        int oldColumnIndex;
-        string oldRowIndex;
+        int selectedListIndex;
+        string selectedKey;
         string oldValue = string.Empty;
         #endregion
         #region 物品特殊属性保存
         //按钮点击
         void GridItemClick(object sender, RoutedEventArgs e)
         {
-            List<IDictionary<string, object>> cc = oldLise;
-            if (showGrild != null)
+            if (editorPopup != null)
             {
-                showGrild.Visibility = Visibility.Hidden;
+                editorPopup.Visibility = Visibility.Hidden;
             }
             string attributeStr = string.Empty;
             object item = this.split_action_list.SelectedCells[0].Item;
             if (selXlsName == "cfg_suit.xls")
             {
                 attributeStr = GetSuitattributeStr();
-                // The new string goes straight into the row in oldLise and into the visible cell.
+                // The new string goes straight into the row in allRows and into the visible cell.
                 // The cell is not in edit mode, so no CellEditEvent follows.
-                cc[oldColumnIndex][oldRowIndex] = attributeStr;
-                string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = attributeStr;
+                allRows[selectedListIndex][selectedKey] = attributeStr;
+                (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = attributeStr;
             }
             else
             {
-                cc[oldColumnIndex][oldRowIndex] = GetattributeStr();
-                string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = GetattributeStr();
+                allRows[selectedListIndex][selectedKey] = GetattributeStr();
+                (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = GetattributeStr();
             }
 
-            IDictionary<string, object> colletion = cc[oldColumnIndex];
-            int serialIndex = (int)colletion["myIndex"];
+            IDictionary<string, object> rowData = allRows[selectedListIndex];
+            int rowIndex = (int)rowData["myIndex"];
             //读取属性信息
             int columnIndex = 0;
-            int jje = 0;
-            foreach (var sss in colletion.Keys)
+            int keyIndex = 0;
+            foreach (var rowKey in rowData.Keys)
             {
                 if (selXlsName == "cfg_suit.xls")
                 {
                     // The suit editor writes to "attribute" and the others to "Attribute". The two
                     // key names differ only in case.
-                    if (sss == "attribute")
+                    if (rowKey == "attribute")
                     {
-                        columnIndex = jje;
+                        columnIndex = keyIndex;
                         break;
                     }
-                    jje++;
+                    keyIndex++;
                 }
                 else
                 {
-                    if (sss == "Attribute")
+                    if (rowKey == "Attribute")
                     {
-                        columnIndex = jje;
+                        columnIndex = keyIndex;
                         break;
                     }
-                    jje++;
+                    keyIndex++;
                 }
             }
 
             if (selXlsName == "cfg_suit.xls")
             {
-                SetXlsValue(serialIndex, columnIndex, attributeStr);
+                SetXlsValue(rowIndex, columnIndex, attributeStr);
             }
             else
             {
                 // For items, the edited special string sits in its own key, so the whole Attribute
                 // cell is rebuilt from all split columns before writing. The suit string is
                 // written as it is.
-                string newAttr = SaveAttribute(colletion);
-                SetXlsValue(serialIndex, columnIndex, newAttr);
+                SetXlsValue(rowIndex, columnIndex, SaveAttribute(rowData));
             }
         }
         void GridSuitItemClick(object sender, RoutedEventArgs e)
         {
-            List<IDictionary<string, object>> cc = oldLise;
-            if (showGrild != null)
+            if (editorPopup != null)
             {
-                showGrild.Visibility = Visibility.Hidden;
+                editorPopup.Visibility = Visibility.Hidden;
             }
             string attributeStr = GetSuitSpecialStr();
             object item = this.split_action_list.SelectedCells[0].Item;
-            cc[oldColumnIndex][oldRowIndex] = attributeStr;
-            string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = attributeStr;
-            IDictionary<string, object> colletion = cc[oldColumnIndex];
-            int serialIndex = (int)colletion["myIndex"];
+            allRows[selectedListIndex][selectedKey] = attributeStr;
+            (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = attributeStr;
+            IDictionary<string, object> rowData = allRows[selectedListIndex];
+            int rowIndex = (int)rowData["myIndex"];
             //读取属性信息
             int columnIndex = 0;
-            int jje = 0;
-            foreach (var sss in colletion.Keys)
+            int keyIndex = 0;
+            foreach (var rowKey in rowData.Keys)
             {
                 // Special is the suit column and Article the one used for the other tables. The
                 // first of the two found among the keys is written.
-                if (sss == "Special" || sss == "Article")
+                if (rowKey == "Special" || rowKey == "Article")
                 {
-                    columnIndex = jje;
+                    columnIndex = keyIndex;
                     break;
                 }
-                jje++;
+                keyIndex++;
             }
 
-            SetXlsValue(serialIndex, columnIndex, attributeStr);
+            SetXlsValue(rowIndex, columnIndex, attributeStr);
         }
         string GetattributeStr()
         {
             string str = string.Empty;
-            foreach (var child in this.useGrild.Children)
+            foreach (var child in this.editorGrid.Children)
             {
                 TextBox textBox = child as TextBox;
                 // Boxes holding "0" are left out. Any other text, an empty box included, is
@@ -1015,7 +1009,7 @@ namespace WpfApp1
         string GetSuitattributeStr()
         {
             string str = string.Empty;
-            foreach (var child in this.useGrild.Children)
+            foreach (var child in this.editorGrid.Children)
             {
                 TextBox textBox = child as TextBox;
                 if (textBox != null && textBox.Text != "0")
@@ -1041,12 +1035,12 @@ namespace WpfApp1
         string GetSuitSpecialStr()
         {
             string str = string.Empty;
-            foreach (var child in this.useGrild.Children)
+            foreach (var child in this.editorGrid.Children)
             {
-                CheckBox textBox = child as CheckBox;
-                if (textBox != null && textBox.IsChecked == true)
+                CheckBox checkBox = child as CheckBox;
+                if (checkBox != null && checkBox.IsChecked == true)
                 {
-                    string[] texts = textBox.Name.Split(new string[] { "gridItemText" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] texts = checkBox.Name.Split(new string[] { "gridItemText" }, StringSplitOptions.RemoveEmptyEntries);
                     if (string.IsNullOrEmpty(str))
                     {
                         str += texts[0];
@@ -1066,9 +1060,9 @@ namespace WpfApp1
         Dictionary<string, string> GetSuitAttributeDic(string attribute)
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            foreach (string jj in attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string id in attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                dic.Add("gridItemText" + jj, "true");
+                dic.Add("gridItemText" + id, "true");
             }
             return dic;
         }
@@ -1080,12 +1074,12 @@ namespace WpfApp1
             // the split, so "3##5" has only two parts.
             int optionValue = bitNum - 2;//需要设置在字典value的位置
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            foreach (string jj in attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string entry in attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                string[] kk = jj.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
-                if (kk.Length >= bitNum)
+                string[] parts = entry.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length >= bitNum)
                 {
-                    dic.Add("gridItemText" + kk[optionValue], kk[optionValue + 1]);
+                    dic.Add("gridItemText" + parts[optionValue], parts[optionValue + 1]);
                 }
             }
             return dic;
@@ -1098,18 +1092,18 @@ namespace WpfApp1
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
             string[] attrs = attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var str in attrs)
+            foreach (var entry in attrs)
             {
-                string[] kk = str.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
-                if (kk.Length >= 3)
+                string[] parts = entry.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length >= 3)
                 {
                     // If a cell has two entries with the same listed id, Add throws. The exception
                     // reaches SetXlsItem's outer catch, and that table does not load.
-                    foreach (var obj in selXlsName == "cfg_monster.xls" ? itemMonsterDic : selXlsName == "cfg_suit.xls" ? itemSuitDic : itemAddAttribute)
+                    foreach (var attr in selXlsName == "cfg_monster.xls" ? itemMonsterDic : selXlsName == "cfg_suit.xls" ? itemSuitDic : itemAddAttribute)
                     {
-                        if (obj.Value[1] == kk[1])
+                        if (attr.Value[1] == parts[1])
                         {
-                            dic.Add(obj.Key, kk[2]);
+                            dic.Add(attr.Key, parts[2]);
                         }
                     }
 
@@ -1124,16 +1118,16 @@ namespace WpfApp1
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
             string[] attrs = attribute.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var str in attrs)
+            foreach (var entry in attrs)
             {
-                string[] kk = str.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
-                if (kk.Length >= 2)
+                string[] parts = entry.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length >= 2)
                 {
-                    foreach (var obj in selXlsName == "cfg_monster.xls" ? itemMonsterDic : selXlsName == "cfg_suit.xls" ? itemSuitDic : itemAddAttribute)
+                    foreach (var attr in selXlsName == "cfg_monster.xls" ? itemMonsterDic : selXlsName == "cfg_suit.xls" ? itemSuitDic : itemAddAttribute)
                     {
-                        if (obj.Value[1] == kk[0])
+                        if (attr.Value[1] == parts[0])
                         {
-                            dic.Add(obj.Key, kk[1]);
+                            dic.Add(attr.Key, parts[1]);
                         }
                     }
 
@@ -1148,39 +1142,39 @@ namespace WpfApp1
         /// </summary>
         string GetAttributeStr1(string inputStr, int selIndex)
         {
-            Dictionary<string, string> cc = new Dictionary<string, string>();
+            Dictionary<string, string> attributeDic = new Dictionary<string, string>();
             switch (selIndex)
             {
                 case 1:
-                    cc = attributeDic1;
+                    attributeDic = attributeDic1;
                     break;
                 case 2:
-                    cc = attributeDic2;
+                    attributeDic = attributeDic2;
                     break;
                 case 3:
-                    cc = attributeDic3;
+                    attributeDic = attributeDic3;
                     break;
                 default:
                     break;
             }
-            string sstr = string.Empty;
-            foreach (var str in inputStr.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
+            string matched = string.Empty;
+            foreach (var entry in inputStr.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                string[] kk = str.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
-                if (kk.Length >= 3 && cc.TryGetValue("gridItemText" + kk[1], out string inpValue))
+                string[] parts = entry.Split(new string[] { "#" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length >= 3 && attributeDic.TryGetValue("gridItemText" + parts[1], out string inpValue))
                 {
-                    if (string.IsNullOrEmpty(sstr))
+                    if (string.IsNullOrEmpty(matched))
                     {
-                        sstr += str;
+                        matched += entry;
                     }
                     else
                     {
-                        sstr += "|" + str;
+                        matched += "|" + entry;
                     }
                 }
             }
 
-            return sstr;
+            return matched;
 
         }
 
@@ -1192,7 +1186,7 @@ namespace WpfApp1
             int optionValue = openIndex == 4 ? 2 : 3;//需要设置在字典value的位置
             Dictionary<string, string> nowAttrDic = GetAttributeDic(oldValue, optionValue);
             int index = 0;
-            Dictionary<string, string> useAttributeaDic = new Dictionary<string, string>();
+            Dictionary<string, string> useAttributeDic = new Dictionary<string, string>();
             // All editors are hidden first, so only one pop-up is ever shown.
             gridItem1.Visibility = Visibility.Hidden;
             gridItem3.Visibility = Visibility.Hidden;
@@ -1202,62 +1196,62 @@ namespace WpfApp1
             {
                 case 1:
 
-                    useGrild = this.gridItem2;
-                    this.showGrild = this.gridItem1;
-                    useAttributeaDic = attributeDic1;
+                    editorGrid = this.gridItem2;
+                    this.editorPopup = this.gridItem1;
+                    useAttributeDic = attributeDic1;
                     break;
                 case 2:
 
-                    useGrild = this.gridItem2;
-                    this.showGrild = this.gridItem1;
-                    useAttributeaDic = attributeDic2;
+                    editorGrid = this.gridItem2;
+                    this.editorPopup = this.gridItem1;
+                    useAttributeDic = attributeDic2;
                     break;
                 case 3:
 
-                    useGrild = this.gridItem4;
-                    this.showGrild = this.gridItem3;
-                    useAttributeaDic = attributeDic3;
+                    editorGrid = this.gridItem4;
+                    this.editorPopup = this.gridItem3;
+                    useAttributeDic = attributeDic3;
                     break;
                 case 4:
-                    useGrild = this.gridItem6;
-                    this.showGrild = this.gridItem5;
-                    useAttributeaDic = attributeDic4;
+                    editorGrid = this.gridItem6;
+                    this.editorPopup = this.gridItem5;
+                    useAttributeDic = attributeDic4;
                     break;
                 default:
                     break;
             }
-            if (showGrild != null)
+            if (editorPopup != null)
             {
-                showGrild.Visibility = Visibility.Visible;
+                editorPopup.Visibility = Visibility.Visible;
             }
-            useGrild.Children.Clear();
-            int colum = useGrild.ColumnDefinitions.Count;
+            editorGrid.Children.Clear();
+            int columnCount = editorGrid.ColumnDefinitions.Count;
             // Slots are filled row by row in the order of the Add calls, so index 5 in a 2-column
             // grid is row 2, column 1. Capacities: gridItem2 has 10 slots for the 10 entries of
             // attributeDic1 or 2, gridItem4 has 56 for the 55 of attributeDic3, and gridItem6 has
             // 21 for the 21 of attributeDic4.
-            foreach (var obj in useAttributeaDic)
+            foreach (var entry in useAttributeDic)
             {
                 // A "NULL" entry keeps its slot empty, so the attributeDic4 entries stay aligned
                 // in rows of three.
-                if (obj.Value == "NULL")
+                if (entry.Value == "NULL")
                 {
                     index++;
                     continue;
                 }
-                int row = index / colum;
-                int column = index % colum;
+                int row = index / columnCount;
+                int column = index % columnCount;
 
                 Thickness thickness = new Thickness(0, 7, 4, 0);
-                if (!string.IsNullOrEmpty(obj.Value))
+                if (!string.IsNullOrEmpty(entry.Value))
                 {
                     Label lab = new Label();
-                    lab.Content = obj.Value;
+                    lab.Content = entry.Value;
                     lab.Margin = new Thickness(0, 7, 82, 0);
                     lab.SetValue(Grid.RowProperty, row);
                     lab.SetValue(Grid.ColumnProperty, column);
                     lab.HorizontalAlignment = HorizontalAlignment.Right;
-                    useGrild.Children.Add(lab);
+                    editorGrid.Children.Add(lab);
                 }
                 else
                 {
@@ -1266,24 +1260,24 @@ namespace WpfApp1
                     thickness = new Thickness(0, 7, 78, 0);
                 }
                 string nowValue = "0";
-                if (nowAttrDic.TryGetValue(obj.Key, out string value))
+                if (nowAttrDic.TryGetValue(entry.Key, out string value))
                 {
                     nowValue = value;
                 }
-                TextBox mGrid = new TextBox();
+                TextBox valueBox = new TextBox();
                 // The box name carries the id. GetattributeStr splits "gridItemText" off the name
                 // to get the id back.
-                mGrid.Name = obj.Key;
-                mGrid.Text = nowValue;
-                mGrid.Width = 80;
-                mGrid.Height = 23;
-                mGrid.Margin = thickness;
-                mGrid.SetValue(Grid.RowProperty, row);
-                mGrid.SetValue(Grid.ColumnProperty, column);
-                mGrid.VerticalContentAlignment = VerticalAlignment.Center;
-                mGrid.HorizontalAlignment = HorizontalAlignment.Right;
-                mGrid.VerticalAlignment = VerticalAlignment.Top;
-                useGrild.Children.Add(mGrid);
+                valueBox.Name = entry.Key;
+                valueBox.Text = nowValue;
+                valueBox.Width = 80;
+                valueBox.Height = 23;
+                valueBox.Margin = thickness;
+                valueBox.SetValue(Grid.RowProperty, row);
+                valueBox.SetValue(Grid.ColumnProperty, column);
+                valueBox.VerticalContentAlignment = VerticalAlignment.Center;
+                valueBox.HorizontalAlignment = HorizontalAlignment.Right;
+                valueBox.VerticalAlignment = VerticalAlignment.Top;
+                editorGrid.Children.Add(valueBox);
                 index++;
             }
 
@@ -1297,43 +1291,43 @@ namespace WpfApp1
             gridItem3.Visibility = Visibility.Hidden;
             gridItem5.Visibility = Visibility.Hidden;
             gridItem7.Visibility = Visibility.Hidden;
-            useGrild = this.gridItem8;
-            this.showGrild = this.gridItem7;
-            if (showGrild != null)
+            editorGrid = this.gridItem8;
+            this.editorPopup = this.gridItem7;
+            if (editorPopup != null)
             {
-                showGrild.Visibility = Visibility.Visible;
+                editorPopup.Visibility = Visibility.Visible;
             }
-            useGrild.Children.Clear();
-            int colum = useGrild.ColumnDefinitions.Count;
-            Dictionary<string, string> useAttributeaDic = new Dictionary<string, string>();
+            editorGrid.Children.Clear();
+            int columnCount = editorGrid.ColumnDefinitions.Count;
+            Dictionary<string, string> useAttributeDic = new Dictionary<string, string>();
             if (openIndex == 5)
             {
-                useAttributeaDic = attributeDic5;
+                useAttributeDic = attributeDic5;
             }
             else if (openIndex == 6)
             {
-                useAttributeaDic = attributeDic6;
+                useAttributeDic = attributeDic6;
             }
             int index = 0;
-            foreach (var obj in useAttributeaDic)
+            foreach (var entry in useAttributeDic)
             {
-                int row = index / colum;
-                int column = index % colum;
+                int row = index / columnCount;
+                int column = index % columnCount;
 
-                CheckBox mGrid = new CheckBox();
-                mGrid.Content = obj.Value;
-                mGrid.Name = obj.Key;
-                mGrid.Margin = new Thickness(10, 16, 0, 0);
-                mGrid.SetValue(Grid.RowProperty, row);
-                mGrid.SetValue(Grid.ColumnProperty, column);
-                mGrid.FontSize = 14;
-                mGrid.HorizontalAlignment = HorizontalAlignment.Left;
-                mGrid.VerticalAlignment = VerticalAlignment.Top;
-                if (nowAttrDic.TryGetValue(obj.Key, out string value))
+                CheckBox checkBox = new CheckBox();
+                checkBox.Content = entry.Value;
+                checkBox.Name = entry.Key;
+                checkBox.Margin = new Thickness(10, 16, 0, 0);
+                checkBox.SetValue(Grid.RowProperty, row);
+                checkBox.SetValue(Grid.ColumnProperty, column);
+                checkBox.FontSize = 14;
+                checkBox.HorizontalAlignment = HorizontalAlignment.Left;
+                checkBox.VerticalAlignment = VerticalAlignment.Top;
+                if (nowAttrDic.TryGetValue(entry.Key, out string value))
                 {
-                    mGrid.IsChecked = true;
+                    checkBox.IsChecked = true;
                 }
-                useGrild.Children.Add(mGrid);
+                editorGrid.Children.Add(checkBox);
                 index++;
             }
 
@@ -1347,42 +1341,42 @@ namespace WpfApp1
         /// </summary>
         string SaveAttribute(IDictionary<string, object> item)
         {
-            string sstr = string.Empty;
-            foreach (var jj in item)
+            string result = string.Empty;
+            foreach (var field in item)
             {
 
-                if (itemAddAttribute.TryGetValue(jj.Key, out string[] attr))
+                if (itemAddAttribute.TryGetValue(field.Key, out string[] attr))
                 {
-                    string strValue = jj.Value.ToString();
+                    string strValue = field.Value.ToString();
                     if (strValue != string.Empty && strValue != "0")
                     {
-                        if (string.IsNullOrEmpty(sstr))
+                        if (string.IsNullOrEmpty(result))
                         {
-                            sstr += string.Format("3#{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("3#{0}#{1}", attr[1], field.Value);
                         }
                         else
                         {
-                            sstr += string.Format("|3#{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("|3#{0}#{1}", attr[1], field.Value);
                         }
                     }
                 }
-                if (itemAddSpecial.TryGetValue(jj.Key, out string[] attr1))
+                if (itemAddSpecial.TryGetValue(field.Key, out string[] attr1))
                 {
-                    string strValue = jj.Value.ToString();
+                    string strValue = field.Value.ToString();
                     if (strValue != string.Empty && strValue != "0")
                     {
-                        if (string.IsNullOrEmpty(sstr))
+                        if (string.IsNullOrEmpty(result))
                         {
-                            sstr += jj.Value;
+                            result += field.Value;
                         }
                         else
                         {
-                            sstr += string.Format("|{0}", jj.Value);
+                            result += string.Format("|{0}", field.Value);
                         }
                     }
                 }
             }
-            return sstr;
+            return result;
 
         }
         /// <summary>
@@ -1391,52 +1385,52 @@ namespace WpfApp1
         /// </summary>
         string SaveMonsterMes(IDictionary<string, object> item)
         {
-            string sstr = string.Empty;
-            foreach (var jj in item)
+            string result = string.Empty;
+            foreach (var field in item)
             {
-                if (itemMonsterDic.TryGetValue(jj.Key, out string[] attr))
+                if (itemMonsterDic.TryGetValue(field.Key, out string[] attr))
                 {
-                    string strValue = jj.Value.ToString();
+                    string strValue = field.Value.ToString();
                     if (strValue != string.Empty && strValue != "0")
                     {
-                        if (string.IsNullOrEmpty(sstr))
+                        if (string.IsNullOrEmpty(result))
                         {
-                            sstr += string.Format("3#{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("3#{0}#{1}", attr[1], field.Value);
                         }
                         else
                         {
-                            sstr += string.Format("|3#{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("|3#{0}#{1}", attr[1], field.Value);
                         }
                     }
                 }
             }
-            return sstr;
+            return result;
         }
         /// <summary>
         /// Suit entries are written as "id#value", without the leading field.
         /// </summary>
         string SaveSuitMes(IDictionary<string, object> item)
         {
-            string sstr = string.Empty;
-            foreach (var jj in item)
+            string result = string.Empty;
+            foreach (var field in item)
             {
-                if (itemSuitDic.TryGetValue(jj.Key, out string[] attr))
+                if (itemSuitDic.TryGetValue(field.Key, out string[] attr))
                 {
-                    string strValue = jj.Value.ToString();
+                    string strValue = field.Value.ToString();
                     if (strValue != string.Empty && strValue != "0")
                     {
-                        if (string.IsNullOrEmpty(sstr))
+                        if (string.IsNullOrEmpty(result))
                         {
-                            sstr += string.Format("{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("{0}#{1}", attr[1], field.Value);
                         }
                         else
                         {
-                            sstr += string.Format("|{0}#{1}", attr[1], jj.Value);
+                            result += string.Format("|{0}#{1}", attr[1], field.Value);
                         }
                     }
                 }
             }
-            return sstr;
+            return result;
         }
         #endregion
         #region 物品过滤
@@ -1446,51 +1440,51 @@ namespace WpfApp1
             if (string.IsNullOrEmpty(text))
             {
                 // An empty search shows the full list again.
-                split_action_list.ItemsSource = oldLise;
+                split_action_list.ItemsSource = allRows;
                 return;
             }
             // The key is the text of the selected combo item, which RuseSelScene renames for each
             // table.
             string key = this.GenderSupport.Text;
-            bool shuzu = false;
+            bool exactMatch = false;
             // StdMode and Race are matched exactly against each "|"-separated term, and other keys
             // match by substring. A Name search splits on "|" only when the text contains one.
             // Example: StdMode "5|6" keeps rows whose StdMode is "5" or "6".
             if (key == "StdMode" || key == "Race")
             {
-                shuzu = true;
+                exactMatch = true;
             }
-            string[] jj;
+            string[] terms;
             if (key == "StdMode" || key == "Race" || text.Contains("|"))
             {
-                jj = text.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                terms = text.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
             }
             else
             {
-                jj = new string[] { text };
+                terms = new string[] { text };
             }
-            // The filtered list holds the same row objects as oldLise, so edits made through it
-            // change oldLise too.
-            List<IDictionary<string, object>> aaa = new List<IDictionary<string, object>>();
-            foreach (var item in oldLise)
+            // The filtered list holds the same row objects as allRows, so edits made through it
+            // change allRows too.
+            List<IDictionary<string, object>> matches = new List<IDictionary<string, object>>();
+            foreach (var item in allRows)
             {
-                if (item.TryGetValue(key, out object kk1))
+                if (item.TryGetValue(key, out object cellValue))
                 {
-                    for (int i = 0; i < jj.Length; i++)
+                    for (int i = 0; i < terms.Length; i++)
                     {
-                        if (shuzu)
+                        if (exactMatch)
                         {
-                            if (kk1.ToString() == jj[i])
+                            if (cellValue.ToString() == terms[i])
                             {
-                                aaa.Add(item);
+                                matches.Add(item);
                                 break;
                             }
                         }
                         else
                         {
-                            if (kk1.ToString().Contains(jj[i]))
+                            if (cellValue.ToString().Contains(terms[i]))
                             {
-                                aaa.Add(item);
+                                matches.Add(item);
                                 break;
                             }
                         }
@@ -1499,7 +1493,7 @@ namespace WpfApp1
 
                 }
             }
-            split_action_list.ItemsSource = aaa;
+            split_action_list.ItemsSource = matches;
         }
         #endregion
         private void RuseSelScene()
@@ -1507,49 +1501,49 @@ namespace WpfApp1
             Dictionary<string, string> dic = new Dictionary<string, string>();
             if (selXlsName == "cfg_item.xls")
             {
-                ComboBoxItem item = this.GenderSupport.Items[0] as ComboBoxItem;
-                ComboBoxItem item2 = this.GenderSupport.Items[1] as ComboBoxItem;
-                item.Content = "Name";
-                item2.Content = "StdMode";
+                ComboBoxItem firstItem = this.GenderSupport.Items[0] as ComboBoxItem;
+                ComboBoxItem secondItem = this.GenderSupport.Items[1] as ComboBoxItem;
+                firstItem.Content = "Name";
+                secondItem.Content = "StdMode";
                 dic = checkDic1;
 
             }
             else if (selXlsName == "cfg_equip.xls")
             {
-                ComboBoxItem item = this.GenderSupport.Items[0] as ComboBoxItem;
-                ComboBoxItem item2 = this.GenderSupport.Items[1] as ComboBoxItem;
-                item.Content = "Name";
-                item2.Content = "StdMode";
+                ComboBoxItem firstItem = this.GenderSupport.Items[0] as ComboBoxItem;
+                ComboBoxItem secondItem = this.GenderSupport.Items[1] as ComboBoxItem;
+                firstItem.Content = "Name";
+                secondItem.Content = "StdMode";
                 dic = checkDic2;
             }
             else if (selXlsName == "cfg_monster.xls")
             {
-                ComboBoxItem item = this.GenderSupport.Items[0] as ComboBoxItem;
-                ComboBoxItem item2 = this.GenderSupport.Items[1] as ComboBoxItem;
-                item.Content = "Name";
-                item2.Content = "Race";
+                ComboBoxItem firstItem = this.GenderSupport.Items[0] as ComboBoxItem;
+                ComboBoxItem secondItem = this.GenderSupport.Items[1] as ComboBoxItem;
+                firstItem.Content = "Name";
+                secondItem.Content = "Race";
                 dic = checkDic3;
             }
             else if (selXlsName == "cfg_suit.xls")
             {
-                ComboBoxItem item = this.GenderSupport.Items[0] as ComboBoxItem;
-                ComboBoxItem item2 = this.GenderSupport.Items[1] as ComboBoxItem;
-                item.Content = "Kititems";
-                item2.Content = "Package";
+                ComboBoxItem firstItem = this.GenderSupport.Items[0] as ComboBoxItem;
+                ComboBoxItem secondItem = this.GenderSupport.Items[1] as ComboBoxItem;
+                firstItem.Content = "Kititems";
+                secondItem.Content = "Package";
                 dic = checkDic4;
             }
             CheckItem1.Children.Clear();
-            var colum = CheckItem1.ColumnDefinitions.Count;
-            int kk = 0;
-            foreach (var key in dic)
+            var columnCount = CheckItem1.ColumnDefinitions.Count;
+            int index = 0;
+            foreach (var entry in dic)
             {
                 // CheckItem1 has 8 columns and 3 rows, room for 24 boxes. checkDic2 has 18, so its
                 // last box (index 17) lands in row 2, column 1.
-                int row = kk / colum;
-                int column = kk % colum;
+                int row = index / columnCount;
+                int column = index % columnCount;
                 CheckBox checkBox = new CheckBox();
-                checkBox.Content = key.Key;
-                checkBox.Tag = key.Value;
+                checkBox.Content = entry.Key;
+                checkBox.Tag = entry.Value;
                 checkBox.Margin = new Thickness(0, 5, 0, 0);
                 checkBox.SetValue(Grid.RowProperty, row);
                 checkBox.SetValue(Grid.ColumnProperty, column);
@@ -1558,7 +1552,7 @@ namespace WpfApp1
                 checkBox.VerticalAlignment = VerticalAlignment.Top;
                 checkBox.Click += this.CbClickEvet;
                 CheckItem1.Children.Add(checkBox);
-                kk++;
+                index++;
             }
             // The two frozen columns are the two added without a fixed width in SetXlsItem.
             this.split_action_list.FrozenColumnCount = 2;
@@ -1582,40 +1576,40 @@ namespace WpfApp1
                     return;
                 }
                 object item = this.split_action_list.SelectedCells[0].Item;
-                string oldItem = (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = clipTxt;
+                (this.split_action_list.SelectedCells[0].Column.GetCellContent(item) as TextBlock).Text = clipTxt;
                 // Relies on SelectedEvent having stored the list index and key of this same cell.
                 // The value goes to the column found by key position. A split column has no sheet
                 // column of its own, so, as in CellEditEvent, the Attribute or percent cell it was
                 // read from is rebuilt and written instead.
-                oldLise[oldColumnIndex][oldRowIndex] = clipTxt;
-                IDictionary<string, object> colletion = (item) as IDictionary<string, object>;
-                int rowIndex = (int)colletion["myIndex"];
+                allRows[selectedListIndex][selectedKey] = clipTxt;
+                IDictionary<string, object> rowData = (item) as IDictionary<string, object>;
+                int rowIndex = (int)rowData["myIndex"];
                 string key = split_action_list.SelectedCells[0].Column.SortMemberPath;
                 if ((selXlsName == "cfg_item.xls" || selXlsName == "cfg_equip.xls") && (itemAddAttribute.ContainsKey(key) || itemAddSpecial.ContainsKey(key)))
                 {
-                    clipTxt = SaveAttribute(colletion);
+                    clipTxt = SaveAttribute(rowData);
                     key = "Attribute";
                 }
                 else if (selXlsName == "cfg_monster.xls" && itemMonsterDic.ContainsKey(key))
                 {
-                    clipTxt = SaveMonsterMes(colletion);
+                    clipTxt = SaveMonsterMes(rowData);
                     key = "Attribute";
                 }
                 else if (selXlsName == "cfg_suit.xls" && itemSuitDic.ContainsKey(key))
                 {
-                    clipTxt = SaveSuitMes(colletion);
+                    clipTxt = SaveSuitMes(rowData);
                     key = "percent";
                 }
                 int columnIndex = 0;
-                int jj = 0;
-                foreach (var sss in colletion.Keys)
+                int keyIndex = 0;
+                foreach (var rowKey in rowData.Keys)
                 {
-                    if (sss == key)
+                    if (rowKey == key)
                     {
-                        columnIndex = jj;
+                        columnIndex = keyIndex;
                         break;
                     }
-                    jj++;
+                    keyIndex++;
                 }
                 SetXlsValue(rowIndex, columnIndex, clipTxt);
             }
@@ -1627,23 +1621,23 @@ namespace WpfApp1
             // the search text, which runs SearchTextChange. With no box ticked, the text is empty
             // and the full list returns.
             GenderSupport.SelectedIndex = 1;
-            string dd = string.Empty;
+            string searchText = string.Empty;
             // RuseSelScene adds only check boxes to CheckItem1, so this cast holds.
             foreach (CheckBox item in CheckItem1.Children)
             {
                 if (item.IsChecked == true)
                 {
-                    if (string.IsNullOrEmpty(dd))
+                    if (string.IsNullOrEmpty(searchText))
                     {
-                        dd += item.Tag.ToString();
+                        searchText += item.Tag.ToString();
                     }
                     else
                     {
-                        dd += string.Format("|{0}", item.Tag);
+                        searchText += string.Format("|{0}", item.Tag);
                     }
                 }
             }
-            searchBox.Text = dd;
+            searchBox.Text = searchText;
         }
     }
 }
