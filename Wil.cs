@@ -36,14 +36,14 @@ namespace WpfApp1
 				System.Windows.Forms.MessageBox.Show(ex.Message, "错误提示", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 				return;
 			}
-			bool flag = false;
+			bool noIndexFile = false;
 			if (!File.Exists(this.wixPath))
 			{
-				flag = true;
+				noIndexFile = true;
 			}
-			byte[] array = new byte[44];
-			this.br_wil.Read(array, 0, 44);
-			Encoding.Default.GetString(array);
+			byte[] header = new byte[44];
+			this.br_wil.Read(header, 0, 44);
+			Encoding.Default.GetString(header);
 			this.imageCount = Util.readIntLE(this.br_wil);
 			// There is one slot more than there are images. The last slot holds the file length,
 			// so an image's byte size is always the next offset minus its own.
@@ -56,14 +56,14 @@ namespace WpfApp1
 			}
 			// With an index file, offsets come from it. Without one, the archive is walked record
 			// by record starting at byte 1080.
-			if (!flag)
+			if (!noIndexFile)
 			{
 				this.br_wix = new FileStream(this.wixPath, FileMode.Open, FileAccess.Read, FileShare.Read);
 				// The index also starts with a 44-byte header, then an entry count, then that many
 				// little-endian offsets.
 				this.br_wix.Seek(44L, SeekOrigin.Begin);
-				int num = Util.readIntLE(this.br_wix);
-				for (int i = 0; i < num; i++)
+				int indexCount = Util.readIntLE(this.br_wix);
+				for (int i = 0; i < indexCount; i++)
 				{
 					this.offsetList[i] = Util.readIntLE(this.br_wix);
 				}
@@ -74,30 +74,30 @@ namespace WpfApp1
 				this.imageInfos = new ImageInfo[this.imageCount];
 				// Each record is an 8-byte header (width, height, offset X, offset Y) followed by
 				// its pixel data.
-				int num2 = 1080;
+				int recordOffset = 1080;
 				if (this.bitCount == 8)
 				{
 					int j = 0;
 					while (j < this.imageCount)
 					{
-						this.offsetList[j] = num2;
+						this.offsetList[j] = recordOffset;
 						// Fewer than 9 bytes left cannot hold a header plus data. The slot stays
 						// null but still gets an offset.
-						if (num2 + 9 > (int)this.br_wil.Length)
+						if (recordOffset + 9 > (int)this.br_wil.Length)
 						{
 							this.imageInfos[j] = null;
 						}
 						else
 						{
-							this.br_wil.Seek((long)num2, SeekOrigin.Begin);
+							this.br_wil.Seek(recordOffset, SeekOrigin.Begin);
 							short width = (short)Util.readUnsignedShortLE(this.br_wil);
 							short height = (short)Util.readUnsignedShortLE(this.br_wil);
-							num2 += 8;
+							recordOffset += 8;
 							// A 1x1 record is a placeholder with one pixel byte. It is stepped
 							// over and left null.
 							if (width == 1 && height == 1)
 							{
-								num2++;
+								recordOffset++;
 								this.imageInfos[j] = null;
 							}
 							else
@@ -111,7 +111,7 @@ namespace WpfApp1
 								this.imageInfos[j] = info;
 								// Steps past the pixel block, whose size is Util.widthBytes of the
 								// row's bit length times the height.
-								num2 += Util.widthBytes(this.bitCount * (int)width) * (int)height;
+								recordOffset += Util.widthBytes(this.bitCount * width) * height;
 							}
 						}
 						j++;
@@ -123,22 +123,22 @@ namespace WpfApp1
 					int k = 0;
 					while (k < this.imageCount)
 					{
-						this.offsetList[k] = num2;
+						this.offsetList[k] = recordOffset;
 						// This is the same walk as above, except a placeholder here carries 4
 						// pixel bytes, so the minimum record is 12 bytes.
-						if (num2 + 12 > (int)this.br_wil.Length)
+						if (recordOffset + 12 > (int)this.br_wil.Length)
 						{
 							this.imageInfos[k] = null;
 						}
 						else
 						{
-							this.br_wil.Seek((long)num2, SeekOrigin.Begin);
+							this.br_wil.Seek(recordOffset, SeekOrigin.Begin);
 							short width2 = (short)Util.readUnsignedShortLE(this.br_wil);
 							short height2 = (short)Util.readUnsignedShortLE(this.br_wil);
-							num2 += 8;
+							recordOffset += 8;
 							if (width2 == 1 && height2 == 1)
 							{
-								num2 += 4;
+								recordOffset += 4;
 								this.imageInfos[k] = null;
 							}
 							else
@@ -150,7 +150,7 @@ namespace WpfApp1
 								info.setOffsetX((short)Util.readShortLE(this.br_wil));
 								info.setOffsetY((short)Util.readShortLE(this.br_wil));
 								this.imageInfos[k] = info;
-								num2 += Util.widthBytes(this.bitCount * (int)width2) * (int)height2;
+								recordOffset += Util.widthBytes(this.bitCount * width2) * height2;
 							}
 						}
 						k++;
@@ -164,8 +164,8 @@ namespace WpfApp1
 			this.imageInfos = new ImageInfo[this.imageCount];
 			for (int l = 0; l < this.imageCount; l++)
 			{
-				int num4 = this.offsetList[l];
-				if (num4 + 9 > (int)this.br_wil.Length)
+				int offset = this.offsetList[l];
+				if (offset + 9 > (int)this.br_wil.Length)
 				{
 					this.imageInfos[l] = null;
 				}
@@ -173,8 +173,8 @@ namespace WpfApp1
 				{
 					// This is the pixel-data size between this offset and the next. Under 2 bytes
 					// is treated as no image.
-					int num5 = this.offsetList[l + 1] - num4 - 8;
-					if (num5 < 2)
+					int dataSize = this.offsetList[l + 1] - offset - 8;
+					if (dataSize < 2)
 					{
 						this.imageInfos[l] = null;
 					}
@@ -182,7 +182,7 @@ namespace WpfApp1
 					{
 						ImageInfo info = new ImageInfo();
 						info.setColorBit((byte)this.bitCount);
-						this.br_wil.Seek((long)num4, SeekOrigin.Begin);
+						this.br_wil.Seek(offset, SeekOrigin.Begin);
 						info.setWidth((short)Util.readUnsignedShortLE(this.br_wil));
 						info.setHeight((short)Util.readUnsignedShortLE(this.br_wil));
 						info.setOffsetX((short)Util.readShortLE(this.br_wil));
@@ -217,84 +217,83 @@ namespace WpfApp1
 				return null;
 			}
 			ImageInfo imageInfo = this.imageInfos[index];
-			byte[] array = null;
+			byte[] data = null;
 			int[,] palletes = Util.getPalletes();
-			if (array == null)
+			if (data == null)
 			{
-				this.br_wil.Seek((long)(this.offsetList[index] + 8), SeekOrigin.Begin);
-				int num = this.offsetList[index + 1] - this.offsetList[index] - 8;
-				array = new byte[num];
-				for (int i = 0; i < num; i++)
+				this.br_wil.Seek(this.offsetList[index] + 8, SeekOrigin.Begin);
+				int dataSize = this.offsetList[index + 1] - this.offsetList[index] - 8;
+				data = new byte[dataSize];
+				for (int i = 0; i < dataSize; i++)
 				{
-					array[i] = (byte)this.br_wil.ReadByte();
+					data[i] = (byte)this.br_wil.ReadByte();
 				}
 				// A single data byte is rendered as one palette colour at 1x1.
-				if (array.Length == 1)
+				if (data.Length == 1)
 				{
 					return new Texture(new byte[]
 					{
-						(byte)palletes[(int)array[0] & 255, 3],
-						(byte)palletes[(int)array[0] & 255, 2],
-						(byte)palletes[(int)array[0] & 255, 1]
+						(byte)palletes[data[0] & 255, 3],
+						(byte)palletes[data[0] & 255, 2],
+						(byte)palletes[data[0] & 255, 1]
 					}, 1, 1, false);
 				}
 			}
-			byte[] array2 = new byte[imageInfo.getWidth() * imageInfo.getHeight() * 3];
+			byte[] pixels = new byte[imageInfo.getWidth() * imageInfo.getHeight() * 3];
 			if (this.bitCount == 8)
 			{
-				int num2 = 0;
+				int srcPos = 0;
 				// Rows are stored bottom-up, so the output row index counts down from the last
 				// row.
-				int num3 = (int)imageInfo.getHeight() - 1;
-				while (num3 >= 0)
+				int row = imageInfo.getHeight() - 1;
+				while (row >= 0)
 				{
-					for (int j = 0; j < (int)imageInfo.getWidth(); j++)
+					for (int j = 0; j < imageInfo.getWidth(); j++)
 					{
 						if (j == 0)
 						{
 							// Each source row begins after the padding that Util.skipBytes reports
 							// for this width.
-							num2 += Util.skipBytes(8, (int)imageInfo.getWidth());
+							srcPos += Util.skipBytes(8, imageInfo.getWidth());
 						}
-						int num4 = (j + num3 * (int)imageInfo.getWidth()) * 3;
-						int num5 = num2++;
-						array2[num4] = (byte)palletes[(int)array[num5] & 255, 3];
-						array2[num4 + 1] = (byte)palletes[(int)array[num5] & 255, 2];
-						array2[num4 + 2] = (byte)palletes[(int)array[num5] & 255, 1];
+						int dst = (j + row * imageInfo.getWidth()) * 3;
+						int src = srcPos++;
+						pixels[dst] = (byte)palletes[data[src] & 255, 3];
+						pixels[dst + 1] = (byte)palletes[data[src] & 255, 2];
+						pixels[dst + 2] = (byte)palletes[data[src] & 255, 1];
 					}
-					num3--;
+					row--;
 				}
 			}
 			else if (this.bitCount == 16)
 			{
-				byte[] array3 = array;
-				int num6 = 0;
-				int num7 = (int)imageInfo.getHeight() - 1;
-				while (num7 >= 0)
+				int srcPos = 0;
+				int row = imageInfo.getHeight() - 1;
+				while (row >= 0)
 				{
-					for (int k = 0; k < (int)imageInfo.getWidth(); k++)
+					for (int k = 0; k < imageInfo.getWidth(); k++)
 					{
 						if (k == 0)
 						{
-							num6 += Util.skipBytes(16, (int)imageInfo.getWidth());
+							srcPos += Util.skipBytes(16, imageInfo.getWidth());
 						}
-						short shortByBytes = Util.getShortByBytes(array3, num6);
+						short shortByBytes = Util.getShortByBytes(data, srcPos);
 						// Splits a 5-6-5 pixel into three 8-bit values. For example, 0xFFFF gives
 						// 0xF8, 0xFC and 0xF8, and the low field is stored first.
-						byte b = (byte)(((int)shortByBytes & 63488) >> 8);
-						byte b2 = (byte)(((int)shortByBytes & 2016) >> 3);
-						byte b3 = (byte)(((int)shortByBytes & 31) << 3);
-						int num8 = (k + num7 * (int)imageInfo.getWidth()) * 3;
-						array2[num8] = b3;
-						array2[num8 + 1] = b2;
-						array2[num8 + 2] = b;
-						num6 += 2;
+						byte red = (byte)((shortByBytes & 63488) >> 8);
+						byte green = (byte)((shortByBytes & 2016) >> 3);
+						byte blue = (byte)((shortByBytes & 31) << 3);
+						int dst = (k + row * imageInfo.getWidth()) * 3;
+						pixels[dst] = blue;
+						pixels[dst + 1] = green;
+						pixels[dst + 2] = red;
+						srcPos += 2;
 					}
-					num7--;
+					row--;
 				}
 			}
 			// Only 8- and 16-bit data are decoded. Any other depth returns an all-zero buffer.
-			return new Texture(array2, (int)imageInfo.getWidth(), (int)imageInfo.getHeight(), false);
+			return new Texture(pixels, imageInfo.getWidth(), imageInfo.getHeight(), false);
 		}
 
 		public override bool isLoaded()
