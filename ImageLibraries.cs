@@ -38,8 +38,8 @@ namespace WpfApp1
             if (System.IO.File.Exists(libPath))
             {
                 //先根据扩展名判断文件类型
-                string extion = Path.GetExtension(libPath);
-                if (extion.ToLower().Equals(".wil"))
+                string extension = Path.GetExtension(libPath);
+                if (extension.ToLower().Equals(".wil"))
                 {
                     Wil wil = new Wil(libPath);
                     if (wil.isLoaded())
@@ -48,7 +48,7 @@ namespace WpfApp1
                         return wil;
                     }
                 }
-                else if (extion.ToLower().Equals(".wzl"))
+                else if (extension.ToLower().Equals(".wzl"))
                 {
                     WpfApp1.tools.Wzl wzl = new WpfApp1.tools.Wzl(libPath);
                     if (wzl.isLoaded())
@@ -129,10 +129,10 @@ namespace WpfApp1
                     bitmap.Save(outFName);
                     bitmap.Dispose();
                     //写坐标
-                    StreamWriter reader = File.CreateText(placementPath + "\\" + imageFileName + ".txt");
-                    reader.WriteLine(0);
-                    reader.WriteLine(0);
-                    reader.Close();
+                    StreamWriter writer = File.CreateText(placementPath + "\\" + imageFileName + ".txt");
+                    writer.WriteLine(0);
+                    writer.WriteLine(0);
+                    writer.Close();
                 }
                 else
                 {
@@ -173,18 +173,18 @@ namespace WpfApp1
         /**
          * 预处理图片文件
          */
-        public static void WipeBlackImage(String intPath, String outPath, String name)
+        public static void WipeBlackImage(String inPath, String outPath, String name)
         {
             System.IO.FileStream file;
             // Writes outPath\name.png with every pure black pixel made fully transparent. The
             // stream stays open until after the save.
-            file = System.IO.File.Open(intPath, System.IO.FileMode.Open);
-            System.Drawing.Bitmap src1 = GeneralConvert(new System.Drawing.Bitmap(
+            file = System.IO.File.Open(inPath, System.IO.FileMode.Open);
+            System.Drawing.Bitmap converted = GeneralConvert(new System.Drawing.Bitmap(
                System.Drawing.Image.FromStream(file).Clone() as System.Drawing.Image), Color.Black);
 
         
-            src1.Save(outPath + "\\" + name + ".png");
-            src1.Dispose();
+            converted.Save(outPath + "\\" + name + ".png");
+            converted.Dispose();
             file.Close();
         }
 
@@ -192,14 +192,14 @@ namespace WpfApp1
         {
             // Removes only the tempImage folder that exportOneImage fills. Errors are shown in a
             // message box, not thrown.
-            string libPath = dir + "\\" + ilName + @"\tempImage";
+            string tempPath = dir + "\\" + ilName + @"\tempImage";
 
             try
             {
 
-                if (Directory.Exists(libPath))
+                if (Directory.Exists(tempPath))
                 {
-                    Directory.Delete(libPath, true);
+                    Directory.Delete(tempPath, true);
                 }
                 
             }
@@ -263,19 +263,19 @@ namespace WpfApp1
 
                 System.IO.FileStream file;
                 file = System.IO.File.Open(tempFile, System.IO.FileMode.Open);
-                System.Drawing.Bitmap src1 = GeneralConvert(new System.Drawing.Bitmap(
+                System.Drawing.Bitmap converted = GeneralConvert(new System.Drawing.Bitmap(
                     System.Drawing.Image.FromStream(file).Clone() as System.Drawing.Image), Color.Black);
 
-                src1.Save(libPath + "\\" + imageFileName + ".png");
-                src1.Dispose();
+                converted.Save(libPath + "\\" + imageFileName + ".png");
+                converted.Dispose();
 
                 file.Close();
 
                 //写坐标
-                StreamWriter reader = File.CreateText(placementPath + "\\" + imageFileName + ".txt");
-                reader.WriteLine(0);
-                reader.WriteLine(0);
-                reader.Close();
+                StreamWriter writer = File.CreateText(placementPath + "\\" + imageFileName + ".txt");
+                writer.WriteLine(0);
+                writer.WriteLine(0);
+                writer.Close();
             }
             else
             {
@@ -291,7 +291,7 @@ namespace WpfApp1
                 if(rgbs.Length<20)
                 {
                     //如果整张图都是透明
-                    if (!rgbs.Any(x => x != (byte)0))
+                    if (!rgbs.Any(x => x != 0))
                     {
                         return;
                     }
@@ -333,11 +333,11 @@ namespace WpfApp1
                 {
                     // MagicConvert recomputes every alpha from lightness, so GeneralConvert's
                     // keying does not carry over. Pure black still ends at alpha 0.
-                    System.Drawing.Bitmap src1 = MagicConvert(src);
+                    System.Drawing.Bitmap magicConverted = MagicConvert(src);
 
 
-                    src1.Save(libPath + "\\" + imageFileName + ".png");
-                    src1.Dispose();
+                    magicConverted.Save(libPath + "\\" + imageFileName + ".png");
+                    magicConverted.Dispose();
                     src.Dispose();
                 }
                 else
@@ -367,19 +367,18 @@ namespace WpfApp1
             System.Drawing.Imaging.BitmapData bitmapData = mybm.LockBits(new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), size)
                 , System.Drawing.Imaging.ImageLockMode.ReadWrite
                 , System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            // In Format32bppArgb the stride is width × 4, so this array matches the locked buffer
+            // In Format32bppArgb the stride is width × 4, so this pixels matches the locked buffer
             // byte for byte. Bytes come in B, G, R, A order.
-            byte[] array = new byte[mybm.Width * mybm.Height * 4];
-            System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, array, 0, array.Length);
-            fixed (byte* ptr = &array[0])
+            byte[] pixels = new byte[mybm.Width * mybm.Height * 4];
+            System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, pixels, 0, pixels.Length);
+            fixed (byte* ptr = &pixels[0])
             {
-                for (int i = 0; i < array.Length; i += 4)
+                for (int i = 0; i < pixels.Length; i += 4)
                 {
-                    byte b = ptr[i];
-                    byte b2 = ptr[i + 1];
-                    byte b3 = ptr[i + 2];
-                    byte b4 = ptr[i + 3];
-                    ptr[i + 3] = ((keycolor.R == b3 && keycolor.G == b2 && keycolor.B == b) ? (byte)0 : ptr[i + 3]);
+                    byte blue = ptr[i];
+                    byte green = ptr[i + 1];
+                    byte red = ptr[i + 2];
+                    ptr[i + 3] = ((keycolor.R == red && keycolor.G == green && keycolor.B == blue) ? (byte)0 : ptr[i + 3]);
                 }
             }
             mybm.UnlockBits(bitmapData);
@@ -390,7 +389,7 @@ namespace WpfApp1
             bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), size)
                 , System.Drawing.Imaging.ImageLockMode.ReadWrite
                 , System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            System.Runtime.InteropServices.Marshal.Copy(array, 0, bitmapData.Scan0, array.Length);
+            System.Runtime.InteropServices.Marshal.Copy(pixels, 0, bitmapData.Scan0, pixels.Length);
             bitmap.UnlockBits(bitmapData);
             return bitmap;
         }
@@ -411,40 +410,39 @@ namespace WpfApp1
             System.Drawing.Imaging.BitmapData bitmapData = mybm.LockBits(new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), size)
                 , System.Drawing.Imaging.ImageLockMode.ReadWrite
                 , System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            byte[] array = new byte[mybm.Width * mybm.Height * 4];
-            System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, array, 0, array.Length);
+            byte[] pixels = new byte[mybm.Width * mybm.Height * 4];
+            System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, pixels, 0, pixels.Length);
 
-            fixed (byte* ptr = &array[0])
+            fixed (byte* ptr = &pixels[0])
             {
-                for (int i = 0; i < array.Length; i += 4)
+                for (int i = 0; i < pixels.Length; i += 4)
                 {
-                    byte b = ptr[i];
-                    byte b2 = ptr[i + 1];
-                    byte b3 = ptr[i + 2];
-                    byte b4 = ptr[i + 3];
-                    float num = (float)(int)b3 / 255f;
-                    float num2 = (float)(int)b2 / 255f;
-                    float num3 = (float)(int)b / 255f;
-                    float num4 = num;
-                    float num5 = num;
-                    if (num2 > num4)
+                    byte blue = ptr[i];
+                    byte green = ptr[i + 1];
+                    byte red = ptr[i + 2];
+                    float redLevel = red / 255f;
+                    float greenLevel = green / 255f;
+                    float blueLevel = blue / 255f;
+                    float maxLevel = redLevel;
+                    float minLevel = redLevel;
+                    if (greenLevel > maxLevel)
                     {
-                        num4 = num2;
+                        maxLevel = greenLevel;
                     }
-                    if (num3 > num4)
+                    if (blueLevel > maxLevel)
                     {
-                        num4 = num3;
+                        maxLevel = blueLevel;
                     }
-                    if (num2 < num5)
+                    if (greenLevel < minLevel)
                     {
-                        num5 = num2;
+                        minLevel = greenLevel;
                     }
-                    if (num3 < num5)
+                    if (blueLevel < minLevel)
                     {
-                        num5 = num3;
+                        minLevel = blueLevel;
                     }
-                    double num6 = (double)((int)((num4 + num5) / 2f * 255f)) * thresholdvalue;
-                    ptr[i + 3] = (byte)((num6 > 255.0) ? 255.0 : num6);
+                    double alpha = (int)((maxLevel + minLevel) / 2f * 255f) * thresholdvalue;
+                    ptr[i + 3] = (byte)((alpha > 255.0) ? 255.0 : alpha);
                 }
             }
             mybm.UnlockBits(bitmapData);
@@ -452,7 +450,7 @@ namespace WpfApp1
             bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), size)
                 , System.Drawing.Imaging.ImageLockMode.ReadWrite
                 , System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            System.Runtime.InteropServices.Marshal.Copy(array, 0, bitmapData.Scan0, array.Length);
+            System.Runtime.InteropServices.Marshal.Copy(pixels, 0, bitmapData.Scan0, pixels.Length);
             bitmap.UnlockBits(bitmapData);
             return bitmap;
         }
