@@ -60,13 +60,13 @@ namespace WpfApp1
 
 		private string GetMirTxt()
 		{
-			List<string> list = new List<string> { "C:\\", "D:\\", "E:\\", "F:\\", "G:\\" };
-			foreach (string path in list)
+			List<string> drives = new List<string> { "C:\\", "D:\\", "E:\\", "F:\\", "G:\\" };
+			foreach (string path in drives)
 			{
-				string text = Path.Combine(path, "MirServer");
-				if (Directory.Exists(text))
+				string serverPath = Path.Combine(path, "MirServer");
+				if (Directory.Exists(serverPath))
 				{
-					return text;
+					return serverPath;
 				}
 			}
 			return string.Empty;
@@ -74,51 +74,43 @@ namespace WpfApp1
 
 		private void EnterShopClick(object sender, RoutedEventArgs e)
 		{
-			string text = new SetShop().executeXml(this._txtPath);
-			MessageBox.Show(text, "结果");
+			MessageBox.Show(new SetShop().executeXml(this._txtPath), "结果");
 		}
 
 		private void EnterSafePosClick(object sender, RoutedEventArgs e)
 		{
-			string text = new SetSafePos().executeXml(this._txtPath);
-			MessageBox.Show(text, "结果");
+			MessageBox.Show(new SetSafePos().executeXml(this._txtPath), "结果");
 		}
 
 		private void EnterRemarkClicked(object sender, RoutedEventArgs e)
 		{
-			string text = new SetRemark().executeXml(this._txtPath);
-			MessageBox.Show(text, "结果");
+			MessageBox.Show(new SetRemark().executeXml(this._txtPath), "结果");
 		}
 
 		private void EnterSuitClicked(object sender, RoutedEventArgs e)
 		{
-			string text = new SetSuit().executeXml(this._txtPath);
-			MessageBox.Show(text, "结果");
+			MessageBox.Show(new SetSuit().executeXml(this._txtPath), "结果");
 		}
 
 		private void EnterNpcClicked(object sender, RoutedEventArgs e)
 		{
-			string text = new SetNpc().executeXml(this._txtPath);
-			MessageBox.Show(text, "结果");
+			MessageBox.Show(new SetNpc().executeXml(this._txtPath), "结果");
 		}
 
 		private void EnterGoodsClicked(object sender, RoutedEventArgs e)
 		{
-			string text = new SetGoods().executeXml(this._txtPath);
-			MessageBox.Show(text, "结果");
+			MessageBox.Show(new SetGoods().executeXml(this._txtPath), "结果");
 		}
 
 		private void EnterLevelClicked(object sender, RoutedEventArgs e)
 		{
-			string text = new SetLevel().executeXml(this._mirPath);
-			MessageBox.Show(text, "结果");
+			MessageBox.Show(new SetLevel().executeXml(this._mirPath), "结果");
 		}
 
 		private void EnterConcealClicked(object sender, RoutedEventArgs e)
 		{
 			// SetConceal is given the Mir200 folder because it appends Envir itself.
-			string text = new SetConceal().executeXml(this._mirPath);
-			MessageBox.Show(text, "结果");
+			MessageBox.Show(new SetConceal().executeXml(this._mirPath), "结果");
 		}
 
 		/// <summary>
@@ -128,25 +120,23 @@ namespace WpfApp1
 		/// </summary>
 		private void EnterRunAllClicked(object sender, RoutedEventArgs e)
 		{
-			string text = string.Empty;
-			string text2 = text + "商城      " + new SetShop().executeXml(this._txtPath) + "\n";
-			string str = text2 + "安全区    " + new SetSafePos().executeXml(this._txtPath) + "\n";
-			string str2 = str + "添加备注  " + new SetRemark().executeXml(this._txtPath) + "\n";
-			string str3 = str2 + "套装属性  " + new SetSuit().executeXml(this._txtPath) + "\n";
-			string str4 = str3 + "NPC       " + new SetNpc().executeXml(this._txtPath) + "\n";
-			string str5 = str4 + "物品规则  " + new SetGoods().executeXml(this._txtPath) + "\n";
-			string str6 = str5 + "等级说明  " + new SetLevel().executeXml(this._mirPath) + "\n";
-			string str7 = str6 + "隐藏脚本  " + new SetConceal().executeXml(this._mirPath) + "\n";
-			MessageBox.Show(str7, "结果");
+			string report = string.Empty;
+			report += "商城      " + new SetShop().executeXml(this._txtPath) + "\n";
+			report += "安全区    " + new SetSafePos().executeXml(this._txtPath) + "\n";
+			report += "添加备注  " + new SetRemark().executeXml(this._txtPath) + "\n";
+			report += "套装属性  " + new SetSuit().executeXml(this._txtPath) + "\n";
+			report += "NPC       " + new SetNpc().executeXml(this._txtPath) + "\n";
+			report += "物品规则  " + new SetGoods().executeXml(this._txtPath) + "\n";
+			report += "等级说明  " + new SetLevel().executeXml(this._mirPath) + "\n";
+			report += "隐藏脚本  " + new SetConceal().executeXml(this._mirPath) + "\n";
+			MessageBox.Show(report, "结果");
 		}
 
 		private void EnterMapToLowerClicked(object sender, RoutedEventArgs e)
 		{
 			// The Map folder is built from the text box directly rather than from a stored path.
-			string text = Path.Combine(this.textBox1.Text, "Mir200\\Map");
-			SetMapToLower setMapToLower = new SetMapToLower();
-			string text2 = setMapToLower.executeXml(this._txtPath, text);
-			MessageBox.Show(text2, "结果");
+			string mapPath = Path.Combine(this.textBox1.Text, "Mir200\\Map");
+			MessageBox.Show(new SetMapToLower().executeXml(this._txtPath, mapPath), "结果");
 		}
 
 		private void OpenDataBaseClicked(object sender, RoutedEventArgs e)
