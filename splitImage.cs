@@ -208,8 +208,8 @@ namespace WpfApp1
         }
 
         /// <summary>
-        /// Folds one image's opaque bounds into a running crop box. x and y hold the leftmost and
-        /// rightmost opaque columns; x2 and y2 hold the top and bottom rows. The new box is the
+        /// Folds one image's opaque bounds into a running crop box. left and right hold the leftmost and
+        /// rightmost opaque columns; top and bottom hold the top and bottom rows. The new box is the
         /// union of the old box (none while its size is 0 or less) and this image's opaque pixels,
         /// last column and row included. Example: opaque columns 10..30 give an offsetX of at
         /// most 10 and a right edge of at least 31. This method disposes img.
@@ -217,42 +217,38 @@ namespace WpfApp1
         public static void GetPngSize(Image img, int minoffsetX, int minoffsetY, int maxwidth, int maxheight, out int width, out int height, out int offsetX, out int offsetY)
         {
 
-            Bitmap img1 = new Bitmap(img);
-
-            int heights = img.Height;
-
-            int widths = img.Width;
+            Bitmap bitmap = new Bitmap(img);
 
             // These start at 480 so the first opaque pixel replaces them. An image with no opaque
             // pixel has a right edge of 1 and an offset of 480, so a running box stays as it was.
-            int x = 480;
-            int x2 = 480;
-            int y2 = 0;
-            int y = 0;
+            int left = 480;
+            int top = 480;
+            int bottom = 0;
+            int right = 0;
 
             for (int i = 0; i < img.Height; i++)
             {
                 for (int j = 0; j < img.Width; j++)
                 {
-                    Color color = img1.GetPixel(j, i);
+                    Color color = bitmap.GetPixel(j, i);
 
                     if (color.A != 0)
                     {
-                        x = j <= x ? j : x;
-                        x2 = i <= x2 ? i : x2;
-                        y = j >= y ? j : y;
-                        y2 = i >= y2 ? i : y2;
+                        left = j <= left ? j : left;
+                        top = i <= top ? i : top;
+                        right = j >= right ? j : right;
+                        bottom = i >= bottom ? i : bottom;
                     }
                 }
             }
 
-            img1.Dispose();
+            bitmap.Dispose();
             img.Dispose();
 
-            offsetX = minoffsetX < x ? minoffsetX : x;
-            offsetY = minoffsetY < x2 ? minoffsetY : x2;
-            width = (maxwidth > 0 && minoffsetX + maxwidth > y + 1 ? minoffsetX + maxwidth : y + 1) - offsetX;
-            height = (maxheight > 0 && minoffsetY + maxheight > y2 + 1 ? minoffsetY + maxheight : y2 + 1) - offsetY;
+            offsetX = minoffsetX < left ? minoffsetX : left;
+            offsetY = minoffsetY < top ? minoffsetY : top;
+            width = (maxwidth > 0 && minoffsetX + maxwidth > right + 1 ? minoffsetX + maxwidth : right + 1) - offsetX;
+            height = (maxheight > 0 && minoffsetY + maxheight > bottom + 1 ? minoffsetY + maxheight : bottom + 1) - offsetY;
 
         }
 
@@ -499,27 +495,27 @@ namespace WpfApp1
                 StreamReader sr = new StreamReader(@offset_file_path, Encoding.Default);
                 String line;
 
-                string lasStr = "";
+                string firstLine = "";
                 // 读取原文件的offset，添加md5头并添加到公用offset文件
-                int ids = 0;
+                int linesRead = 0;
                 // The first line is held back and joined with the second, so an X/Y file gives one
                 // entry "md5\nX\nY". Every further line gets its own "md5\nline" entry. A file
                 // with a single line adds nothing.
                 while ((line = sr.ReadLine()) != null)
                 {
                     //第一行
-                    if (ids == 0)
+                    if (linesRead == 0)
                     {
-                        lasStr = line;
+                        firstLine = line;
 
                     }
-                    if (ids == 1)
+                    if (linesRead == 1)
                     {
-                        line = lasStr + "\n" + line;
+                        line = firstLine + "\n" + line;
 
                     }
-                    ids++;
-                    if (ids > 1)
+                    linesRead++;
+                    if (linesRead > 1)
                     {
                         line = md5Str + "\n" + line;
                         offsets_map.Add(line);
@@ -699,9 +695,9 @@ namespace WpfApp1
                         return "{0:G}";
                     }
 
-                    int num = int.Parse(result);
+                    int digitCount = int.Parse(result);
 
-                    string format = "{0:D" + num.ToString() + "}";
+                    string format = "{0:D" + digitCount.ToString() + "}";
 
                     return format;
                 }
