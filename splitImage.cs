@@ -208,11 +208,11 @@ namespace WpfApp1
         }
 
         /// <summary>
-        /// Folds one image's opaque bounds into a running crop box. left and right hold the leftmost and
-        /// rightmost opaque columns; top and bottom hold the top and bottom rows. The new box is the
-        /// union of the old box (none while its size is 0 or less) and this image's opaque pixels,
-        /// last column and row included. Example: opaque columns 10..30 give an offsetX of at
-        /// most 10 and a right edge of at least 31. This method disposes img.
+        /// Folds one image's opaque bounds into a running crop box. left and right hold the
+        /// leftmost and rightmost opaque columns; top and bottom hold the top and bottom rows. The
+        /// new box is the union of the old box (none while its size is 0 or less) and this image's
+        /// opaque pixels, last column and row included. Example: opaque columns 10..30 give an
+        /// offsetX of at most 10 and a right edge of at least 31. This method disposes img.
         /// </summary>
         public static void GetPngSize(Image img, int minoffsetX, int minoffsetY, int maxwidth, int maxheight, out int width, out int height, out int offsetX, out int offsetY)
         {
