@@ -28,7 +28,7 @@ namespace WpfApp1
         /// </summary>
         public static Dictionary<string, Dictionary<string, string>> offsets_map = new Dictionary<string, Dictionary<string, string>>();
 
-        public Dictionary<string, Dictionary<string, string>> RunPackAnim(string input_path, string output_path1, int pack_type, int dif_count, out List<string> Path_list, out bool offset_support_out, out Dictionary<string, string> framename_map_out)
+        public Dictionary<string, Dictionary<string, string>> RunPackAnim(string input_path, string output_path, int pack_type, int dif_count, out List<string> Path_list, out bool offset_support_out, out Dictionary<string, string> framename_map_out)
         {
             framename_map_out = framename_map;
             offset_support_out = false;
@@ -37,12 +37,10 @@ namespace WpfApp1
             offsets_map_sfx = new List<string>();
             offsets_map = new Dictionary<string, Dictionary<string, string>>();
             string folder_name = Path.GetFileNameWithoutExtension(input_path);
-            string output_path = output_path1;
             try
             {
                 foreach (string filePath in Directory.GetFiles(input_path))
                 {
-                    var a = filePath.Substring(filePath.LastIndexOf(".") + 1);
                     // When several files match, the last one listed is used.
                     if (".ini".IndexOf(filePath.Substring(filePath.LastIndexOf(".") + 1)) > -1)
                     {
@@ -103,7 +101,7 @@ namespace WpfApp1
                 }
                 StreamReader objReader = new StreamReader(offset_file_path, Encoding.Default);
                 string sLine = "";
-                string temp = "";
+                string firstLine = "";
                 int row = 0;
                 while ((sLine = objReader.ReadLine()) != null)
                 {
@@ -112,11 +110,11 @@ namespace WpfApp1
                     // second is stored as its own two-line record.
                     if (row == 0)
                     {
-                        temp = sLine;
+                        firstLine = sLine;
                     }
                     if (row == 1)
                     {
-                        sLine = temp + "\n" + sLine;
+                        sLine = firstLine + "\n" + sLine;
                     }
                     row++; 
                     if (row > 1)
@@ -167,25 +165,25 @@ namespace WpfApp1
 
                 string Placements_path = Path.Combine(input_path, offset_dir_name);
                 //遍历文件夹
-                DirectoryInfo direction = new DirectoryInfo(input_path);
-                foreach (DirectoryInfo directory in direction.GetDirectories())
+                DirectoryInfo inputDir = new DirectoryInfo(input_path);
+                foreach (DirectoryInfo directory in inputDir.GetDirectories())
                 {
-                    foreach (DirectoryInfo directory1 in directory.GetDirectories())
+                    foreach (DirectoryInfo subfolder in directory.GetDirectories())
                     {
                         // FullName is the whole path, so this matches when any part of it contains
                         // the name. In this layout PNGs are searched across the whole parent
                         // folder, and offset files in the matched folder.
-                        if (directory1.FullName.Contains(offset_dir_name))
+                        if (subfolder.FullName.Contains(offset_dir_name))
                         {
-                            Placements_path = directory1.FullName;
+                            Placements_path = subfolder.FullName;
                             string[] files = Directory.GetFiles(directory.FullName, "*.*", SearchOption.AllDirectories);
                             foreach (string file in files)
                             {
                                 if (Path.GetExtension(file).ToLower() == ".png")
                                 {
                                     string filename = Path.GetFileNameWithoutExtension(file);
-                                    DirectoryInfo direction2 = new DirectoryInfo(directory1.FullName);
-                                    foreach (FileInfo offset_file in direction2.GetFiles("*.txt"))
+                                    DirectoryInfo offsetDir = new DirectoryInfo(subfolder.FullName);
+                                    foreach (FileInfo offset_file in offsetDir.GetFiles("*.txt"))
                                     {
                                         // Offset files pair with PNGs by exact, case-sensitive
                                         // name without extension.
@@ -202,14 +200,14 @@ namespace WpfApp1
                         }
                         // Second layout: the offset folder sits inside the frame folder. PNGs are
                         // searched across the frame folder, including the offset folder itself.
-                        if (Directory.Exists(Path.Combine(directory1.FullName, offset_dir_name)))
+                        if (Directory.Exists(Path.Combine(subfolder.FullName, offset_dir_name)))
                         {
-                            Placements_path = Path.Combine(directory1.FullName, offset_dir_name);
+                            Placements_path = Path.Combine(subfolder.FullName, offset_dir_name);
                             Console.WriteLine("Placements_path === " + Placements_path);
                             //遍历偏移量文件
-                            DirectoryInfo direction1 = new DirectoryInfo(Placements_path);
+                            DirectoryInfo placementsDir = new DirectoryInfo(Placements_path);
                             //遍历帧文件夹
-                            string[] files = Directory.GetFiles(directory1.FullName, "*.*", SearchOption.AllDirectories);
+                            string[] files = Directory.GetFiles(subfolder.FullName, "*.*", SearchOption.AllDirectories);
                             foreach (string file in files)
                             {
                                 if (Path.GetExtension(file).ToLower() == ".png")
@@ -218,7 +216,7 @@ namespace WpfApp1
                                     Console.WriteLine("filename === " + filename);
                                     //判断该帧是否有偏移量
                                     
-                                    foreach (FileInfo offset_file in direction1.GetFiles("*.txt"))
+                                    foreach (FileInfo offset_file in placementsDir.GetFiles("*.txt"))
                                     {
                                         Console.WriteLine("offset_file.FullName == " + offset_file.FullName);
                                         if (Path.GetFileNameWithoutExtension(offset_file.FullName).Equals(filename))
@@ -322,11 +320,10 @@ internal class Transformers {
         sw.Start();
 
        
-        System.Threading.CancellationToken _cancelToken = cts.Token;
         var opt = new System.Threading.Tasks.ParallelOptions()
         {
             MaxDegreeOfParallelism = 10,
-            CancellationToken = _cancelToken
+            CancellationToken = cts.Token
         };
         List<string> outConfigList = new List<string>();
         // Each folder gets its own copyFile, so per-folder state is not shared. Only the merge
@@ -346,12 +343,12 @@ internal class Transformers {
                     }
 			    }
 
-                Dictionary<string, string> framename_map_1 = transfer.transfer(workspace_res, offset_support, dif_count, outConfigList);
+                Dictionary<string, string> folder_framename_map = transfer.transfer(workspace_res, offset_support, dif_count, outConfigList);
                 lock (framename_map_lock) {
                     if (framename_map == null) {
                         framename_map = new Dictionary<string, string>();
                     }
-                    foreach (KeyValuePair<string, string> item in framename_map_1) {
+                    foreach (KeyValuePair<string, string> item in folder_framename_map) {
                         // The first folder to report a name keeps it.
                         if (!framename_map.ContainsKey(item.Key)) {
                             framename_map.Add(item.Key, item.Value);
@@ -399,9 +396,7 @@ internal class Transformers {
 		public List<string> runPack(string output_path) {
 			Path_List.Clear();
 			traversal_nodes(workspace_res);
-			var PathtList = Path_List.Distinct().ToList();
-
-            return PathtList;
+			return Path_List.Distinct().ToList();
 		}
 
 		public void make_workspace(string output_path) {
@@ -472,9 +467,9 @@ internal class Transformers {
 				if (self_node.Count > 0) {
 					string id = self_node[0];
 					self_node.RemoveAt(0);
-					int tmp;
-					if (int.TryParse(_config.IniReadValue("id", id), out tmp)) {
-						self_id = tmp;
+					int parsedId;
+					if (int.TryParse(_config.IniReadValue("id", id), out parsedId)) {
+						self_id = parsedId;
 					}
 				} else {
 					self_id = -1;
@@ -486,13 +481,11 @@ internal class Transformers {
 			// integer, and nothing in this method catches it.
 			if (self_node.Count > 0) {
 				if (self_node[0].Contains("男")) {
-					string sex = "男";
-					default_sex = int.Parse(_config.IniReadValue("sex", sex));
+					default_sex = int.Parse(_config.IniReadValue("sex", "男"));
 				}
 
 				if (self_node[0].Contains("女")) {
-					string sex = "女";
-					default_sex = int.Parse(_config.IniReadValue("sex", sex));
+					default_sex = int.Parse(_config.IniReadValue("sex", "女"));
 				}
 			}
 
@@ -555,8 +548,7 @@ internal class Transformers {
                     // A dif_count of 1 or less writes to one folder with no suffix.
                     if (dif_count > 1) {
                         for (int _dif = 0; _dif < dif_count; _dif++) {
-                            var _folder_name = GetDifFileName(folder_name, _dif);
-                            folder_difs.Add(_folder_name);
+                            folder_difs.Add(GetDifFileName(folder_name, _dif));
                         }
                     }
 
@@ -653,13 +645,13 @@ internal class Transformers {
 			try {
 				if (self_action.Length > 0) {
 					int path_index = 0;
-					int index = dump_file(file, png_count, out path_index);
-					if (!file_list.ContainsKey(index)) {
-						file_list.Add(index, new Dictionary<int, string>());
+					int direction = dump_file(file, png_count, out path_index);
+					if (!file_list.ContainsKey(direction)) {
+						file_list.Add(direction, new Dictionary<int, string>());
 					}
 
-					if (!file_list[index].ContainsKey(path_index)) {
-						file_list[index].Add(path_index, file);
+					if (!file_list[direction].ContainsKey(path_index)) {
+						file_list[direction].Add(path_index, file);
 					}
 
 				}
