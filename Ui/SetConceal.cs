@@ -34,20 +34,20 @@ namespace WpfApp1.Ui
 		private void ChangeAllTxt()
 		{
 			this.writeOrder = new Dictionary<string, bool>();
-			List<string> list = new List<string>();
-			list.Add("MapQuest_Def");
-			list.Add("Market_Def");
-			list.Add("QuestDiary");
-			list.Add("Robot_def");
-			foreach (string text in list)
+			List<string> folders = new List<string>();
+			folders.Add("MapQuest_Def");
+			folders.Add("Market_Def");
+			folders.Add("QuestDiary");
+			folders.Add("Robot_def");
+			foreach (string folder in folders)
 			{
 				// Each of these folders must exist; otherwise GetFiles throws and the whole run
 				// stops.
-				string[] array = Directory.GetFiles(Path.Combine(this.envirPath, text), "*.*", SearchOption.AllDirectories);
+				string[] files = Directory.GetFiles(Path.Combine(this.envirPath, folder), "*.*", SearchOption.AllDirectories);
 				// The suffix match is case-sensitive, so files ending in ".TXT" are left alone.
-				foreach (string current2 in array.Where((string s) => s.EndsWith(".txt")))
+				foreach (string file in files.Where((string s) => s.EndsWith(".txt")))
 				{
-					this.ReadTxtMes(current2);
+					this.ReadTxtMes(file);
 				}
 			}
 		}
@@ -58,69 +58,65 @@ namespace WpfApp1.Ui
 			{
 				return;
 			}
-			string text = string.Empty;
+			string newText = string.Empty;
 			// Files are read and rewritten in the system ANSI code page. Splitting on CRLF with
 			// empty entries removed drops blank lines, so they are gone from the rewritten file.
-			string[] array = File.ReadAllText(txtPath, Encoding.Default).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+			string[] lines = File.ReadAllText(txtPath, Encoding.Default).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 			int i = 0;
-			while (i < array.Length)
+			while (i < lines.Length)
 			{
-				string text2 = array[i];
+				string line = lines[i];
 				// Blank entries were removed, so the first character always exists. Lines already
 				// starting with ";" are kept as they are, so a second run does not comment them
 				// twice.
-				if (text2[0].ToString() == ";")
+				if (line[0].ToString() == ";")
 				{
-					text = text + text2 + "\r\n";
+					newText = newText + line + "\r\n";
 				}
 				else
 				{
-					int num = 0;
+					int matchKind = 0;
 					// Finds a command written after a dot and followed by a space. A command with
 					// nothing after it does not match.
-					Match match = new Regex("\\.([\\w]+) ", RegexOptions.IgnoreCase).Match(text2);
+					Match match = new Regex("\\.([\\w]+) ", RegexOptions.IgnoreCase).Match(line);
 					Console.WriteLine(match);
-					string value = match.Groups[1].Value;
-					bool flag;
-					if (!string.IsNullOrEmpty(value) && this.orderName.TryGetValue(value, out flag))
+					string dotCommand = match.Groups[1].Value;
+					if (!string.IsNullOrEmpty(dotCommand) && this.orderName.TryGetValue(dotCommand, out _))
 					{
-						num = 1;
+						matchKind = 1;
 					}
 					// Finds a command at the start of the line followed by a space. When both
 					// patterns match, this one decides which name is recorded. A two-word command such
 					// as "LOADVAR HUMAN" is taken when its two words are listed together.
-					string value2 = new Regex("^([\\w]+) ", RegexOptions.IgnoreCase).Match(text2).Groups[1].Value;
-					string value3 = new Regex("^([\\w]+ [\\w]+) ", RegexOptions.IgnoreCase).Match(text2).Groups[1].Value;
-					if (this.orderName.ContainsKey(value3))
+					string lineCommand = new Regex("^([\\w]+) ", RegexOptions.IgnoreCase).Match(line).Groups[1].Value;
+					string twoWordCommand = new Regex("^([\\w]+ [\\w]+) ", RegexOptions.IgnoreCase).Match(line).Groups[1].Value;
+					if (this.orderName.ContainsKey(twoWordCommand))
 					{
-						value2 = value3;
+						lineCommand = twoWordCommand;
 					}
-					bool flag2;
-					if (!string.IsNullOrEmpty(value2) && this.orderName.TryGetValue(value2, out flag2))
+					if (!string.IsNullOrEmpty(lineCommand) && this.orderName.TryGetValue(lineCommand, out _))
 					{
-						num = 2;
+						matchKind = 2;
 					}
-					if (num == 1)
+					if (matchKind == 1)
 					{
-						text = text + ";" + text2 + "\r\n";
-						bool flag3;
-						if (!this.writeOrder.TryGetValue(value, out flag3))
+						newText = newText + ";" + line + "\r\n";
+						if (!this.writeOrder.TryGetValue(dotCommand, out _))
 						{
-							this.writeOrder.Add(value, true);
+							this.writeOrder.Add(dotCommand, true);
 						}
 					}
-					else if (num == 2)
+					else if (matchKind == 2)
 					{
-						text = text + ";" + text2 + "\r\n";
-						bool flag4;
-						if (!this.writeOrder.TryGetValue(value2, out flag4))
+						newText = newText + ";" + line + "\r\n";
+						if (!this.writeOrder.TryGetValue(lineCommand, out _))
 						{
-							this.writeOrder.Add(value2, true);
+							this.writeOrder.Add(lineCommand, true);
 						}
 					}
 					else
 					{
-						text = text + text2 + "\r\n";
+						newText = newText + line + "\r\n";
 					}
 				}
 				i++;
@@ -129,7 +125,7 @@ namespace WpfApp1.Ui
 			using (FileStream fileStream = new FileStream(txtPath, FileMode.Create))
 			{
 				StreamWriter streamWriter = new StreamWriter(fileStream, Encoding.Default);
-				streamWriter.WriteLine(text);
+				streamWriter.WriteLine(newText);
 				streamWriter.Flush();
 				streamWriter.Close();
 				fileStream.Close();
@@ -138,15 +134,15 @@ namespace WpfApp1.Ui
 
 		private void WriteOrderTxt()
 		{
-			string text = string.Empty;
+			string listText = string.Empty;
 			foreach (KeyValuePair<string, bool> pair in this.writeOrder)
 			{
-				text = text + pair.Key + "\r\n";
+				listText = listText + pair.Key + "\r\n";
 			}
 			// Overwrites the list file in Envir\Data, and that folder must already exist.
 			FileStream fileStream = new FileStream(Path.Combine(this.xmlPath, "脚本注释.txt"), FileMode.Create);
 			StreamWriter streamWriter = new StreamWriter(fileStream, Encoding.Default);
-			streamWriter.WriteLine(text);
+			streamWriter.WriteLine(listText);
 			streamWriter.Close();
 			fileStream.Close();
 		}
