@@ -31,12 +31,12 @@ namespace WpfApp1.Ui
 
             // Both lists must load before either sheet is edited, and the first error stops the
             // run.
-            string msg1 = this.ReadTxtMes1();
+            string msg1 = this.ReadItemRuleList();
             if (msg1 != string.Empty)
             {
                 return msg1;
             }
-            string msg2 = this.ReadTxtMes2();
+            string msg2 = this.ReadGameLogItemNameList();
             if(msg2 != string.Empty)
             {
                 return msg2;
@@ -59,7 +59,7 @@ namespace WpfApp1.Ui
         /// 读取分类txt
         /// </summary>
         /// <returns></returns>
-        private string ReadTxtMes1()
+        private string ReadItemRuleList()
         {
             this.suitDictionary = new Dictionary<string, string[]>();
             string outPath = Path.Combine(usePath, "ItemRuleList.txt");
@@ -82,7 +82,7 @@ namespace WpfApp1.Ui
                 {
                     continue;
                 }
-                if (suitDictionary.TryGetValue(strs[0],out string[] oldStrs))
+                if (suitDictionary.TryGetValue(strs[0],out _))
                 {
                     continue;
                 }
@@ -90,7 +90,7 @@ namespace WpfApp1.Ui
             }
             return string.Empty;
         }
-        private string ReadTxtMes2()
+        private string ReadGameLogItemNameList()
         {
             this.gameLogDic = new Dictionary<string, bool>();
             string outPath = Path.Combine(usePath, "GameLogItemNameList.txt");
@@ -113,7 +113,7 @@ namespace WpfApp1.Ui
                     continue;
                 }
                 // Used as a set; the bool value is never read.
-                if (gameLogDic.TryGetValue(str, out bool oldStrs))
+                if (gameLogDic.TryGetValue(str, out _))
                 {
                     continue;
                 }
@@ -143,7 +143,7 @@ namespace WpfApp1.Ui
                         string mes = GetGoodMes(strs);
                         nPOIHelper.CahengeXlsValue(index, 17, mes);
                     }
-                    if (gameLogDic.TryGetValue(name, out bool oldStrs))
+                    if (gameLogDic.TryGetValue(name, out _))
                     {
                         nPOIHelper.CahengeXlsValue(index, 27, 1);
                     }
@@ -181,7 +181,7 @@ namespace WpfApp1.Ui
                         string mes = GetGoodMes(strs);
                         nPOIHelper.CahengeXlsValue(index, 17, mes);
                     }
-                    if (gameLogDic.TryGetValue(name, out bool oldStrs))
+                    if (gameLogDic.TryGetValue(name, out _))
                     {
                         nPOIHelper.CahengeXlsValue(index, 27, 1);
                     }

@@ -24,7 +24,7 @@ namespace WpfApp1.Ui
             this.usePath = inPath;
             this.xmlPath = Path.Combine(inPath, "Envir", "Data");
             this.InitWeight();
-            string msg1 = this.ReadTxtMes1();
+            string msg1 = this.ReadExps();
             if (msg1 != string.Empty)
             {
                 return msg1;
@@ -32,22 +32,22 @@ namespace WpfApp1.Ui
             // Created once so the three passes below append to the same per-level entries. Level 1
             // read from files 0 and 1 becomes text like "0#1#100|1#1#80".
             this.abilitysDic = new Dictionary<int, string>();
-            string msg2 = this.ReadTxtMes2(0);
+            string msg2 = this.ReadLevelAbilitys(0);
             if (msg2 != string.Empty)
             {
                 return msg2;
             }
-            string msg3 = this.ReadTxtMes2(1);
+            string msg3 = this.ReadLevelAbilitys(1);
             if (msg3 != string.Empty)
             {
                 return msg3;
             }
-            string msg4 = this.ReadTxtMes2(2);
+            string msg4 = this.ReadLevelAbilitys(2);
             if (msg4 != string.Empty)
             {
                 return msg4;
             }
-            string msg5 = SetEquipXls();
+            string msg5 = SetLevelXls();
             if (msg5 != string.Empty)
             {
                 return msg5;
@@ -61,7 +61,7 @@ namespace WpfApp1.Ui
         /// 等级
         /// </summary>
         /// <returns></returns>
-        private string ReadTxtMes1()
+        private string ReadExps()
         {
             this.levelDic = new Dictionary<int, double>();
             string outPath = Path.Combine(this.usePath, "Exps.ini");
@@ -139,7 +139,7 @@ namespace WpfApp1.Ui
         /// </summary>
         /// <param name="levelType"></param>
         /// <returns></returns>
-        private string ReadTxtMes2(int levelType)
+        private string ReadLevelAbilitys(int levelType)
         {
            
             // Each file groups lines under "[N]" level headers. Recognised keys become
@@ -279,7 +279,7 @@ namespace WpfApp1.Ui
         /// <summary>
         /// Rows 0-4 form the header block of the target format; level data starts at row 5.
         /// </summary>
-        private string SetEquipXls()
+        private string SetLevelXls()
         {
             string outPath = Path.Combine(xmlPath, "cfg_level.xls");
             WpfApp1.tools.NPOIHelper nPOIHelper = new tools.NPOIHelper(outPath);
