@@ -73,8 +73,7 @@ namespace WpfApp1.Ui
             // keeps str[0] in range.
             string[] strList = File.ReadAllText(outPath, Encoding.Default).Split(new string[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries);
 
-            int nextLevel = 1;
-            bool isReadEnd = false;
+            bool inExpSection = false;
             foreach (var str in strList)
             {
                 if (str[0].ToString() == ";")
@@ -87,15 +86,15 @@ namespace WpfApp1.Ui
                 {
                     if (str.Contains("[Exp]"))
                     {
-                        isReadEnd = true;
+                        inExpSection = true;
                     }
-                    else if (isReadEnd)
+                    else if (inExpSection)
                     {
-                        isReadEnd = false;
+                        inExpSection = false;
                         break;
                     }
                 }
-                if (!isReadEnd)
+                if (!inExpSection)
                 {
                     continue;
                 }
@@ -129,7 +128,6 @@ namespace WpfApp1.Ui
                 // are later written in the order entries are enumerated, so levels should be
                 // listed from 1 upward.
                 levelDic.Add(level, exp);
-                nextLevel++;
             }
             return string.Empty;
         }
@@ -151,17 +149,17 @@ namespace WpfApp1.Ui
             }
             string[] strList  = File.ReadAllText(outPath, Encoding.Default).Split(new string[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries);
             int index = 0;
-            string tit = string.Empty;
+            string blockText = string.Empty;
             foreach (var str in strList )
             {
                 if (str[0].ToString() == ";")
                 {
                     continue;
                 }
-                Regex regexBlog = new Regex(
+                Regex headerRegex = new Regex(
                 "\\[([\\d]+)\\]",
                 RegexOptions.IgnoreCase);
-                Match match = regexBlog.Match(str);
+                Match match = headerRegex.Match(str);
                 // A line holding a bracketed number starts a new block. Text collected so far is
                 // saved under the previous level before index moves on.
                 if (match.Groups.Count > 1)
@@ -169,18 +167,18 @@ namespace WpfApp1.Ui
                     int newIndex;
                     if (int.TryParse(match.Groups[1].Value, out newIndex))
                     {
-                        if (!string.IsNullOrEmpty(tit))
+                        if (!string.IsNullOrEmpty(blockText))
                         {
                             string oldStr;
                             if (abilitysDic.TryGetValue(index, out oldStr))
                             {
-                                this.abilitysDic[index] = oldStr + "|" + tit;
+                                this.abilitysDic[index] = oldStr + "|" + blockText;
                             }
                             else
                             {
-                                abilitysDic.Add(index, tit);
+                                abilitysDic.Add(index, blockText);
                             }
-                            tit = string.Empty;
+                            blockText = string.Empty;
                         }
                         index = newIndex;
                     }
@@ -192,85 +190,85 @@ namespace WpfApp1.Ui
                     {
                         continue;
                     }
-                    string[] titStrs = str.Split(new string[] { "=" }, System.StringSplitOptions.RemoveEmptyEntries);
-                    if(titStrs.Length < 2)
+                    string[] keyValue = str.Split(new string[] { "=" }, System.StringSplitOptions.RemoveEmptyEntries);
+                    if(keyValue.Length < 2)
                     {
                         continue;
                     }
                     // Codes written are MaxHP 1, MaxMP 2, DC 3/4, MC 5/6, SC 7/8, AC 9/10 and MAC
                     // 11/12; other keys are ignored. Ranges must be "min-max", so "DC=5-10" in
                     // file 0 adds "0#3#5|0#4#10".
-                    if (titStrs[0] == "AC")
+                    if (keyValue[0] == "AC")
                     {
-                        string[] abs = titStrs[1].Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
-                        if (abs.Length >= 2)
+                        string[] range = keyValue[1].Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
+                        if (range.Length >= 2)
                         {
-                            GetTypeString(ref tit, levelType, 9, abs[0]);
+                            GetTypeString(ref blockText, levelType, 9, range[0]);
 
-                            GetTypeString(ref tit, levelType, 10, abs[1]);
+                            GetTypeString(ref blockText, levelType, 10, range[1]);
                         }
                     }
-                    else if (titStrs[0] == "MAC")
+                    else if (keyValue[0] == "MAC")
                     {
-                        string[] abs = titStrs[1].Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
-                        if (abs.Length >= 2)
+                        string[] range = keyValue[1].Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
+                        if (range.Length >= 2)
                         {
-                            GetTypeString(ref tit, levelType, 11, abs[0]);
+                            GetTypeString(ref blockText, levelType, 11, range[0]);
 
-                            GetTypeString(ref tit, levelType, 12, abs[1]);
+                            GetTypeString(ref blockText, levelType, 12, range[1]);
                         }
                     }
-                    else if (titStrs[0] == "DC")
+                    else if (keyValue[0] == "DC")
                     {
-                        string[] abs = titStrs[1].Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
-                        if (abs.Length >= 2)
+                        string[] range = keyValue[1].Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
+                        if (range.Length >= 2)
                         {
-                            GetTypeString(ref tit, levelType, 3, abs[0]);
+                            GetTypeString(ref blockText, levelType, 3, range[0]);
 
-                            GetTypeString(ref tit, levelType, 4, abs[1]);
+                            GetTypeString(ref blockText, levelType, 4, range[1]);
                         }
                     }
-                    else if (titStrs[0] == "MC")
+                    else if (keyValue[0] == "MC")
                     {
-                        string[] abs = titStrs[1].Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
-                        if (abs.Length >= 2)
+                        string[] range = keyValue[1].Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
+                        if (range.Length >= 2)
                         {
-                            GetTypeString(ref tit, levelType, 5, abs[0]);
+                            GetTypeString(ref blockText, levelType, 5, range[0]);
 
-                            GetTypeString(ref tit, levelType, 6, abs[1]);
+                            GetTypeString(ref blockText, levelType, 6, range[1]);
                         }
                     }
-                    else if(titStrs[0] == "SC")
+                    else if(keyValue[0] == "SC")
                     {
-                        string[] abs = titStrs[1].Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
-                        if (abs.Length >= 2)
+                        string[] range = keyValue[1].Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
+                        if (range.Length >= 2)
                         {
-                            GetTypeString(ref tit, levelType, 7, abs[0]);
+                            GetTypeString(ref blockText, levelType, 7, range[0]);
 
-                            GetTypeString(ref tit, levelType, 8, abs[1]);
+                            GetTypeString(ref blockText, levelType, 8, range[1]);
                         }
                     }
-                    else if(titStrs[0] == "MaxHP")
+                    else if(keyValue[0] == "MaxHP")
                     {
-                        GetTypeString(ref tit, levelType, 1, titStrs[1]);
+                        GetTypeString(ref blockText, levelType, 1, keyValue[1]);
                     }
-                    else if(titStrs[0] == "MaxMP")
+                    else if(keyValue[0] == "MaxMP")
                     {
-                        GetTypeString(ref tit, levelType, 2, titStrs[1]);
+                        GetTypeString(ref blockText, levelType, 2, keyValue[1]);
                     }
                 }
             }
             // The last block has no following header, so it is saved here.
-            if (!string.IsNullOrEmpty(tit))
+            if (!string.IsNullOrEmpty(blockText))
             {
                 string oldStr;
                 if (abilitysDic.TryGetValue(index, out oldStr))
                 {
-                    this.abilitysDic[index] = oldStr + "|" + tit;
+                    this.abilitysDic[index] = oldStr + "|" + blockText;
                 }
                 else
                 {
-                    abilitysDic.Add(index, tit);
+                    abilitysDic.Add(index, blockText);
                 }
             }
             return string.Empty;
@@ -313,11 +311,11 @@ namespace WpfApp1.Ui
 
 
             int index = 0;
-            foreach (var leveKyvp in this.levelDic)
+            foreach (var levelExp in this.levelDic)
             {
                 int runIndex = index + 5;
-                nPOIHelper.setCellValue(runIndex, 0, leveKyvp.Key);
-                nPOIHelper.setCellValue(runIndex, 1, leveKyvp.Value);
+                nPOIHelper.setCellValue(runIndex, 0, levelExp.Key);
+                nPOIHelper.setCellValue(runIndex, 1, levelExp.Value);
 
                 List<string> strs;
                 // weightList covers 50 levels; later rows repeat the level-50 values written
@@ -336,13 +334,13 @@ namespace WpfApp1.Ui
                     nPOIHelper.setCellValue(runIndex, 5, "204#40#72");
                 }
 
-                string oldStr;
+                string attributes;
                 // Row n (0-based) takes attribute block [n+1] by position, not by level number, so
                 // block numbers must follow the order of levels in Exps.ini. A missing block
                 // leaves the cell blank.
-                if (abilitysDic.TryGetValue(index+1, out oldStr))
+                if (abilitysDic.TryGetValue(index+1, out attributes))
                 {
-                    nPOIHelper.setCellValue(runIndex, 2, oldStr);
+                    nPOIHelper.setCellValue(runIndex, 2, attributes);
                 }
                 index++;
             }
