@@ -54,9 +54,9 @@ namespace WpfApp1.Ui
                 // and prcmap7 present, the first new name is prcmap8.
                 if (mapName.Contains("prcmap"))
                 {
-                    string[] ds = mapName.Split(new string[] { "prcmap" }, System.StringSplitOptions.RemoveEmptyEntries);
+                    string[] prcmapParts = mapName.Split(new string[] { "prcmap" }, System.StringSplitOptions.RemoveEmptyEntries);
                     int pIndex;
-                    if (ds.Length > 0 && int.TryParse(ds.Last(), out pIndex) && pIndex > maxIndex)
+                    if (prcmapParts.Length > 0 && int.TryParse(prcmapParts.Last(), out pIndex) && pIndex > maxIndex)
                     {
                         maxIndex = pIndex;
                     }
@@ -68,17 +68,17 @@ namespace WpfApp1.Ui
                 string mapName = Path.GetFileNameWithoutExtension(mapFile);
                 if (Util.IsChina(mapName))
                 {
-                    string fPath = Path.GetDirectoryName(mapFile);
+                    string mapDir = Path.GetDirectoryName(mapFile);
                     // Keys are base names without folder, so one name in two folders gets the
                     // same prcmapN in both. File.Move throws if the target prcmapN.map already
                     // exists.
                     if (this.txtChangeDic.TryGetValue(mapName, out string newName))
                     {
-                        File.Move(mapFile, Path.Combine(fPath, newName + ".map"));
+                        File.Move(mapFile, Path.Combine(mapDir, newName + ".map"));
                         continue;
                     }
                     newName = "prcmap" + maxIndex.ToString();
-                    string newPath = Path.Combine(fPath, newName + ".map");
+                    string newPath = Path.Combine(mapDir, newName + ".map");
                     this.txtChangeDic.Add(mapName, newName);
                     File.Move(mapFile, newPath);
                     maxIndex++; ;
@@ -119,65 +119,65 @@ namespace WpfApp1.Ui
                 }
                 else
                 {
-                    string tituleStr = str;
+                    string newLine = str;
 
                     // Takes the first token of a "[A B]" header. A may be "x|y", and each part is
                     // handled on its own.
-                    Regex regexBlog = new Regex(
+                    Regex headerRegex = new Regex(
                        "\\[([^ \\t]*) [^ \\t]+\\]",
                        RegexOptions.IgnoreCase);
-                    Match match = regexBlog.Match(str);
+                    Match match = headerRegex.Match(str);
                     string mapHeadTit = match.Groups[1].Value;
                     if (mapHeadTit.Contains("|"))
                     {
-                        string[] dss = mapHeadTit.Split(new string[] { "|" }, System.StringSplitOptions.RemoveEmptyEntries);
-                        if (Util.IsChina(dss[0]))
+                        string[] titleParts = mapHeadTit.Split(new string[] { "|" }, System.StringSplitOptions.RemoveEmptyEntries);
+                        if (Util.IsChina(titleParts[0]))
                         {
-                            string str1;
-                            if (this.mapHeadChangeDic.TryGetValue(dss[0], out str1))
+                            string mappedTitle;
+                            if (this.mapHeadChangeDic.TryGetValue(titleParts[0], out mappedTitle))
                             {
-                                tituleStr = tituleStr.Replace(dss[0] +"|", str1 + "|");
+                                newLine = newLine.Replace(titleParts[0] +"|", mappedTitle + "|");
                             }
                             else
                             {
                                 // Each new title gets the next mapheadN in order of first
                                 // appearance; later sightings reuse it.
-                                string hehe = "maphead" + chinaIndex.ToString();
-                                this.mapHeadChangeDic.Add(dss[0], hehe);
-                                tituleStr = tituleStr.Replace(dss[0] + "|", hehe + "|");
+                                string newTitle = "maphead" + chinaIndex.ToString();
+                                this.mapHeadChangeDic.Add(titleParts[0], newTitle);
+                                newLine = newLine.Replace(titleParts[0] + "|", newTitle + "|");
                                 chinaIndex++;
                             }
                         }
-                        if (dss.Length > 1 && Util.IsChina(dss[1]))
+                        if (titleParts.Length > 1 && Util.IsChina(titleParts[1]))
                         {
-                            string str1;
-                            if (this.mapHeadChangeDic.TryGetValue(dss[1], out str1))
+                            string mappedTitle;
+                            if (this.mapHeadChangeDic.TryGetValue(titleParts[1], out mappedTitle))
                             {
-                                tituleStr = tituleStr.Replace(dss[1] + " ", str1 + " ");
+                                newLine = newLine.Replace(titleParts[1] + " ", mappedTitle + " ");
                             }
                             else
                             {
-                                string hehe = "maphead" + chinaIndex.ToString();
-                                this.mapHeadChangeDic.Add(dss[1], hehe);
-                                tituleStr = tituleStr.Replace(dss[1] + " ", hehe + " ");
+                                string newTitle = "maphead" + chinaIndex.ToString();
+                                this.mapHeadChangeDic.Add(titleParts[1], newTitle);
+                                newLine = newLine.Replace(titleParts[1] + " ", newTitle + " ");
                                 chinaIndex++;
                             }
                         }
                     }
                     else if (Util.IsChina(mapHeadTit))
                     {
-                        string  str1;
-                        if (this.mapHeadChangeDic.TryGetValue(mapHeadTit, out str1))
+                        string  mappedTitle;
+                        if (this.mapHeadChangeDic.TryGetValue(mapHeadTit, out mappedTitle))
                         {
                             // Only occurrences followed by a space are replaced, so a title ending
                             // a line keeps its text.
-                            tituleStr = tituleStr.Replace(mapHeadTit + " ", str1 + " ");
+                            newLine = newLine.Replace(mapHeadTit + " ", mappedTitle + " ");
                         }
                         else
                         {
-                            string hehe = "maphead" + chinaIndex.ToString();
-                            this.mapHeadChangeDic.Add(mapHeadTit, hehe);
-                            tituleStr = tituleStr.Replace(mapHeadTit + " ", hehe + " ");
+                            string newTitle = "maphead" + chinaIndex.ToString();
+                            this.mapHeadChangeDic.Add(mapHeadTit, newTitle);
+                            newLine = newLine.Replace(mapHeadTit + " ", newTitle + " ");
                             chinaIndex++;
                         }
 
@@ -187,56 +187,56 @@ namespace WpfApp1.Ui
                     // token after the spaces on the right are both title candidates.
                     if (str.Contains("->"))
                     {
-                        string[] title4s = str.Split(new string[] { "->" }, System.StringSplitOptions.RemoveEmptyEntries);
-                        if (title4s.Length < 2)
+                        string[] linkSides = str.Split(new string[] { "->" }, System.StringSplitOptions.RemoveEmptyEntries);
+                        if (linkSides.Length < 2)
                         {
-                            writeText = writeText + tituleStr + "\r\n";
+                            writeText = writeText + newLine + "\r\n";
                             continue;
                         }
-                        string mapHeadTit4 = new Regex(
+                        string leftTitle = new Regex(
                                 "([^ \\t]*) ",
-                                RegexOptions.IgnoreCase).Match(title4s[0]).Groups[1].Value;
-                        string  str24;
-                        if (Util.IsChina(mapHeadTit4))
+                                RegexOptions.IgnoreCase).Match(linkSides[0]).Groups[1].Value;
+                        string  rightTitle;
+                        if (Util.IsChina(leftTitle))
                         {
-                            string str2;
-                            if (this.mapHeadChangeDic.TryGetValue(mapHeadTit4, out str2))
+                            string mappedTitle;
+                            if (this.mapHeadChangeDic.TryGetValue(leftTitle, out mappedTitle))
                             {
-                                tituleStr = tituleStr.Replace(mapHeadTit4 + " ", str2 + " ");
+                                newLine = newLine.Replace(leftTitle + " ", mappedTitle + " ");
                             }
                             else
                             {
-                                string hehe = "maphead" + chinaIndex.ToString();
-                                this.mapHeadChangeDic.Add(mapHeadTit4, hehe);
-                                tituleStr = tituleStr.Replace(mapHeadTit4 + " ", hehe + " ");
+                                string newTitle = "maphead" + chinaIndex.ToString();
+                                this.mapHeadChangeDic.Add(leftTitle, newTitle);
+                                newLine = newLine.Replace(leftTitle + " ", newTitle + " ");
                                 chinaIndex++;
                             }
                         }
-                        str24 = new Regex(
+                        rightTitle = new Regex(
                                 " +([^ \\t]*) ",
-                                RegexOptions.IgnoreCase).Match(title4s[1]).Groups[1].Value;
+                                RegexOptions.IgnoreCase).Match(linkSides[1]).Groups[1].Value;
                         // A title appearing on both sides was already handled, because Replace
                         // changes every occurrence in the line.
-                        if (mapHeadTit4 != str24)
+                        if (leftTitle != rightTitle)
                         {
-                            if (Util.IsChina(str24))
+                            if (Util.IsChina(rightTitle))
                             {
-                                string str2;
-                                if (this.mapHeadChangeDic.TryGetValue(str24, out str2))
+                                string mappedTitle;
+                                if (this.mapHeadChangeDic.TryGetValue(rightTitle, out mappedTitle))
                                 {
-                                    tituleStr = tituleStr.Replace(str24 + " ", str2 + " ");
+                                    newLine = newLine.Replace(rightTitle + " ", mappedTitle + " ");
                                 }
                                 else
                                 {
-                                    string hehe = "maphead" + chinaIndex.ToString();
-                                    this.mapHeadChangeDic.Add(str24, hehe);
-                                    tituleStr = tituleStr.Replace(str24 + " ", hehe + " ");
+                                    string newTitle = "maphead" + chinaIndex.ToString();
+                                    this.mapHeadChangeDic.Add(rightTitle, newTitle);
+                                    newLine = newLine.Replace(rightTitle + " ", newTitle + " ");
                                     chinaIndex++;
                                 }
                             }
                         }
                     }
-                    writeText = writeText + tituleStr + "\r\n";
+                    writeText = writeText + newLine + "\r\n";
                 }
             }
 
@@ -277,27 +277,27 @@ namespace WpfApp1.Ui
                 string[] mapStrs = mapName.Split(new string[] { "-" }, System.StringSplitOptions.RemoveEmptyEntries);
                 foreach (var str in mapStrs.OrderByDescending(s => s.Length))
                 {
-                    string keyStr;
-                    if (this.txtChangeDic.TryGetValue(str,out keyStr))
+                    string newMapName;
+                    if (this.txtChangeDic.TryGetValue(str,out newMapName))
                     {
-                        fname = fname.Replace(str, keyStr);
+                        fname = fname.Replace(str, newMapName);
                     }
-                    string keyStr2;
-                    if (this.mapHeadChangeDic.TryGetValue(str, out keyStr2))
+                    string newTitle;
+                    if (this.mapHeadChangeDic.TryGetValue(str, out newTitle))
                     {
-                        fname = fname.Replace(str, keyStr2);
+                        fname = fname.Replace(str, newTitle);
                     }
                 }
 
-                string keyStr3;
-                if (this.txtChangeDic.TryGetValue(mapName, out keyStr3))
+                string newFileMapName;
+                if (this.txtChangeDic.TryGetValue(mapName, out newFileMapName))
                 {
-                    fname = fname.Replace(mapName, keyStr3);
+                    fname = fname.Replace(mapName, newFileMapName);
                 }
-                string keyStr4;
-                if (this.mapHeadChangeDic.TryGetValue(mapName, out keyStr4))
+                string newFileTitle;
+                if (this.mapHeadChangeDic.TryGetValue(mapName, out newFileTitle))
                 {
-                    fname = fname.Replace(mapName, keyStr4);
+                    fname = fname.Replace(mapName, newFileTitle);
                 }
                 if (fname != Path.GetFileName(mapFile))
                 {
@@ -348,48 +348,48 @@ namespace WpfApp1.Ui
                 }
                 else
                 {
-                    string tituleStr = str;
+                    string newLine = str;
 
                     // Group 1 is a token ended by a space and group 2 a token ended by a tab. The
                     // separator is kept when replacing.
-                    Regex regexBlog = new Regex(
+                    Regex tokenRegex = new Regex(
                     "[^\\S]*([\\S]*) |[^\\S]*([\\S]*)\\t");
-                    foreach (Match match in regexBlog.Matches(str))
+                    foreach (Match match in tokenRegex.Matches(str))
                     {
                         string title1 = match.Groups[1].Value;
 
                         if (Util.IsChina(title1))
                         {
-                            string keyStr;
+                            string newTitle;
                             // Titles are tried before map file names. Once a token is replaced,
                             // the second lookup has nothing left to change in the line.
-                            if (this.mapHeadChangeDic.TryGetValue(title1, out keyStr))
+                            if (this.mapHeadChangeDic.TryGetValue(title1, out newTitle))
                             {
-                                tituleStr = tituleStr.Replace(title1 + " ", keyStr + " ");
+                                newLine = newLine.Replace(title1 + " ", newTitle + " ");
                             }
-                            string keyStr1;
-                            if (this.txtChangeDic.TryGetValue(title1, out keyStr1))
+                            string newMapName;
+                            if (this.txtChangeDic.TryGetValue(title1, out newMapName))
                             {
-                                tituleStr = tituleStr.Replace(title1 + " ", keyStr1 + " ");
+                                newLine = newLine.Replace(title1 + " ", newMapName + " ");
                             }
                         }
                         string title2 = match.Groups[2].Value;
                         if (Util.IsChina(title2))
                         {
-                            string keyStr;
-                            if (this.mapHeadChangeDic.TryGetValue(title2, out keyStr))
+                            string newTitle;
+                            if (this.mapHeadChangeDic.TryGetValue(title2, out newTitle))
                             {
-                                tituleStr = tituleStr.Replace(title2 + "\t", keyStr + "\t");
+                                newLine = newLine.Replace(title2 + "\t", newTitle + "\t");
                             }
-                            string keyStr1;
-                            if (this.txtChangeDic.TryGetValue(title2, out keyStr1))
+                            string newMapName;
+                            if (this.txtChangeDic.TryGetValue(title2, out newMapName))
                             {
-                                tituleStr = tituleStr.Replace(title2 + "\t", keyStr1 + "\t");
+                                newLine = newLine.Replace(title2 + "\t", newMapName + "\t");
                             }
                         }
                     }
 
-                    writeText = writeText + tituleStr + "\r\n";
+                    writeText = writeText + newLine + "\r\n";
                 }
             }
 
@@ -419,16 +419,14 @@ namespace WpfApp1.Ui
             // file mapping.
             foreach (var txt in this.txtChangeDic)
             {
-                string path;
-                if (!dictionary.TryGetValue(txt.Key, out path))
+                if (!dictionary.TryGetValue(txt.Key, out _))
                 {
                     dictionary.Add(txt.Key, txt.Value);
                 }
             }
             foreach (var txt in this.mapHeadChangeDic)
             {
-                string path;
-                if (!dictionary.TryGetValue(txt.Key, out path))
+                if (!dictionary.TryGetValue(txt.Key, out _))
                 {
                     dictionary.Add(txt.Key, txt.Value);
                 }
@@ -438,8 +436,8 @@ namespace WpfApp1.Ui
             // The Data folder under the input path must already exist; the mapping is written as
             // indented JSON.
             StreamWriter sw1 = new StreamWriter(fs1, Encoding.Default);
-            string text = JsonConvert.SerializeObject(dictionary, Formatting.Indented);
-            sw1.WriteLine(text);
+            string json = JsonConvert.SerializeObject(dictionary, Formatting.Indented);
+            sw1.WriteLine(json);
             sw1.Close();
             fs1.Close();
         }
