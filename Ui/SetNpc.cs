@@ -13,7 +13,7 @@ namespace WpfApp1.Ui
     /// </summary>
     class SetNpc
     {
-        public Dictionary<string, string[]> suitDictionary;
+        public Dictionary<string, string[]> npcDictionary;
         private string usePath;
         private string xmlPath;
         /// <summary>
@@ -29,7 +29,7 @@ namespace WpfApp1.Ui
             if (errPath != String.Empty)
                 return errPath;
 
-            errPath = SetCfgSuitXls();
+            errPath = SetCfgNpcXls();
             if (errPath != String.Empty)
                 return errPath;
 
@@ -40,7 +40,7 @@ namespace WpfApp1.Ui
         {
             // Keyed on the first field. When that key repeats, the first line wins and later lines
             // are dropped.
-            suitDictionary = new Dictionary<string, string[]> { };
+            npcDictionary = new Dictionary<string, string[]> { };
             string npcPath = Path.Combine(usePath, "MerChant.txt");
 
             if (!File.Exists(npcPath))
@@ -62,15 +62,14 @@ namespace WpfApp1.Ui
                 // never written.
                 if (special.Length >= 8)
                 {
-                    string[] tempValue;
-                    if (!suitDictionary.TryGetValue(special[0], out tempValue))
-                        suitDictionary.Add(special[0], special);
+                    if (!npcDictionary.TryGetValue(special[0], out _))
+                        npcDictionary.Add(special[0], special);
                 }
             }
             return String.Empty;
         }
 
-        private string SetCfgSuitXls()
+        private string SetCfgNpcXls()
         {
             String xmlName = "cfg_npclist.xls";
             String fileName = Path.Combine(xmlPath, xmlName);
@@ -92,13 +91,12 @@ namespace WpfApp1.Ui
             npoiHelper.setCellValue(0, 12, "sChgColorTime");
 
             int index = 1;
-            foreach (KeyValuePair<string, string[]> kvp in suitDictionary)
+            foreach (KeyValuePair<string, string[]> kvp in npcDictionary)
             {
                 int indexRow = index;
                 String strMapid = kvp.Value[1];
-                int resmapid;
                 // Numeric map ids are kept as written. Named maps are lower-cased.
-                if (!int.TryParse(strMapid, out resmapid))
+                if (!int.TryParse(strMapid, out _))
                 {
                     strMapid = strMapid.ToLower();
                 }
