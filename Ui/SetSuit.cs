@@ -22,7 +22,7 @@ namespace WpfApp1.Ui
         {
             this.usePath = inPath;
             xmlPath = Path.Combine(inPath, "Data");
-            // This must run before SetCfgSuitXls, because GetSpecial2 looks up positions in
+            // This must run before SetCfgSuitXls, because GetGroupAttributes looks up positions in
             // groupDictionary.
             SetGroupDictionary();
 
@@ -69,8 +69,8 @@ namespace WpfApp1.Ui
                     // In the FCOLOR form, each {...} group is copied verbatim as "<...>\".
                     if (str.Contains("FCOLOR="))
                     {
-                        string parent = @"{([^{}]*)}";
-                        foreach (Match match in Regex.Matches(str, parent))
+                        string pattern = @"{([^{}]*)}";
+                        foreach (Match match in Regex.Matches(str, pattern))
                         {
                             if (match.Groups.Count > 1)
                             {
@@ -82,8 +82,8 @@ namespace WpfApp1.Ui
                     {
                         // Example: "250/Fire/251/Ice" plus "\" becomes
                         // "<Fire/FCOLOR=250>\<Ice/FCOLOR=251>\".
-                        string parent = @"([\d]+)/([^/\\]*)/|([\d]+)/([^/\\]*)\\";
-                        foreach (Match match in Regex.Matches(str, parent))
+                        string pattern = @"([\d]+)/([^/\\]*)/|([\d]+)/([^/\\]*)\\";
+                        foreach (Match match in Regex.Matches(str, pattern))
                         {
                             if (match.Groups.Count > 3)
                             {
@@ -172,10 +172,9 @@ namespace WpfApp1.Ui
                 string[] newValue = Regex.Split(s, @"[ ]+|[\t]+");
                 if (newValue.Length >= 8)
                 {
-                    string[] name;
                     // The empty ninth slot is the notes placeholder that SaveSuitDictionary fills
                     // later.
-                    if (!suitDictionary.TryGetValue(newValue[3], out name))
+                    if (!suitDictionary.TryGetValue(newValue[3], out _))
                         suitDictionary.Add(newValue[3], new string[] {
                             newValue[0],
                             newValue[1],
@@ -232,9 +231,9 @@ namespace WpfApp1.Ui
             foreach (KeyValuePair<string, string[]> kvp in suitDictionary)
             {
                 int tempRow = indexRow + 1;
-                String special = GetSpecial1(kvp.Value[4]);
-                String attribute = GetSpecial2(kvp.Value[5]);
-                String percent = GetSpecial2(kvp.Value[6]);
+                String special = GetSpecialCounts(kvp.Value[4]);
+                String attribute = GetGroupAttributes(kvp.Value[5]);
+                String percent = GetGroupAttributes(kvp.Value[6]);
                 // An empty field 7 gives an empty prompt. Otherwise a fixed colour pair is
                 // prefixed.
                 String prompt = String.IsNullOrEmpty(kvp.Value[7]) ? String.Empty : "250/235|" + kvp.Value[7];
@@ -269,7 +268,7 @@ namespace WpfApp1.Ui
         /// numbers are counts, not positions. Example: "0|7|0|9" gives "1|2". Empty entries between
         /// "||" are removed first, which shifts positions.
         /// </summary>
-        private String GetSpecial1(String inStr)
+        private String GetSpecialCounts(String inStr)
         {
             String newStr = string.Empty;
             string[] inArray = inStr.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
@@ -325,7 +324,7 @@ namespace WpfApp1.Ui
         /// Example: "10|0|5" gives "1#10|10#5". Position 1 maps to "1", position 3 maps to "10",
         /// and the "0" is skipped.
         /// </summary>
-        private String GetSpecial2(String inStr)
+        private String GetGroupAttributes(String inStr)
         {
             String newStr = String.Empty;
             string[] attributes = inStr.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
@@ -351,14 +350,13 @@ namespace WpfApp1.Ui
         /// <summary>
         /// True when any character lies in U+4E00–U+9FA5. An empty string returns false.
         /// </summary>
-        public bool IsChina(String CString)
+        public bool IsChina(String text)
         {
-            string strRef = CString;
-            for (int i = 0; i < strRef.Length; i++)
+            for (int i = 0; i < text.Length; i++)
             {
-                char strRef2 = strRef[i];
+                char character = text[i];
                 Regex regex = new Regex(@"^[\u4e00-\u9fa5]$");
-                if (regex.IsMatch(strRef2.ToString()))
+                if (regex.IsMatch(character.ToString()))
                 {
                     return true;
                 }
