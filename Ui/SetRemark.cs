@@ -71,8 +71,8 @@ namespace WpfApp1.Ui
                     mystr += @"\";
                     if (mystr.Contains("FCOLOR="))
                     {
-                        string parent = @"{([^{}]*)}";
-                        foreach (Match match in Regex.Matches(mystr, parent))
+                        string pattern = @"{([^{}]*)}";
+                        foreach (Match match in Regex.Matches(mystr, pattern))
                         {
                             if (match.Groups.Count > 1)
                             {
@@ -83,8 +83,8 @@ namespace WpfApp1.Ui
                     }
                     else
                     {
-                        string parent = @"([\d]+)/([^/\\]*)/|([\d]+)/([^/\\]*)\\";
-                        foreach (Match match in Regex.Matches(mystr, parent))
+                        string pattern = @"([\d]+)/([^/\\]*)/|([\d]+)/([^/\\]*)\\";
+                        foreach (Match match in Regex.Matches(mystr, pattern))
                         {
                             if (match.Groups.Count > 3)
                             {
