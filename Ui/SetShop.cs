@@ -151,8 +151,7 @@ namespace WpfApp1.Ui
                         string nameStr = rowMyName.GetCell(1).ToString();
                         // An id that is not numeric becomes 0.
                         double.TryParse(idStr, out double id);
-                        Double temp;
-                        if (nameDictionary.TryGetValue(nameStr, out temp))
+                        if (nameDictionary.TryGetValue(nameStr, out _))
                         {
                             nameDictionary[nameStr] = id;
                         }
@@ -187,8 +186,7 @@ namespace WpfApp1.Ui
                         string idStr = rowMyName.GetCell(0).ToString();
                         string nameStr = rowMyName.GetCell(1).ToString();
                         double.TryParse(idStr, out double id);
-                        Double temp;
-                        if (nameDictionary.TryGetValue(nameStr, out temp))
+                        if (nameDictionary.TryGetValue(nameStr, out _))
                         {
                             nameDictionary[nameStr] = id;
                         }
