@@ -17,7 +17,7 @@ namespace WpfApp1.Ui
     /// </summary>
     class SetGoods
     {
-        public Dictionary<string, string[]> suitDictionary;
+        public Dictionary<string, string[]> itemRuleDictionary;
 
         public Dictionary<string, bool> gameLogDic;
 
@@ -61,7 +61,7 @@ namespace WpfApp1.Ui
         /// <returns></returns>
         private string ReadItemRuleList()
         {
-            this.suitDictionary = new Dictionary<string, string[]>();
+            this.itemRuleDictionary = new Dictionary<string, string[]>();
             string outPath = Path.Combine(usePath, "ItemRuleList.txt");
             if (!File.Exists(outPath))
             {
@@ -82,11 +82,11 @@ namespace WpfApp1.Ui
                 {
                     continue;
                 }
-                if (suitDictionary.TryGetValue(strs[0],out _))
+                if (itemRuleDictionary.TryGetValue(strs[0],out _))
                 {
                     continue;
                 }
-                this.suitDictionary.Add(strs[0], strs);
+                this.itemRuleDictionary.Add(strs[0], strs);
             }
             return string.Empty;
         }
@@ -138,7 +138,7 @@ namespace WpfApp1.Ui
                         continue;
                     }
                     string name = sheet.GetRow(index).GetCell(1).ToString();
-                    if (suitDictionary.TryGetValue(name, out string[] strs))
+                    if (itemRuleDictionary.TryGetValue(name, out string[] strs))
                     {
                         string mes = GetGoodMes(strs);
                         nPOIHelper.CahengeXlsValue(index, 17, mes);
@@ -176,7 +176,7 @@ namespace WpfApp1.Ui
                         continue;
                     }
                     string name = row.GetCell(1).ToString();
-                    if (suitDictionary.TryGetValue(name, out string[] strs))
+                    if (itemRuleDictionary.TryGetValue(name, out string[] strs))
                     {
                         string mes = GetGoodMes(strs);
                         nPOIHelper.CahengeXlsValue(index, 17, mes);
