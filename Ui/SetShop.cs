@@ -32,8 +32,8 @@ namespace WpfApp1.Ui
                 string[] priceItem = shopItemArray[3].Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
                 String priceType=GetCostType(priceItem[1]);
 
-                List<String> shopIndex = new List<String> { shopItemArray[0], shopItemArray[1], priceItem[0],priceType};
-                shopItemList.Add(shopIndex);
+                List<String> shopRow = new List<String> { shopItemArray[0], shopItemArray[1], priceItem[0],priceType};
+                shopItemList.Add(shopRow);
             }
 
             // The name-to-id map must exist before rows are written. Both source sheets must be
