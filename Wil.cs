@@ -106,8 +106,8 @@ namespace WpfApp1
 								info.setColorBit((byte)this.bitCount);
 								info.setWidth(width);
 								info.setHeight(height);
-								info.setOffsetX((short)Util.readShortLE(this.br_wil));
-								info.setOffsetY((short)Util.readShortLE(this.br_wil));
+								info.setOffsetX(Util.readShortLE(this.br_wil));
+								info.setOffsetY(Util.readShortLE(this.br_wil));
 								this.imageInfos[j] = info;
 								// Steps past the pixel block, whose size is Util.widthBytes of the
 								// row's bit length times the height.
@@ -147,8 +147,8 @@ namespace WpfApp1
 								info.setColorBit((byte)this.bitCount);
 								info.setWidth(width2);
 								info.setHeight(height2);
-								info.setOffsetX((short)Util.readShortLE(this.br_wil));
-								info.setOffsetY((short)Util.readShortLE(this.br_wil));
+								info.setOffsetX(Util.readShortLE(this.br_wil));
+								info.setOffsetY(Util.readShortLE(this.br_wil));
 								this.imageInfos[k] = info;
 								recordOffset += Util.widthBytes(this.bitCount * width2) * height2;
 							}
@@ -185,8 +185,8 @@ namespace WpfApp1
 						this.br_wil.Seek(offset, SeekOrigin.Begin);
 						info.setWidth((short)Util.readUnsignedShortLE(this.br_wil));
 						info.setHeight((short)Util.readUnsignedShortLE(this.br_wil));
-						info.setOffsetX((short)Util.readShortLE(this.br_wil));
-						info.setOffsetY((short)Util.readShortLE(this.br_wil));
+						info.setOffsetX(Util.readShortLE(this.br_wil));
+						info.setOffsetY(Util.readShortLE(this.br_wil));
 						this.imageInfos[l] = info;
 					}
 				}
