@@ -367,7 +367,7 @@ namespace WpfApp1
             System.Drawing.Imaging.BitmapData bitmapData = mybm.LockBits(new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), size)
                 , System.Drawing.Imaging.ImageLockMode.ReadWrite
                 , System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            // In Format32bppArgb the stride is width × 4, so this pixels matches the locked buffer
+            // In Format32bppArgb the stride is width × 4, so this buffer matches the locked buffer
             // byte for byte. Bytes come in B, G, R, A order.
             byte[] pixels = new byte[mybm.Width * mybm.Height * 4];
             System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, pixels, 0, pixels.Length);
