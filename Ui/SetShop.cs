@@ -32,8 +32,8 @@ namespace WpfApp1.Ui
                 string[] priceItem = shopItemArray[3].Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
                 String priceType=GetCostType(priceItem[1]);
 
-                List<String> shopIndex = new List<String> { shopItemArray[0], shopItemArray[1], priceItem[0],priceType};
-                shopItemList.Add(shopIndex);
+                List<String> shopRow = new List<String> { shopItemArray[0], shopItemArray[1], priceItem[0],priceType};
+                shopItemList.Add(shopRow);
             }
 
             // The name-to-id map must exist before rows are written. Both source sheets must be
@@ -151,8 +151,7 @@ namespace WpfApp1.Ui
                         string nameStr = rowMyName.GetCell(1).ToString();
                         // An id that is not numeric becomes 0.
                         double.TryParse(idStr, out double id);
-                        Double temp;
-                        if (nameDictionary.TryGetValue(nameStr, out temp))
+                        if (nameDictionary.TryGetValue(nameStr, out _))
                         {
                             nameDictionary[nameStr] = id;
                         }
@@ -187,8 +186,7 @@ namespace WpfApp1.Ui
                         string idStr = rowMyName.GetCell(0).ToString();
                         string nameStr = rowMyName.GetCell(1).ToString();
                         double.TryParse(idStr, out double id);
-                        Double temp;
-                        if (nameDictionary.TryGetValue(nameStr, out temp))
+                        if (nameDictionary.TryGetValue(nameStr, out _))
                         {
                             nameDictionary[nameStr] = id;
                         }
