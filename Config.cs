@@ -3,14 +3,14 @@ using System.Collections.Concurrent;
 namespace WpfApp1
 {
     /// <summary>
-    /// An x/y offset pair. The constructor sets x from a and y from n.
+    /// An x/y offset pair.
     /// </summary>
     public class Config
     {
-        public Config(int a, int n)
+        public Config(int x, int y)
         {
-            x = a;
-            y = n;
+            this.x = x;
+            this.y = y;
         }
         public int x { get; set; }
 
