@@ -16,6 +16,6 @@ namespace WpfApp1
 
         public char[] Reserved;
 
-        public char _tmp;
+        public char Flag;
     }
 }

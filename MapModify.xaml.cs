@@ -43,7 +43,7 @@ namespace WpfApp1
 
         private void openFileClick(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.OpenFileDialog fbd = new System.Windows.Forms.OpenFileDialog();
+            System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
             string input_dir = Util.getRootPath();
             // Falls back to Util.getRootPath() unless the box already holds the path of an
             // existing file, whose folder is then used.
@@ -51,13 +51,13 @@ namespace WpfApp1
             {
                 input_dir = System.IO.Path.GetDirectoryName(text_file.Text);
             }
-            fbd.InitialDirectory = input_dir;
-            fbd.Filter = "地图文件文件 (*.map)|*.map|All files (*.*)|*.*";
-            fbd.FilterIndex = 1;
-            fbd.RestoreDirectory = false;
-            if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            dialog.InitialDirectory = input_dir;
+            dialog.Filter = "地图文件文件 (*.map)|*.map|All files (*.*)|*.*";
+            dialog.FilterIndex = 1;
+            dialog.RestoreDirectory = false;
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string path = fbd.FileName;
+                string path = dialog.FileName;
                 text_file.Text = path;
                 readMap(path);
             }
@@ -87,7 +87,7 @@ namespace WpfApp1
                     this._headerInfo.Reserved = Encoding.ASCII.GetChars(reserved);
                     byte[] flag = new byte[1];
                     mapFile.Read(flag, 0, 1);
-                    this._headerInfo._tmp = Convert.ToChar(flag[0]);
+                    this._headerInfo.Flag = Convert.ToChar(flag[0]);
                     refreshInfo();
                     mapFile.Close();
                 }
@@ -110,9 +110,9 @@ namespace WpfApp1
             if (versionText.Text.Length > 0)
             {
                 byte[] outputBytes = new byte[23];
-                byte[] curVal = new byte[1];
+                byte[] versionBytes = new byte[1];
                 // The version is one byte, so only a number from 0 to 255 is accepted.
-                if (!byte.TryParse(versionText.Text, out curVal[0]))
+                if (!byte.TryParse(versionText.Text, out versionBytes[0]))
                 {
                     MessageBox.Show("版本号须为0到255的数字", "错误提示");
                     return;
@@ -121,9 +121,9 @@ namespace WpfApp1
                 // as zero.
                 for (int i = 0; i < 23; i++)
                 {
-                    if (curVal.Length > i)
+                    if (versionBytes.Length > i)
                     {
-                        outputBytes[i] = curVal[i];
+                        outputBytes[i] = versionBytes[i];
                     }
                     
                 }
