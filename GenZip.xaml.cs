@@ -37,12 +37,9 @@ namespace WpfApp1 {
         /// </summary>
         public GenZip() {
             InitializeComponent();
-            string lastPath = FolderPathHelper.GetLastPath(FolderName, "input");
-            textBox1.Text = lastPath;
-            string lastPath2 = FolderPathHelper.GetLastPath(FolderName, "output");
-            textBox2.Text = lastPath2;
-            string dlcPath = FolderPathHelper.GetLastPath(FolderName, "dlc");
-            textBox4.Text = dlcPath;
+            textBox1.Text = FolderPathHelper.GetLastPath(FolderName, "input");
+            textBox2.Text = FolderPathHelper.GetLastPath(FolderName, "output");
+            textBox4.Text = FolderPathHelper.GetLastPath(FolderName, "dlc");
             ReadStdOutput += new DelReadStdOutputGen(ReadStdOutputAction);
             ReadErrOutput += new DelReadErrOutputGen(ReadErrOutputAction);
             string version = FolderPathHelper.GetLastPath(FolderName, "versions");
@@ -149,8 +146,7 @@ namespace WpfApp1 {
             Util.setBlank(ref outPath);
             Util.setBlank(ref version);
             Util.setBlank(ref outStr);
-            string s = "function&&" + func + "&&" + inPath + "&&" + outPath + "&&" + version + "&&" + outStr;
-            return s;
+            return "function&&" + func + "&&" + inPath + "&&" + outPath + "&&" + version + "&&" + outStr;
         }
 
         /// <summary>
