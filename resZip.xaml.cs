@@ -30,12 +30,9 @@ namespace WpfApp1 {
         public resZip() {
 
             InitializeComponent();
-            string lastPath = FolderPathHelper.GetLastPath(FolderName, "input");
-            textBox1.Text = lastPath;
-            string lastPath2 = FolderPathHelper.GetLastPath(FolderName, "output");
-            textBox2.Text = lastPath2;
-            string dlcPath = FolderPathHelper.GetLastPath(FolderName, "dlc");
-            textBox4.Text = dlcPath;
+            textBox1.Text = FolderPathHelper.GetLastPath(FolderName, "input");
+            textBox2.Text = FolderPathHelper.GetLastPath(FolderName, "output");
+            textBox4.Text = FolderPathHelper.GetLastPath(FolderName, "dlc");
 
             ReadStdOutput += new DelReadStdOutputRes(ReadStdOutputAction);
             ReadErrOutput += new DelReadErrOutputRes(ReadErrOutputAction);
@@ -132,8 +129,7 @@ namespace WpfApp1 {
             Util.setBlank(ref outStr);
             var func = "gmassets_hot_res";
             var version = Regex.Replace(textBox3.Text, "\\s", "");
-            string s = "function&&" + func + "&&" + inPath + "&&" + outPath + "&&" + version + "&&" + outStr; ;
-            return s;
+            return "function&&" + func + "&&" + inPath + "&&" + outPath + "&&" + version + "&&" + outStr;
         }
 
         private void btnCommandClicked(object sender, RoutedEventArgs e) {
@@ -149,13 +145,13 @@ namespace WpfApp1 {
             // For example, "D:\res\stab" and "D:\res\stab.old" both match, but "D:\res\stab\"
             // yields "" and does not. Otherwise "<input>\mod_fgcq/stab" is tried.
             var folder_name = Path.GetFileNameWithoutExtension(this.textBox1.Text);
-            var less_path = Path.Combine(textBox1.Text, "mod_fgcq/stab");
+            var mod_stab_path = Path.Combine(textBox1.Text, "mod_fgcq/stab");
             var patch_path = "";
             if(folder_name == "stab") {
                 patch_path = this.textBox1.Text;
             }
-            else if(Directory.Exists(less_path)) {
-                patch_path = less_path;
+            else if(Directory.Exists(mod_stab_path)) {
+                patch_path = mod_stab_path;
             }
             // This aborts before the UI is locked or anything is stored, so no state changes when
             // no stab folder is found.
