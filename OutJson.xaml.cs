@@ -50,38 +50,37 @@ namespace WpfApp1
         }
         private void Setdownloadpack()
         {
-            string input_file = textBox1.Text;
-            List<string> str_list = new List<string>();
+            string input_dir = textBox1.Text;
+            List<string> pack_paths = new List<string>();
             List<string> keyStrs = new List<string>();
             keyStrs.Add("scene");
             keyStrs.Add("anim");
             keyStrs.Add("mp3");
             foreach (string keyStr in keyStrs)
             {
-                string searchPath = System.IO.Path.Combine(input_file, keyStr);
+                string searchPath = System.IO.Path.Combine(input_dir, keyStr);
                 if (Directory.Exists(searchPath))
                 {
                     // Searches recursively under scene, anim and mp3. An extension matches only in
                     // all-lowercase or all-uppercase form, so ".Png" is skipped.
-                    foreach (string path in Directory.GetFiles(searchPath, "*.*", SearchOption.AllDirectories).Where<string>((Func<string, bool>)(s =>
-                           s.EndsWith(".map") || s.EndsWith(".MAP") || s.EndsWith(".png") || s.EndsWith(".PNG") || s.EndsWith(".plist") || s.EndsWith(".PLIST") || s.EndsWith(".mp3") || s.EndsWith(".MP3"))))
+                    foreach (string path in Directory.GetFiles(searchPath, "*.*", SearchOption.AllDirectories).Where<string>(s =>
+                           s.EndsWith(".map") || s.EndsWith(".MAP") || s.EndsWith(".png") || s.EndsWith(".PNG") || s.EndsWith(".plist") || s.EndsWith(".PLIST") || s.EndsWith(".mp3") || s.EndsWith(".MP3")))
                     {
                         // Removes the root folder and its backslash, switches to forward slashes,
                         // then splits at the last dot only. For example, root C:\res and file
                         // C:\res\scene\a.1\b.c.PNG give "scene/a.1/b.c" and "PNG".
-                        string[] strArray = Regex.Split(path.Split(new string[] { this.textBox1.Text + "\\" }, StringSplitOptions.RemoveEmptyEntries)[0].Replace("\\", "/"), @"\.(?=[^.]*$)");
+                        string[] pathAndExtension = Regex.Split(path.Split(new string[] { this.textBox1.Text + "\\" }, StringSplitOptions.RemoveEmptyEntries)[0].Replace("\\", "/"), @"\.(?=[^.]*$)");
                         // The extension is lowercased, so the example above becomes
                         // "scene/a.1/b.c.png".
-                        string str = strArray[0] + "." + strArray[1].ToLower();
+                        string pack_path = pathAndExtension[0] + "." + pathAndExtension[1].ToLower();
                         // Paths containing these ideographs are left out of the pack.
-                        bool china = this.IsChina(str);
-                        if (!china)
-                            str_list.Add(str);
+                        if (!this.IsChina(pack_path))
+                            pack_paths.Add(pack_path);
                     }
                 }
             }
 
-            string output = JsonConvert.SerializeObject((object)str_list, Formatting.Indented);
+            string output = JsonConvert.SerializeObject(pack_paths, Formatting.Indented);
             string outfile = Path.Combine(this.textBox1.Text, "data_config", "downloadpack.json");
             // The old file is deleted first, so OpenOrCreate always starts from an empty file.
             if (File.Exists(outfile))
@@ -89,7 +88,7 @@ namespace WpfApp1
                 File.Delete(outfile);
             }
             FileStream fileStream = new FileStream(outfile, FileMode.OpenOrCreate);
-            StreamWriter streamWriter = new StreamWriter((Stream)fileStream);
+            StreamWriter streamWriter = new StreamWriter(fileStream);
             Console.WriteLine("output ==== " + output);
             streamWriter.WriteLine(output);
             streamWriter.Close();
