@@ -14,8 +14,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using 应用程序 = System.Windows.Forms;
-using 大小 = System.Drawing;
 
 namespace WpfApp1 {
     /// <summary>
@@ -165,15 +163,15 @@ namespace WpfApp1 {
 
         //取色
         private void choise_color(object sender, RoutedEventArgs e) {
-            应用程序.ColorDialog colorDialog = new System.Windows.Forms.ColorDialog();
+            System.Windows.Forms.ColorDialog colorDialog = new System.Windows.Forms.ColorDialog();
             if (colorDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                大小.SolidBrush b = new System.Drawing.SolidBrush(colorDialog.Color);
+                System.Drawing.SolidBrush drawingBrush = new System.Drawing.SolidBrush(colorDialog.Color);
                 var brush = new SolidColorBrush(
                     Color.FromArgb(
-                        b.Color.A,
-                        b.Color.R,
-                        b.Color.G,
-                        b.Color.B
+                        drawingBrush.Color.A,
+                        drawingBrush.Color.R,
+                        drawingBrush.Color.G,
+                        drawingBrush.Color.B
                         )
                     );
                 image_canvas.Background = brush;
@@ -222,7 +220,7 @@ namespace WpfApp1 {
             create_file();
         }
         public string GetButton_Click(string path_dir) {
-            应用程序.FolderBrowserDialog fbd = new 应用程序.FolderBrowserDialog();
+            System.Windows.Forms.FolderBrowserDialog fbd = new System.Windows.Forms.FolderBrowserDialog();
 
             var source = PresentationSource.FromVisual(this);
             fbd.Description = "请选择文件夹";
@@ -363,7 +361,7 @@ namespace WpfApp1 {
 
         private void open_model(object sender, RoutedEventArgs e) {
             try {
-                应用程序.OpenFileDialog openDialog = new 应用程序.OpenFileDialog();
+                System.Windows.Forms.OpenFileDialog openDialog = new System.Windows.Forms.OpenFileDialog();
                 // After a pick the box holds the model's file path, so its folder is used.
                 openDialog.InitialDirectory = File.Exists(text_model.Text) ? System.IO.Path.GetDirectoryName(text_model.Text) : text_model.Text;
                 openDialog.Filter = "裸模图像 (*.png;*.jpg)|*.png;*.jpg|All files (*.*)|*.*";
