@@ -57,9 +57,9 @@ namespace WpfApp1 {
             return image;
         }
         private void grid_drop(object sender, DragEventArgs e) {
-            Array array = (Array)e.Data.GetData(DataFormats.FileDrop);
+            Array droppedFiles = (Array)e.Data.GetData(DataFormats.FileDrop);
             // Only the first dropped file is used; any others are ignored.
-            file_path = array.GetValue(0).ToString();
+            file_path = droppedFiles.GetValue(0).ToString();
             System.Console.WriteLine("fileName ==== " + file_path);
             System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(file_path, false);
             image_open.Source = BitmapToBitmapImage(bitmap);
@@ -71,7 +71,7 @@ namespace WpfApp1 {
             //标记为“可拖动”
             isMouseLeftButtonDown = true;
             //记录鼠标位置
-            previousMousePoint = e.GetPosition((IInputElement)image_open);
+            previousMousePoint = e.GetPosition(image_open);
         }
 
         //鼠标移出Image事件处理
@@ -83,7 +83,7 @@ namespace WpfApp1 {
         //鼠标移动事件处理
         private void img_MouseMove(object sender, MouseEventArgs e) {
             if (isMouseLeftButtonDown) {
-                Point currentMousePoint = e.GetPosition((IInputElement)image_open);
+                Point currentMousePoint = e.GetPosition(image_open);
                 // The position is measured relative to image_open, which moves with tlt. The press
                 // point therefore stays under the cursor, so previousMousePoint needs no update.
                 // The int cast drops fractions, so a 0.6 step moves nothing.
@@ -195,7 +195,6 @@ namespace WpfApp1 {
 
         private void create_file() {
 
-            string input_file = System.IO.Path.GetFileName(file_path);
             string filename = System.IO.Path.GetFileNameWithoutExtension(file_path);
             // The Save button works without a drop. A null file_path then gives a null name, and
             // the prompt is shown instead of saving.
@@ -275,11 +274,10 @@ namespace WpfApp1 {
         /// Returns 0 if the file is missing, 1 if it can be opened read-write, 2 if the open fails.
         /// </summary>
         public static int IsFileOpen(string path) {
-            string text = path;
-            if (!File.Exists(text)) {
+            if (!File.Exists(path)) {
                 return 0;
             }
-            System.IntPtr handle = _lopen(text, OF_READWRITE | OF_SHARE_DENY_NONE);
+            System.IntPtr handle = _lopen(path, OF_READWRITE | OF_SHARE_DENY_NONE);
             if (handle == HFILE_ERROR) {
                 return 2;
             }
@@ -308,7 +306,7 @@ namespace WpfApp1 {
                     System.IO.File.SetAttributes(filePath, System.IO.FileAttributes.Normal); //只读的文件设置为可写
                 }
 
-                Dictionary<string, int> models = new Dictionary<string, int>();
+                Dictionary<string, int> offset = new Dictionary<string, int>();
 
 
                 // The old entry is removed first so the Add below never meets a duplicate key.
@@ -319,11 +317,11 @@ namespace WpfApp1 {
 
                 // An offset of (0, 0) drops the image's entry instead of storing zeros.
                 if (!offsetx.Equals(0) || !offsety.Equals(0)) {
-                    models.Add("x", offsetx);
-                    models.Add("y", offsety);
+                    offset.Add("x", offsetx);
+                    offset.Add("y", offsety);
                     // The key is the name without its extension, so hero.png and hero.jpg in one
                     // folder share one entry.
-                    jsonData.Add(filename, models);
+                    jsonData.Add(filename, offset);
                 }
 
                 // The warning does not stop the write below; any failure there is passed on by the
