@@ -47,11 +47,11 @@ namespace WpfApp1
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 // Encoding as PNG keeps the alpha channel that MakeTransparent just added.
-                bitmap.Save((Stream)memoryStream, ImageFormat.Png);
+                bitmap.Save(memoryStream, ImageFormat.Png);
                 // Saving leaves the position at the end; decoding reads from the position.
                 memoryStream.Position = 0;
                 bitmapImage.BeginInit();
-                bitmapImage.StreamSource = (Stream)memoryStream;
+                bitmapImage.StreamSource = memoryStream;
                 // OnLoad reads the whole stream during EndInit, so the BitmapImage still works
                 // after the using block disposes the MemoryStream.
                 bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
@@ -70,7 +70,7 @@ namespace WpfApp1
             this.file_path = ((Array)e.Data.GetData(DataFormats.FileDrop)).GetValue(0).ToString();
             Console.WriteLine("fileName ==== " + this.file_path);
             System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(this.file_path);
-            this.image_open.Source = (ImageSource)playershow_temp.BitmapToBitmapImage(bitmap);
+            this.image_open.Source = playershow_temp.BitmapToBitmapImage(bitmap);
             this.textblock.Text = "文件位置： " + this.file_path;
         }
 
@@ -80,7 +80,7 @@ namespace WpfApp1
             // The point is taken relative to image_open, which moves with its TranslateTransform.
             // The cursor therefore stays near this grab point while dragging, and
             // previousMousePoint never needs updating in img_MouseMove.
-            this.previousMousePoint = e.GetPosition((IInputElement)this.image_open);
+            this.previousMousePoint = e.GetPosition(this.image_open);
         }
 
         /// <summary>
@@ -93,14 +93,14 @@ namespace WpfApp1
         {
             if (this.isMouseLeftButtonDown)
             {
-                Point position = e.GetPosition((IInputElement)this.image_open);
+                Point position = e.GetPosition(this.image_open);
                 // The delta is truncated toward zero, so offsets stay whole pixels: a 2.7 px move
                 // adds 2.
-                this.tlt.X += (double)(int)(position.X - this.previousMousePoint.X);
-                this.tlt.Y += (double)(int)(position.Y - this.previousMousePoint.Y);
+                this.tlt.X += (int)(position.X - this.previousMousePoint.X);
+                this.tlt.Y += (int)(position.Y - this.previousMousePoint.Y);
                 this.image_pos.X = this.tlt.X;
                 this.image_pos.Y = this.tlt.Y;
-                this.offset_pos.Content = (object)("坐标：X = " + ((int)this.image_pos.X).ToString() + " ； Y = " + ((int)this.image_pos.Y).ToString());
+                this.offset_pos.Content = "坐标：X = " + ((int)this.image_pos.X).ToString() + " ； Y = " + ((int)this.image_pos.Y).ToString();
             }
         }
 
@@ -114,57 +114,57 @@ namespace WpfApp1
         {
             if (this.file_path == null || this.file_path.Length <= 0)
                 return;
-            if (e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Left)
+            if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Left)
             {
                 this.image_pos.X -= 10.0;
-                this.tlt.X = (double)(int)this.image_pos.X;
+                this.tlt.X = (int)this.image_pos.X;
             }
-            if (e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Right)
+            if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Right)
             {
                 this.image_pos.X += 10.0;
-                this.tlt.X = (double)(int)this.image_pos.X;
+                this.tlt.X = (int)this.image_pos.X;
             }
-            if (e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Down)
+            if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Down)
             {
                 this.image_pos.Y += 10.0;
-                this.tlt.Y = (double)(int)this.image_pos.Y;
+                this.tlt.Y = (int)this.image_pos.Y;
             }
-            if (e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Up)
+            if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Up)
             {
                 this.image_pos.Y -= 10.0;
-                this.tlt.Y = (double)(int)this.image_pos.Y;
+                this.tlt.Y = (int)this.image_pos.Y;
             }
-            if (!e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Left)
+            if (!e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Left)
             {
                 this.image_pos.X -= 1.0;
-                this.tlt.X = (double)(int)this.image_pos.X;
+                this.tlt.X = (int)this.image_pos.X;
             }
-            if (!e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Right)
+            if (!e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Right)
             {
                 this.image_pos.X += 1.0;
-                this.tlt.X = (double)(int)this.image_pos.X;
+                this.tlt.X = (int)this.image_pos.X;
             }
-            if (!e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Down)
+            if (!e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Down)
             {
                 this.image_pos.Y += 1.0;
-                this.tlt.Y = (double)(int)this.image_pos.Y;
+                this.tlt.Y = (int)this.image_pos.Y;
             }
-            if (!e.KeyboardDevice.Modifiers.HasFlag((Enum)ModifierKeys.Control) && e.Key == Key.Up)
+            if (!e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Up)
             {
                 this.image_pos.Y -= 1.0;
-                this.tlt.Y = (double)(int)this.image_pos.Y;
+                this.tlt.Y = (int)this.image_pos.Y;
             }
             // The label is refreshed on every key press, not only on arrow keys.
-            this.offset_pos.Content = (object)("坐标：X = " + ((int)this.image_pos.X).ToString() + " ； Y = " + ((int)this.image_pos.Y).ToString());
+            this.offset_pos.Content = "坐标：X = " + ((int)this.image_pos.X).ToString() + " ； Y = " + ((int)this.image_pos.Y).ToString();
             if (e.Key == Key.Space)
                 this.create_file();
             // Delete or Backspace unloads the image, and the early return above then blocks keys
             // until a new drop.
             if (e.Key != Key.Delete && e.Key != Key.Back)
                 return;
-            this.image_open.Source = (ImageSource)null;
-            this.file_path = (string)null;
-            this.file_name.Content = (object)"文件： ";
+            this.image_open.Source = null;
+            this.file_path = null;
+            this.file_name.Content = "文件： ";
         }
 
         private void choise_color(object sender, RoutedEventArgs e)
@@ -176,8 +176,8 @@ namespace WpfApp1
             // Copies all four channels, including alpha, from the Windows Forms color into a WPF
             // brush.
             System.Windows.Media.SolidColorBrush solidColorBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(solidBrush.Color.A, solidBrush.Color.R, solidBrush.Color.G, solidBrush.Color.B));
-            this.image_canvas.Background = (System.Windows.Media.Brush)solidColorBrush;
-            this.color_btn.Background = (System.Windows.Media.Brush)solidColorBrush;
+            this.image_canvas.Background = solidColorBrush;
+            this.color_btn.Background = solidColorBrush;
         }
 
         private void back_event(object sender, RoutedEventArgs e)
@@ -193,7 +193,6 @@ namespace WpfApp1
 
         private void create_file()
         {
-            Path.GetFileName(this.file_path);
             // The image name without its extension becomes the key in equip_offest.txt. With no
             // image dropped, file_path is null and so is this name.
             string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(this.file_path);
@@ -227,7 +226,7 @@ namespace WpfApp1
         public string GetButton_Click(string path_dir)
         {
             System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
-            PresentationSource.FromVisual((System.Windows.Media.Visual)this);
+            PresentationSource.FromVisual(this);
             folderBrowserDialog.Description = "请选择文件夹";
             string selectedPath = path_dir;
             folderBrowserDialog.ShowNewFolderButton = true;
@@ -273,11 +272,9 @@ namespace WpfApp1
         /// </summary>
         public static int IsFileOpen(string path)
         {
-            string lpPathName = path;
-            if (!File.Exists(lpPathName))
+            if (!File.Exists(path))
                 return 0;
-            // 66 = OF_READWRITE (2) | OF_SHARE_DENY_NONE (64).
-            IntPtr handle = playershow_temp._lopen(lpPathName, 66);
+            IntPtr handle = playershow_temp._lopen(path, OF_READWRITE | OF_SHARE_DENY_NONE);
             if (handle == playershow_temp.HFILE_ERROR)
                 return 2;
             playershow_temp.CloseHandle(handle);
@@ -316,7 +313,7 @@ namespace WpfApp1
                 {
                     dictionary.Add("x", offsetx);
                     dictionary.Add("y", offsety);
-                    jsonObj.Add(filename, (object)dictionary);
+                    jsonObj.Add(filename, dictionary);
                 }
                 // A locked file only produces a warning. The write is still attempted, and its
                 // exception reaches the catch below.
@@ -327,8 +324,8 @@ namespace WpfApp1
                 // from the previous one.
                 using (FileStream fileStream = new FileStream(str1, FileMode.Create, FileAccess.ReadWrite))
                 {
-                    StreamWriter streamWriter = new StreamWriter((Stream)fileStream);
-                    string str2 = Newtonsoft.Json.JsonConvert.SerializeObject((object)jsonObj, Newtonsoft.Json.Formatting.Indented);
+                    StreamWriter streamWriter = new StreamWriter(fileStream);
+                    string str2 = Newtonsoft.Json.JsonConvert.SerializeObject(jsonObj, Newtonsoft.Json.Formatting.Indented);
                     streamWriter.WriteLine(str2);
                     streamWriter.Close();
                     fileStream.Dispose();
