@@ -290,20 +290,20 @@ namespace WpfApp1
             try
             {
                 Console.WriteLine("input_path ==== " + input_path);
-                string str1 = Path.Combine(input_path, "equip_offest.txt");
+                string filePath = Path.Combine(input_path, "equip_offest.txt");
                 Dictionary<string, object> jsonObj = new Dictionary<string, object>();
-                if (File.Exists(str1))
+                if (File.Exists(filePath))
                 {
                     // Clears a read-only attribute so the rewrite below can open the file.
-                    File.SetAttributes(str1, FileAttributes.Normal);
-                    jsonObj = this.JsonToDictionary(str1);
+                    File.SetAttributes(filePath, FileAttributes.Normal);
+                    jsonObj = this.JsonToDictionary(filePath);
                 }
-                else if (!File.Exists(str1))
+                else if (!File.Exists(filePath))
                 {
-                    File.Create(str1).Close();
-                    File.SetAttributes(str1, FileAttributes.Normal);
+                    File.Create(filePath).Close();
+                    File.SetAttributes(filePath, FileAttributes.Normal);
                 }
-                Dictionary<string, int> dictionary = new Dictionary<string, int>();
+                Dictionary<string, int> offset = new Dictionary<string, int>();
                 // Any old entry is removed first. It is re-added only when the offset is non-zero,
                 // so saving at (0,0) drops the image from the file.
                 if (jsonObj.ContainsKey(filename))
@@ -311,22 +311,22 @@ namespace WpfApp1
                 Console.WriteLine("offsetx === " + offsetx.ToString() + " offsety ==== " + offsety.ToString());
                 if (offsetx != 0 || offsety != 0)
                 {
-                    dictionary.Add("x", offsetx);
-                    dictionary.Add("y", offsety);
-                    jsonObj.Add(filename, dictionary);
+                    offset.Add("x", offsetx);
+                    offset.Add("y", offsety);
+                    jsonObj.Add(filename, offset);
                 }
                 // A locked file only produces a warning. The write is still attempted, and its
                 // exception reaches the catch below.
-                if (playershow_temp.IsFileOpen(str1) == 2)
+                if (playershow_temp.IsFileOpen(filePath) == 2)
                     MessageBox.Show("equip_offest.txt文件被占用！");
-                File.SetAttributes(str1, FileAttributes.Normal);
+                File.SetAttributes(filePath, FileAttributes.Normal);
                 // FileMode.Create truncates the file, so a shorter JSON leaves no trailing text
                 // from the previous one.
-                using (FileStream fileStream = new FileStream(str1, FileMode.Create, FileAccess.ReadWrite))
+                using (FileStream fileStream = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite))
                 {
                     StreamWriter streamWriter = new StreamWriter(fileStream);
-                    string str2 = Newtonsoft.Json.JsonConvert.SerializeObject(jsonObj, Newtonsoft.Json.Formatting.Indented);
-                    streamWriter.WriteLine(str2);
+                    string json = Newtonsoft.Json.JsonConvert.SerializeObject(jsonObj, Newtonsoft.Json.Formatting.Indented);
+                    streamWriter.WriteLine(json);
                     streamWriter.Close();
                     fileStream.Dispose();
                     fileStream.Close();
