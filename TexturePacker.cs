@@ -147,15 +147,15 @@ public partial class TexturePacker
         Environment.Exit(0);
     }
 
-    private string GetPythonJson(string cName, string packPath, string outStr, string alpha)
+    private string GetPythonJson(string cName, string packPath, string outStr, string trimInner)
     {
         Util.setBlank(ref packPath);
         Util.setBlank(ref outStr);
 
-        var printText = "Packer";
+        var func = "Packer";
         // Fields are joined with "&&" in this fixed order: function, Packer, name, input, output,
         // trim#inner.
-        return $"function&&{printText}&&{cName}&&{packPath}&&{outStr}&&{alpha}";
+        return $"function&&{func}&&{cName}&&{packPath}&&{outStr}&&{trimInner}";
     }
 
     private void BtnCommandClicked(object sender, RoutedEventArgs e)
@@ -172,18 +172,18 @@ public partial class TexturePacker
         ErrorMes = string.Empty;
         // The output subfolder takes the last segment of the input path, e.g. D:\in\items gives
         // items and D:\in\my.items gives my.items. A drive root has none and is refused.
-        var combinePath = Path.GetFileName(textBox1.Text.TrimEnd('\\', '/'));
-        if (combinePath.Length == 0)
+        var inputFolderName = Path.GetFileName(textBox1.Text.TrimEnd('\\', '/'));
+        if (inputFolderName.Length == 0)
         {
             MessageBox.Show("请选择磁盘根目录以外的文件夹！");
             SetProcedureState(false);
             return;
         }
-        var tstr = GetTStr(mes1.Text, mes2.Text);
+        var trimInner = GetTStr(mes1.Text, mes2.Text);
         // Any existing output subfolder with this name is deleted before the run.
-        var outputPath = GetOutPath(combinePath);
+        var outputPath = GetOutPath(inputFolderName);
         var startupPath = Environment.CurrentDirectory; //获取应用程序的当前工作目录
-        var json = GetPythonJson(combinePath, textBox1.Text, outputPath, tstr);
+        var json = GetPythonJson(inputFolderName, textBox1.Text, outputPath, trimInner);
         // Lets the hidden buttons and the status text repaint before the helper starts.
         Application.DoEvents();
 
@@ -291,7 +291,6 @@ public partial class TexturePacker
     private string GetTStr(string trim, string inner)
     {
         // Example: trim "2" and inner "1" give "2#1". Two empty boxes give "#".
-        var t = $"{trim}#{inner}";
-        return t;
+        return $"{trim}#{inner}";
     }
 }
