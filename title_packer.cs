@@ -18,10 +18,8 @@ namespace WpfApp1
 
         public string PackerTitle(string input_path, string output_path, string name, string num, out double pack_count)
         {
-            bool folderExists = Directory.Exists(input_path);
             Util.CreateDir(output_path);
-            string res = runPacker(input_path, name, output_path, num, out pack_count);
-            return res;
+            return runPacker(input_path, name, output_path, num, out pack_count);
         }
 
         public string runPacker( string path,  string name,  string output_path,  string num, out double pack_count)
@@ -75,15 +73,14 @@ namespace WpfApp1
                     {
                         // Only files whose name before the first '.' is a number are copied;
                         // others are skipped.
-                        bool ok = double.TryParse(filename.Split('.')[0], out double file_idx);
-                        if (ok)
+                        if (double.TryParse(filename.Split('.')[0], out double file_idx))
                         {
                             double pack_idx = getPackIdx(file_idx, int.Parse(num));
                             // The copy gets the name prefix, e.g. prefix "a" and "23.png" with
                             // batch size 10 gives "2\a23.png".
-                            String tpPath = Path.Combine(path, pack_idx.ToString(), name + filename);
-                            String actPath = Path.Combine(path, filename);
-                            reConstr(actPath, tpPath);
+                            String copyPath = Path.Combine(path, pack_idx.ToString(), name + filename);
+                            String sourcePath = Path.Combine(path, filename);
+                            copyFile(sourcePath, copyPath);
                         }
                     }
                 );
@@ -130,7 +127,7 @@ namespace WpfApp1
         }
         public static string packMapTitle(string name, string path, string out_path)
         {
-            string p1 = "TexturePacker";
+            string command = "TexturePacker";
             Process p = new Process();
             p.StartInfo.FileName = "cmd.exe";
             p.StartInfo.CreateNoWindow = true;//不显示程序窗口
@@ -142,7 +139,7 @@ namespace WpfApp1
             p.Start();
 
             // "&exit" closes cmd after the command, so the output streams reach end of file.
-            p.StandardInput.WriteLine(p1 + "&exit"); //设置需要执行的打包命令 假定安装到环境变量 
+            p.StandardInput.WriteLine(command + "&exit"); //设置需要执行的打包命令 假定安装到环境变量 
             p.StandardInput.AutoFlush = true;
 
             // Closing input tells cmd no more commands follow.
@@ -175,16 +172,16 @@ namespace WpfApp1
             }
             foreach (string png_name in filesName)
             {
-                string combinePath = Path.Combine(pack_path, png_name);
+                string pngPath = Path.Combine(pack_path, png_name);
                 try
                 {
-                    using (FileStream PngFileStream = new FileStream(combinePath, FileMode.Open, FileAccess.Read))
+                    using (FileStream PngFileStream = new FileStream(pngPath, FileMode.Open, FileAccess.Read))
                     {
 
-                        System.Drawing.Image curr_width_png = System.Drawing.Image.FromStream(PngFileStream);
+                        System.Drawing.Image png = System.Drawing.Image.FromStream(PngFileStream);
 
-                        int png_width = curr_width_png.Width;
-                        int png_height = curr_width_png.Height;
+                        int png_width = png.Width;
+                        int png_height = png.Height;
 
                         // Moved only when both sides exceed 260, e.g. 300×200 stays.
                         if (png_width > 260 && png_height > 260)
@@ -201,7 +198,7 @@ namespace WpfApp1
                 {
                     // One message per failing file. Other files are still processed, including
                     // when the move target already exists.
-                    MessageBox.Show("文件 " + combinePath + " 错误:" + e.Message);
+                    MessageBox.Show("文件 " + pngPath + " 错误:" + e.Message);
                 }
             }
         }
@@ -212,7 +209,7 @@ namespace WpfApp1
         }
 
 
-        private void reConstr(string from_path, string to_path)
+        private void copyFile(string from_path, string to_path)
         {
             try
             {
