@@ -166,14 +166,14 @@ namespace WpfApp1
             Util.CreateDir(outPath); //檢測創建輸出的IMG
             ///获取IMG
 
-            var FileList = from files in Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories)
+            var pngFiles = from files in Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories)
                 where files.EndsWith(".png") || files.EndsWith(".PNG") 
                 select files;
 
            
             int totalLength = 0;
             filelist = new List<string>();
-            foreach (string file in FileList)
+            foreach (string file in pngFiles)
             {
                 totalLength++;
                 filelist.Add(file);
@@ -216,7 +216,7 @@ namespace WpfApp1
             CancellationToken token = cts.Token;
 
             
-            int file_num = 0;
+            int doneCount = 0;
  
 
             // --force lets pngquant overwrite an existing output file and --speed=1 is its
@@ -230,15 +230,15 @@ namespace WpfApp1
                 {
                     // The part after the input folder, beginning with a separator (also when the
                     // input path ends with one, as a drive root does).
-                    string result = file.Substring(inPath.TrimEnd('\\', '/').Length);
+                    string relativePath = file.Substring(inPath.TrimEnd('\\', '/').Length);
                     
                     //前面多处理图片可能会有问题
-                    if (result == string.Empty)
+                    if (relativePath == string.Empty)
                     {
                         return;
                     }
                     //输出结果路径不同
-                    string outPath1 = outPath + result;
+                    string outFile = outPath + relativePath;
                     
                     if (worker.CancellationPending)
                     {
@@ -248,7 +248,7 @@ namespace WpfApp1
                         state.Stop();
                         return;
                     }
-                    string dirName = Path.GetDirectoryName(outPath1);
+                    string dirName = Path.GetDirectoryName(outFile);
                     // Several iterations may reach the same folder; CreateDirectory does nothing
                     // if it already exists.
                     if (!Directory.Exists(dirName))
@@ -256,12 +256,12 @@ namespace WpfApp1
                         Directory.CreateDirectory(dirName);
                     }
                     
-                    Process calc = new Process
+                    Process process = new Process
                     {
                         StartInfo =
                         {
                             FileName = System.IO.Path.Combine(root_path, "tools","pngquant.exe"),
-                            Arguments = paramsStr + "\"" + outPath1 + "\" \"" + file + "\"", //执行命令
+                            Arguments = paramsStr + "\"" + outFile + "\" \"" + file + "\"", //执行命令
                             CreateNoWindow = true,
                             UseShellExecute = false,
                             RedirectStandardInput = true, //重定向标准输入
@@ -270,31 +270,31 @@ namespace WpfApp1
                         }
                     };
                     
-                    calc.Start();
+                    process.Start();
                     lock (_processes)
                     {
-                        _processes.Add(calc);
+                        _processes.Add(process);
                     }
                     // Standard output is read asynchronously so that neither pipe fills.
-                    calc.BeginOutputReadLine();
+                    process.BeginOutputReadLine();
                     // Any text on standard error counts as failure; only the latest message is
                     // kept and shown at the end.
-                    String errString = calc.StandardError.ReadToEnd();
+                    String errString = process.StandardError.ReadToEnd();
                     if (!string.IsNullOrEmpty(errString))
                     {
                         errorStr = errString;
                     }
                     
-                    calc.WaitForExit(); //等待转化完成
+                    process.WaitForExit(); //等待转化完成
                     lock (_processes)
                     {
-                        _processes.Remove(calc);
+                        _processes.Remove(process);
                     }
-                    calc.Close(); //关闭
+                    process.Close(); //关闭
 
                     // Up to ten iterations can finish at once, so the counter is raised
                     // atomically.
-                    worker.ReportProgress(Interlocked.Increment(ref file_num));
+                    worker.ReportProgress(Interlocked.Increment(ref doneCount));
                 });
         }
         
