@@ -45,7 +45,7 @@ namespace WpfApp1
         string outName = "";
 
         string outPath = "";
-        string outPath2 = "";
+        string cachePath = "";
         
 
         public UIPngTooEtc()
@@ -174,20 +174,20 @@ namespace WpfApp1
             outPath = Path.Combine(textBox2.Text, outName);
             // Intermediate EtcTool output goes under output\<name>\outCaChe and is removed when
             // the run completes.
-            outPath2 = Path.Combine(outPath, "outCaChe");
+            cachePath = Path.Combine(outPath, "outCaChe");
 
             Util.CreateDir(outPath); //檢測創建輸出的IMG
-            Util.CreateDir(outPath2); //檢測創建輸出的IMG
+            Util.CreateDir(cachePath); //檢測創建輸出的IMG
             ///获取IMG
 
-            var FileList = from files in Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories)
+            var pngFiles = from files in Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories)
                 where files.EndsWith(".png") || files.EndsWith(".PNG") 
                 select files;
 
            
             int totalLength = 0;
             filelist = new List<string>();
-            foreach (string file in FileList)
+            foreach (string file in pngFiles)
             {
                 totalLength++;
                 filelist.Add(file);
@@ -247,7 +247,7 @@ namespace WpfApp1
             CancellationToken token = cts.Token;
 
             
-            int file_num = 0;
+            int doneCount = 0;
  
             // The output path must follow -output directly, so the quoted output path is appended
             // after this string and the source file after that.
@@ -271,7 +271,7 @@ namespace WpfApp1
                     // Plain concatenation, because the relative part begins with a separator (the
                     // input's trailing separator is not counted) and Path.Combine would return it
                     // alone as a rooted path.
-                    string outFileFullName = outPath2 + relOutCachePath;//获取输出路径//
+                    string outFileFullName = cachePath + relOutCachePath;//获取输出路径//
                     
                     if (worker.CancellationPending)
                     {
@@ -290,7 +290,7 @@ namespace WpfApp1
                         Directory.CreateDirectory(dirName);
                     }
                     
-                    Process calc = new Process
+                    Process process = new Process
                     {
                         StartInfo =
                         {
@@ -304,17 +304,17 @@ namespace WpfApp1
                         }
                     };
                     
-                    calc.Start();
+                    process.Start();
                     lock (_processes)
                     {
-                        _processes.Add(calc);
+                        _processes.Add(process);
                     }
                     // Standard output is read asynchronously so that neither pipe fills.
-                    Task<string> outputTask = calc.StandardOutput.ReadToEndAsync();
+                    Task<string> outputTask = process.StandardOutput.ReadToEndAsync();
                     // Any text on standard error marks the file as failed; errorStr keeps only the
                     // latest message, while errorPngName collects every failed file for the final
                     // message.
-                    String errString = calc.StandardError.ReadToEnd();
+                    String errString = process.StandardError.ReadToEnd();
                     Console.WriteLine("errString" + errString);
                     if (!string.IsNullOrEmpty(errString))
                     {
@@ -327,29 +327,29 @@ namespace WpfApp1
                     
                     String strOuput = outputTask.Result;
                     Console.WriteLine("strOuput:" + strOuput);
-                    calc.WaitForExit(); //等待转化完成
+                    process.WaitForExit(); //等待转化完成
                     lock (_processes)
                     {
-                        _processes.Remove(calc);
+                        _processes.Remove(process);
                     }
-                    calc.Close(); //关闭
+                    process.Close(); //关闭
 
                     // Up to ten iterations can finish at once, so the counter is raised
                     // atomically; it is not reset between passes, so the second pass reports N+1
                     // through 2N.
-                    worker.ReportProgress(Interlocked.Increment(ref file_num)); 
+                    worker.ReportProgress(Interlocked.Increment(ref doneCount)); 
                 });
 
             // Parallel.ForEach returns only after every conversion has finished, so this pass sees
             // only the files EtcTool wrote into the cache folder.
-            Parallel.ForEach(Directory.GetFiles(outPath2, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".png") || s.EndsWith(".PNG")),
+            Parallel.ForEach(Directory.GetFiles(cachePath, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".png") || s.EndsWith(".PNG")),
                 new ParallelOptions() {MaxDegreeOfParallelism = 10, CancellationToken = token},
-                (file2, state) =>
+                (cachedFile, state) =>
                 {
                     // Splitting on "<name>\outCaChe" gives the path relative to the cache folder,
                     // so the final file lands at the same relative place under outPath.
-                    string[] outCacheStr = new string[] {Path.Combine(outName, "outCaChe")};
-                    string[] relPath =file2.Split(outCacheStr, StringSplitOptions.RemoveEmptyEntries);//获取相对路径。
+                    string[] cacheFolder = new string[] {Path.Combine(outName, "outCaChe")};
+                    string[] relPath =cachedFile.Split(cacheFolder, StringSplitOptions.RemoveEmptyEntries);//获取相对路径。
                     
                     if (relPath[1] == string.Empty)
                     {
@@ -357,7 +357,7 @@ namespace WpfApp1
                     }
                     
                     //组合出最终输出文件路径
-                    string outJsonPath = outPath + relPath[1];
+                    string outFile = outPath + relPath[1];
                     
                     if (worker.CancellationPending)
                     {
@@ -366,9 +366,9 @@ namespace WpfApp1
                         return;
                     }
 
-                    string pythonJsonStr = GetPythonJson(file2, outJsonPath);
+                    string pythonJsonStr = GetPythonJson(cachedFile, outFile);
                     
-                    Process calc = new Process
+                    Process process = new Process
                     {
                         StartInfo =
                         {
@@ -382,13 +382,13 @@ namespace WpfApp1
                         }
                     };
                     
-                    calc.Start();
+                    process.Start();
                     lock (_processes)
                     {
-                        _processes.Add(calc);
+                        _processes.Add(process);
                     }
-                    Task<string> outputTask = calc.StandardOutput.ReadToEndAsync();
-                    String errString = calc.StandardError.ReadToEnd();
+                    Task<string> outputTask = process.StandardOutput.ReadToEndAsync();
+                    String errString = process.StandardError.ReadToEnd();
                     Console.WriteLine("errString" + errString);
                     if (!string.IsNullOrEmpty(errString))
                     {
@@ -397,14 +397,14 @@ namespace WpfApp1
                     
                     String strOuput = outputTask.Result;
                     Console.WriteLine("strOuput:" + strOuput);
-                    calc.WaitForExit(); //等待转化完成
+                    process.WaitForExit(); //等待转化完成
                     lock (_processes)
                     {
-                        _processes.Remove(calc);
+                        _processes.Remove(process);
                     }
-                    calc.Close(); //关闭
+                    process.Close(); //关闭
 
-                    worker.ReportProgress(Interlocked.Increment(ref file_num));
+                    worker.ReportProgress(Interlocked.Increment(ref doneCount));
                                                     
                 });
         }
@@ -422,11 +422,11 @@ namespace WpfApp1
             
             
             /// ///清理
-            if (Directory.Exists(Path.Combine(outPath2)))
+            if (Directory.Exists(cachePath))
             { 
                 // The cache holds only intermediate ETC files; deleting it recursively leaves just
                 // the final output tree.
-                Directory.Delete(Path.Combine(outPath2), true);
+                Directory.Delete(cachePath, true);
             }
             
             if (args.Error != null)
