@@ -160,8 +160,7 @@ namespace WpfApp1
             Util.setBlank(ref output);
             var function_name = "pngToEtc2";
             // Fields are joined with "&&", e.g. "function&&pngToEtc2&&<input>&&<output>".
-            var t = $"function&&{function_name}&&{input}&&{output}";
-            return t;
+            return $"function&&{function_name}&&{input}&&{output}";
         }
 
         private void BtnCommandClicked(object sender, RoutedEventArgs e)
@@ -264,10 +263,10 @@ namespace WpfApp1
             Console.WriteLine(" ReadStdOutputAction:"+result);
             if (result.Contains("png file count:"))
             {
-                string[] strs = result.Split(new string[] { "png file count:" }, StringSplitOptions.RemoveEmptyEntries);
-                // Expects the marker at the start of the line, so strs[0] is the count text.
+                string[] parts = result.Split(new string[] { "png file count:" }, StringSplitOptions.RemoveEmptyEntries);
+                // Expects the marker at the start of the line, so parts[0] is the count text.
                 // int.Parse throws if it is not a number.
-                _createMaxCount = int.Parse(strs[0]);
+                _createMaxCount = int.Parse(parts[0]);
                 // A count of 0 becomes 1 so the progress division never divides by zero.
                 _createMaxCount = _createMaxCount != 0 ? _createMaxCount : 1;
                 Console.WriteLine("_createMaxCount "+_createMaxCount.ToString());
@@ -303,11 +302,11 @@ namespace WpfApp1
             {
                 // Removing the marker and the "|" separators leaves the failed names; ".png" is
                 // appended to each.
-                string[] strs = ReceiveMes.Split(new string[] { "convert error!!!!!,----------------->", "|" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] failedNames = ReceiveMes.Split(new string[] { "convert error!!!!!,----------------->", "|" }, StringSplitOptions.RemoveEmptyEntries);
                 string MsgStr = "图片格式错误 无法压缩\n";
-                foreach (var str in strs)
+                foreach (var failedName in failedNames)
                 {
-                    MsgStr += str+".png\n";
+                    MsgStr += failedName+".png\n";
                 }
                 if (string.IsNullOrEmpty(MsgStr))
                 {
