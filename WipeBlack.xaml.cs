@@ -38,9 +38,9 @@ public partial class WipeBlack
     /// <summary>
     ///     是否覆盖文件名
     /// </summary>
-    private bool? _isImageMis;
+    private bool? _padNames;
 
-    private bool? _isImageMis2;
+    private bool? _removeBlack;
 
     private string _outputPath;
 
@@ -62,21 +62,20 @@ public partial class WipeBlack
             var directoryInfo = new DirectoryInfo(_inputPath);
             // The output root is the output folder plus the input folder's name, e.g. D:\in\items
             // and D:\out give D:\out\items.
-            var outputPath2 = _outputPath + "\\" + directoryInfo.Name;
+            var outputRoot = _outputPath + "\\" + directoryInfo.Name;
             var count = 0;
             // The wipe pass runs only when 去黑底 is checked. ChangeName always runs, so Placements
             // text files are copied in every mode. count carries over from the wipe pass so the
             // bar keeps rising.
-            if (_isImageMis2 == true)
-                WipeBlackFiles(directoryInfo, "", outputPath2, ref count);
-            ChangeName(outputPath2, count);
+            if (_removeBlack == true)
+                WipeBlackFiles(directoryInfo, "", outputRoot, ref count);
+            ChangeName(outputRoot, count);
         };
 
         // 该事件会在每次报告进度时执行
         _bgWorker.ProgressChanged += (_, args) =>
         {
-            var num = args.ProgressPercentage;
-            progressBar.Value = num;
+            progressBar.Value = args.ProgressPercentage;
         };
 
         // 该事件会在进程完毕时执行
@@ -93,41 +92,41 @@ public partial class WipeBlack
         };
     }
 
-    public void ChangeName(string outputPath2, int count)
+    public void ChangeName(string outputRoot, int count)
     {
         // With both boxes checked, the wiped output goes to Util.SetDirNameBits. With only 补齐6位
         // checked, every input file is copied and renamed below. With only 去黑底 checked, nothing is
         // renamed here.
-        if (_isImageMis2 == true && _isImageMis == true)
-            Util.SetDirNameBits(outputPath2);
-        else if (_isImageMis2 != true && _isImageMis == true)
+        if (_removeBlack == true && _padNames == true)
+            Util.SetDirNameBits(outputRoot);
+        else if (_removeBlack != true && _padNames == true)
         {
             var files = Directory.GetFiles(_inputPath, "*.*", SearchOption.AllDirectories);
-            foreach (var fl in files)
+            foreach (var filePath in files)
             {
                 // Only the first two dot-separated parts are used, so "a.b.png" is written as
                 // "a.b". A file with no extension is written without one.
-                var fileInfos = Path.GetFileName(fl).Split('.');
-                var fileExt = fileInfos.Length > 1 ? "." + fileInfos[1].ToLower() : "";
+                var nameParts = Path.GetFileName(filePath).Split('.');
+                var fileExt = nameParts.Length > 1 ? "." + nameParts[1].ToLower() : "";
                 // Removing the input root leaves the relative path with a leading "\", e.g.
-                // "\sub\12.png", which is appended to outputPath2.
-                var vs = fl.Split(new[] { _inputPath }, StringSplitOptions.RemoveEmptyEntries);
-                var targetPath = Path.GetDirectoryName(outputPath2 + vs[0]);
+                // "\sub\12.png", which is appended to outputRoot.
+                var relativeParts = filePath.Split(new[] { _inputPath }, StringSplitOptions.RemoveEmptyEntries);
+                var targetPath = Path.GetDirectoryName(outputRoot + relativeParts[0]);
                 if (string.IsNullOrEmpty(targetPath)) continue;
                 // 创建导出文件
                 if (!Directory.Exists(targetPath)) Directory.CreateDirectory(targetPath);
 
-                if (int.TryParse(fileInfos[0], out var filId))
+                if (int.TryParse(nameParts[0], out var fileNumber))
                 {
                     // Example: "12.PNG" becomes "000012.png". Non-numeric names keep their base
                     // name, and their extension is lowercased.
-                    var fileStr = string.Format(targetPath + "\\{0:D6}{1}", filId, fileExt);
-                    File.Copy(fl, fileStr, true);
+                    var targetFile = string.Format(targetPath + "\\{0:D6}{1}", fileNumber, fileExt);
+                    File.Copy(filePath, targetFile, true);
                 }
                 else
                 {
-                    var fileStr = string.Format(targetPath + "\\{0}{1}", fileInfos[0], fileExt);
-                    File.Copy(fl, fileStr, true);
+                    var targetFile = string.Format(targetPath + "\\{0}{1}", nameParts[0], fileExt);
+                    File.Copy(filePath, targetFile, true);
                 }
 
                 count++;
@@ -144,40 +143,40 @@ public partial class WipeBlack
                 continue;
             if (!Directory.Exists(dir))
                 return;
-            var files1 = Directory.GetFiles(dir, "*.txt");
-            var vs = dir.Split(new[] { _inputPath }, StringSplitOptions.RemoveEmptyEntries);
-            if (vs[0] == string.Empty)
+            var txtFiles = Directory.GetFiles(dir, "*.txt");
+            var relativeParts = dir.Split(new[] { _inputPath }, StringSplitOptions.RemoveEmptyEntries);
+            if (relativeParts[0] == string.Empty)
                 continue;
-            var targetPath2 = outputPath2 + vs[0];
-            if (!Directory.Exists(targetPath2)) Directory.CreateDirectory(targetPath2);
+            var targetPath = outputRoot + relativeParts[0];
+            if (!Directory.Exists(targetPath)) Directory.CreateDirectory(targetPath);
 
-            foreach (var dirFile in files1)
+            foreach (var dirFile in txtFiles)
             {
-                var fileInfos1 = Path.GetFileName(dirFile).Split('.');
+                var nameParts = Path.GetFileName(dirFile).Split('.');
                 // Numeric names pass through int, so "007.txt" becomes "000007.txt" with padding
                 // and "7.txt" without it.
-                if (int.TryParse(fileInfos1[0], out var filId1))
+                if (int.TryParse(nameParts[0], out var fileNumber))
                 {
-                    string fieldName1;
-                    if (_isImageMis == true)
+                    string targetFile;
+                    if (_padNames == true)
                     {
-                        fieldName1 =
-                            string.Format(targetPath2 + "\\{0:D6}.{1}", filId1, fileInfos1[1]);
+                        targetFile =
+                            string.Format(targetPath + "\\{0:D6}.{1}", fileNumber, nameParts[1]);
                     }
                     else
                     {
-                        fieldName1 =
-                            string.Format(targetPath2 + "\\{0}.{1}", filId1, fileInfos1[1]);
+                        targetFile =
+                            string.Format(targetPath + "\\{0}.{1}", fileNumber, nameParts[1]);
                     }
 
 
-                    File.Copy(dirFile, fieldName1, true);
+                    File.Copy(dirFile, targetFile, true);
                 }
                 else
                 {
                     // Text files with non-numeric names keep their name unchanged.
-                    var fieldName1 = Path.Combine(targetPath2, Path.GetFileName(dirFile));
-                    File.Copy(dirFile, fieldName1, true);
+                    var targetFile = Path.Combine(targetPath, Path.GetFileName(dirFile));
+                    File.Copy(dirFile, targetFile, true);
                 }
 
                 count++;
@@ -284,8 +283,8 @@ public partial class WipeBlack
         btn_start.Visibility = System.Windows.Visibility.Hidden;
         // Checkbox states are copied to fields here because the worker thread cannot read WPF
         // controls.
-        _isImageMis = cbMes1.IsChecked;
-        _isImageMis2 = cbMes2.IsChecked;
+        _padNames = cbMes1.IsChecked;
+        _removeBlack = cbMes2.IsChecked;
         if (!_bgWorker.IsBusy)
             _bgWorker.RunWorkerAsync();
     }
@@ -303,12 +302,12 @@ public partial class WipeBlack
             return;
         if (info is not DirectoryInfo dir)
             return;
-        var file = dir.GetFileSystemInfos();
-        foreach (var fsInfo in file)
+        var entries = dir.GetFileSystemInfos();
+        foreach (var fsInfo in entries)
             if (fsInfo is FileInfo fileInfo)
             {
-                var fileInfos = fileInfo.Name.Split('.');
-                if (fileInfos.Length > 1 && _fileTypeList.Contains(fileInfos[1]))
+                var nameParts = fileInfo.Name.Split('.');
+                if (nameParts.Length > 1 && _fileTypeList.Contains(nameParts[1]))
                     _createMaxCount++;
             }
             else
@@ -319,27 +318,27 @@ public partial class WipeBlack
     }
 
     /// <summary>
-    /// addStr is the relative subfolder path, e.g. "\a\b", so the input tree is mirrored under
-    /// outputPath2. The folder is created before the Exists check, so it exists even when the
+    /// relativeDir is the relative subfolder path, e.g. "\a\b", so the input tree is mirrored under
+    /// outputRoot. The folder is created before the Exists check, so it exists even when the
     /// source folder does not.
     /// </summary>
-    private void WipeBlackFiles(FileSystemInfo info, string addStr, string outputPath2, ref int count)
+    private void WipeBlackFiles(FileSystemInfo info, string relativeDir, string outputRoot, ref int count)
     {
-        var outputPath = outputPath2 + addStr;
+        var outputPath = outputRoot + relativeDir;
         // 创建导出目录
         Util.CreateDir(outputPath);
         if (!info.Exists)
             return;
         if (info is not DirectoryInfo dir)
             return;
-        var file = dir.GetFileSystemInfos();
-        foreach (var fsInfo in file)
+        var entries = dir.GetFileSystemInfos();
+        foreach (var fsInfo in entries)
             if (fsInfo is FileInfo fileInfo)
             {
-                var fileInfos = fileInfo.Name.Split('.');
-                if (fileInfos.Length > 1 && _fileTypeList.Contains(fileInfos[1]))
+                var nameParts = fileInfo.Name.Split('.');
+                if (nameParts.Length > 1 && _fileTypeList.Contains(nameParts[1]))
                 {
-                    ImageLibraries.WipeBlackImage(fileInfo.FullName, outputPath, fileInfos[0]);
+                    ImageLibraries.WipeBlackImage(fileInfo.FullName, outputPath, nameParts[0]);
                     // Progress is reported before the increment, so the first image reports 0.
                     _bgWorker.ReportProgress(count);
                     count++;
@@ -348,7 +347,7 @@ public partial class WipeBlack
             else
             {
                 //强制转换后，就证明这是一个文件夹，然后进行递归调用
-                WipeBlackFiles(fsInfo, addStr + "\\" + fsInfo.Name, outputPath2, ref count);
+                WipeBlackFiles(fsInfo, relativeDir + "\\" + fsInfo.Name, outputRoot, ref count);
             }
     }
 }
