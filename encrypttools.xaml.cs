@@ -71,19 +71,19 @@ namespace WpfApp1
                 using (FileStream fileStream = new FileStream(file_path, FileMode.Open))
                 {
                     // The length is cast to int, and the whole file is held in one array.
-                    byte[] by = new byte[(int)fileStream.Length];
-                    fileStream.Read(by, 0, by.Length);
+                    byte[] fileBytes = new byte[(int)fileStream.Length];
+                    fileStream.Read(fileBytes, 0, fileBytes.Length);
                     byte[] KeyBytes = System.Text.Encoding.UTF8.GetBytes(txtSecretKey);
                     // An occurrence of the signature anywhere in the file, not only at the start,
                     // marks it as already encrypted and leaves it unchanged.
-                    if (indexOf(by, KeyBytes).Count == 0)
+                    if (indexOf(fileBytes, KeyBytes).Count == 0)
                     {
-                        byte[] bytes = Xxtea.XXTEA.Encrypt(by, txtSecretPwd);
+                        byte[] cipherBytes = Xxtea.XXTEA.Encrypt(fileBytes, txtSecretPwd);
                         // For example, a 10-byte signature and 40 bytes of ciphertext give a
                         // 50-byte file, with the ciphertext starting at offset 10.
-                        byte[] newBytes = new byte[KeyBytes.Length + bytes.Length];
+                        byte[] newBytes = new byte[KeyBytes.Length + cipherBytes.Length];
                         KeyBytes.CopyTo(newBytes, 0);
-                        bytes.CopyTo(newBytes, KeyBytes.Length);
+                        cipherBytes.CopyTo(newBytes, KeyBytes.Length);
                         // Rewinding and truncating first means a result shorter than the original
                         // leaves no old bytes behind.
                         fileStream.Seek(0, SeekOrigin.Begin);
@@ -112,7 +112,6 @@ namespace WpfApp1
             // This is the last start at which the pattern still fits. For 10 data bytes and a
             // 4-byte pattern it is 6.
             int lastMaxIndex = data.Length - pattern.Length;
-            bool findFlag = false;
             for (int i = 0; i <= lastMaxIndex; i++)
             {
                 int dataIndexTemp = i;
@@ -126,11 +125,9 @@ namespace WpfApp1
                     //当前data值等于patten的值， 则 data索引+1， pattern比较下一个新值
                     dataIndexTemp++;
                 }
-                // findFlag only mirrors this test and is reset at once. A match is decided by j
-                // reaching pattern.Length.
-                if (findFlag = j == pattern.Length)
+                // A match is decided by j reaching pattern.Length.
+                if (j == pattern.Length)
                 {
-                    findFlag = false;
                     result.Add(i);
                 }
             }
@@ -259,14 +256,14 @@ namespace WpfApp1
             {
                 using (FileStream fileStream = new FileStream(file_path, FileMode.Open))
                 {
-                    byte[] by = new byte[(int)fileStream.Length];
-                    fileStream.Read(by, 0, by.Length);//Stream读取器的Read方法将字节流文件写入到by数组中
+                    byte[] fileBytes = new byte[(int)fileStream.Length];
+                    fileStream.Read(fileBytes, 0, fileBytes.Length);//Stream读取器的Read方法将字节流文件写入到fileBytes数组中
                     byte[] KeyBytes = Encoding.UTF8.GetBytes(txtSecretKey);
-                    if (by.Take(KeyBytes.Length).SequenceEqual(KeyBytes))
+                    if (fileBytes.Take(KeyBytes.Length).SequenceEqual(KeyBytes))
                     {
                         // Only the leading signature is removed. The remaining bytes are the raw
                         // ciphertext written by encryption.
-                        byte[] newBytes = Xxtea.XXTEA.Decrypt(by.Skip(KeyBytes.Length).ToArray(), txtSecretPwd);
+                        byte[] newBytes = Xxtea.XXTEA.Decrypt(fileBytes.Skip(KeyBytes.Length).ToArray(), txtSecretPwd);
                         fileStream.Seek(0, SeekOrigin.Begin);
                         fileStream.SetLength(0);//清空原有文本
                         //开始写入
