@@ -166,16 +166,14 @@ namespace WpfApp1
         public void saveOffset(string input_path, string output_path,string type)
         {
             string save_file = System.IO.Path.Combine(output_path, type+ "_offest.txt");
-            string this_offset_dir_name = offset_dir_name;
-            string this_offset_path = input_path;
-            string read_file_path = System.IO.Path.Combine(this_offset_path, this_offset_dir_name);
-            Dictionary<string, object> dic = new Dictionary<string, object>();
-            string read_file = "";
-            DirectoryInfo folder = new DirectoryInfo(read_file_path);
+            string placements_dir = System.IO.Path.Combine(input_path, offset_dir_name);
+            Dictionary<string, object> offsets = new Dictionary<string, object>();
+            string file_key = "";
+            DirectoryInfo folder = new DirectoryInfo(placements_dir);
             // A missing Placements folder stops the run with a message, keeping the old output.
             if (!folder.Exists)
             {
-                MessageBox.Show("找不到目录：" + read_file_path);
+                MessageBox.Show("找不到目录：" + placements_dir);
                 return;
             }
             // Deleted first because OpenOrCreate below does not truncate. A shorter JSON would
@@ -186,7 +184,7 @@ namespace WpfApp1
             }
             foreach (FileInfo file in folder.GetFiles("*.txt"))
             {
-                read_file = System.IO.Path.GetFileNameWithoutExtension(file.FullName);
+                file_key = System.IO.Path.GetFileNameWithoutExtension(file.FullName);
                 // Encoding.Default is the system ANSI code page on .NET Framework.
                 StreamReader sr = new StreamReader(file.FullName, Encoding.Default);
                 String line;
@@ -211,15 +209,15 @@ namespace WpfApp1
                     // two lines add nothing, and a 0,0 offset is left out.
                     if (index > 1)
                     {
-                        if (dic.ContainsKey(read_file))
+                        if (offsets.ContainsKey(file_key))
                         {
-                            dic.Remove(read_file);
+                            offsets.Remove(file_key);
                         }
                         if (offset_x != 0 || offset_y != 0)
                         {
                             xy_cordinate["x"] = offset_x;
                             xy_cordinate["y"] = offset_y;
-                            dic.Add(read_file, xy_cordinate);
+                            offsets.Add(file_key, xy_cordinate);
                         }
                     }
                 }
@@ -227,7 +225,7 @@ namespace WpfApp1
             }
             FileStream fs = new FileStream(save_file, FileMode.OpenOrCreate);
             StreamWriter sw = new StreamWriter(fs);
-            string output_json = Newtonsoft.Json.JsonConvert.SerializeObject(dic, Newtonsoft.Json.Formatting.Indented);
+            string output_json = Newtonsoft.Json.JsonConvert.SerializeObject(offsets, Newtonsoft.Json.Formatting.Indented);
             sw.WriteLine(output_json);
             sw.Close();
             fs.Close();
