@@ -14,8 +14,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using 应用程序 = System.Windows.Forms;
-using 大小 = System.Drawing;
 
 namespace WpfApp1 {
     /// <summary>
@@ -59,9 +57,9 @@ namespace WpfApp1 {
             return image;
         }
         private void grid_drop(object sender, DragEventArgs e) {
-            Array array = (Array)e.Data.GetData(DataFormats.FileDrop);
+            Array droppedFiles = (Array)e.Data.GetData(DataFormats.FileDrop);
             // Only the first dropped file is used; any others are ignored.
-            file_path = array.GetValue(0).ToString();
+            file_path = droppedFiles.GetValue(0).ToString();
             System.Console.WriteLine("fileName ==== " + file_path);
             System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(file_path, false);
             image_open.Source = BitmapToBitmapImage(bitmap);
@@ -73,7 +71,7 @@ namespace WpfApp1 {
             //标记为“可拖动”
             isMouseLeftButtonDown = true;
             //记录鼠标位置
-            previousMousePoint = e.GetPosition((IInputElement)image_open);
+            previousMousePoint = e.GetPosition(image_open);
         }
 
         //鼠标移出Image事件处理
@@ -85,7 +83,7 @@ namespace WpfApp1 {
         //鼠标移动事件处理
         private void img_MouseMove(object sender, MouseEventArgs e) {
             if (isMouseLeftButtonDown) {
-                Point currentMousePoint = e.GetPosition((IInputElement)image_open);
+                Point currentMousePoint = e.GetPosition(image_open);
                 // The position is measured relative to image_open, which moves with tlt. The press
                 // point therefore stays under the cursor, so previousMousePoint needs no update.
                 // The int cast drops fractions, so a 0.6 step moves nothing.
@@ -165,15 +163,15 @@ namespace WpfApp1 {
 
         //取色
         private void choise_color(object sender, RoutedEventArgs e) {
-            应用程序.ColorDialog colorDialog = new System.Windows.Forms.ColorDialog();
+            System.Windows.Forms.ColorDialog colorDialog = new System.Windows.Forms.ColorDialog();
             if (colorDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                大小.SolidBrush b = new System.Drawing.SolidBrush(colorDialog.Color);
+                System.Drawing.SolidBrush drawingBrush = new System.Drawing.SolidBrush(colorDialog.Color);
                 var brush = new SolidColorBrush(
                     Color.FromArgb(
-                        b.Color.A,
-                        b.Color.R,
-                        b.Color.G,
-                        b.Color.B
+                        drawingBrush.Color.A,
+                        drawingBrush.Color.R,
+                        drawingBrush.Color.G,
+                        drawingBrush.Color.B
                         )
                     );
                 image_canvas.Background = brush;
@@ -197,7 +195,6 @@ namespace WpfApp1 {
 
         private void create_file() {
 
-            string input_file = System.IO.Path.GetFileName(file_path);
             string filename = System.IO.Path.GetFileNameWithoutExtension(file_path);
             // The Save button works without a drop. A null file_path then gives a null name, and
             // the prompt is shown instead of saving.
@@ -222,7 +219,7 @@ namespace WpfApp1 {
             create_file();
         }
         public string GetButton_Click(string path_dir) {
-            应用程序.FolderBrowserDialog fbd = new 应用程序.FolderBrowserDialog();
+            System.Windows.Forms.FolderBrowserDialog fbd = new System.Windows.Forms.FolderBrowserDialog();
 
             var source = PresentationSource.FromVisual(this);
             fbd.Description = "请选择文件夹";
@@ -277,11 +274,10 @@ namespace WpfApp1 {
         /// Returns 0 if the file is missing, 1 if it can be opened read-write, 2 if the open fails.
         /// </summary>
         public static int IsFileOpen(string path) {
-            string text = path;
-            if (!File.Exists(text)) {
+            if (!File.Exists(path)) {
                 return 0;
             }
-            System.IntPtr handle = _lopen(text, OF_READWRITE | OF_SHARE_DENY_NONE);
+            System.IntPtr handle = _lopen(path, OF_READWRITE | OF_SHARE_DENY_NONE);
             if (handle == HFILE_ERROR) {
                 return 2;
             }
@@ -310,7 +306,7 @@ namespace WpfApp1 {
                     System.IO.File.SetAttributes(filePath, System.IO.FileAttributes.Normal); //只读的文件设置为可写
                 }
 
-                Dictionary<string, int> models = new Dictionary<string, int>();
+                Dictionary<string, int> offset = new Dictionary<string, int>();
 
 
                 // The old entry is removed first so the Add below never meets a duplicate key.
@@ -321,11 +317,11 @@ namespace WpfApp1 {
 
                 // An offset of (0, 0) drops the image's entry instead of storing zeros.
                 if (!offsetx.Equals(0) || !offsety.Equals(0)) {
-                    models.Add("x", offsetx);
-                    models.Add("y", offsety);
+                    offset.Add("x", offsetx);
+                    offset.Add("y", offsety);
                     // The key is the name without its extension, so hero.png and hero.jpg in one
                     // folder share one entry.
-                    jsonData.Add(filename, models);
+                    jsonData.Add(filename, offset);
                 }
 
                 // The warning does not stop the write below; any failure there is passed on by the
@@ -363,7 +359,7 @@ namespace WpfApp1 {
 
         private void open_model(object sender, RoutedEventArgs e) {
             try {
-                应用程序.OpenFileDialog openDialog = new 应用程序.OpenFileDialog();
+                System.Windows.Forms.OpenFileDialog openDialog = new System.Windows.Forms.OpenFileDialog();
                 // After a pick the box holds the model's file path, so its folder is used.
                 openDialog.InitialDirectory = File.Exists(text_model.Text) ? System.IO.Path.GetDirectoryName(text_model.Text) : text_model.Text;
                 openDialog.Filter = "裸模图像 (*.png;*.jpg)|*.png;*.jpg|All files (*.*)|*.*";
