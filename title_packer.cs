@@ -16,13 +16,13 @@ namespace WpfApp1
     {
         private static readonly CancellationTokenSource cts = new CancellationTokenSource();
 
-        public string PackerTitle(string input_path, string output_path, string name, string num, out double pack_count)
+        public string PackerTitle(string input_path, string output_path, string name, string split_size, out double pack_count)
         {
             Util.CreateDir(output_path);
-            return runPacker(input_path, name, output_path, num, out pack_count);
+            return runPacker(input_path, name, output_path, split_size, out pack_count);
         }
 
-        public string runPacker( string path,  string name,  string output_path,  string num, out double pack_count)
+        public string runPacker( string path,  string name,  string output_path,  string split_size, out double pack_count)
         {
             DirectoryInfo d = new DirectoryInfo(path);
             double fileCount = 0;
@@ -43,7 +43,7 @@ namespace WpfApp1
             //需要打包的list包数
             // Enough batch folders for the highest file number, e.g. files 1 to 10 with batch size
             // 10 give folders 0 and 1.
-            pack_count = getPackIdx(max_idx, int.Parse(num)) + 1;
+            pack_count = getPackIdx(max_idx, int.Parse(split_size)) + 1;
             Console.WriteLine("====" + Math.Ceiling(pack_count).ToString());
 
             //创建目录
@@ -75,7 +75,7 @@ namespace WpfApp1
                         // others are skipped.
                         if (double.TryParse(filename.Split('.')[0], out double file_idx))
                         {
-                            double pack_idx = getPackIdx(file_idx, int.Parse(num));
+                            double pack_idx = getPackIdx(file_idx, int.Parse(split_size));
                             // The copy gets the name prefix, e.g. prefix "a" and "23.png" with
                             // batch size 10 gives "2\a23.png".
                             String copyPath = Path.Combine(path, pack_idx.ToString(), name + filename);
